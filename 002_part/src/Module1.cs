@@ -1,0 +1,1919 @@
+using System;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Runtime.ConstrainedExecution;
+using System.Runtime.InteropServices;
+using System.Diagnostics;
+using System.Security;
+using System.Security.Permissions;
+using System.Threading;
+using CtrlEx;
+using DSERV;
+using OnvioAccountsImport;
+using OnvioMTDBridge;
+using OnvioAccounts.Repository.Dtos.Onvio;
+using TPro;
+using ATL;
+using b;
+
+internal partial class Module1
+{
+    [FixedAddressValueType]
+    internal static Progress initializedVtables;
+    [FixedAddressValueType]
+    internal static int domainUnloadStarted;
+    [FixedAddressValueType]
+    internal static Progress initializedNative;
+    [FixedAddressValueType]
+    internal static int domainInitialized;
+    [FixedAddressValueType]
+    internal static Progress initializedPerProcess;
+    [FixedAddressValueType]
+    internal static bool defaultDomainInitialized;
+    [FixedAddressValueType]
+    internal static Progress initializedPerAppDomain;
+    [FixedAddressValueType]
+    internal unsafe static delegate*<void>* __onexitend_app_domain;
+    [FixedAddressValueType]
+    internal unsafe static void* lockHandle;
+    [FixedAddressValueType]
+    internal static int lockReferenceCount;
+    [FixedAddressValueType]
+    internal static uint __exit_list_size_app_domain;
+    [FixedAddressValueType]
+    internal unsafe static delegate*<void>* __onexitbegin_app_domain;
+
+    [
+    DllImport("KERNEL32.dll", CallingConvention = CallingConvention.Winapi, PreserveSig = true, 
+    ExactSpelling = false, SetLastError = false, EntryPoint = "DecodePointer")
+    ]
+    [SecurityCritical]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SuppressUnmanagedCodeSecurity]
+    public unsafe extern static void* DecodePointer(void* _Ptr);
+
+    [
+    DllImport("KERNEL32.dll", CallingConvention = CallingConvention.Winapi, PreserveSig = true,
+    ExactSpelling = false, SetLastError = false, EntryPoint = "EncodePointer")
+    ]
+    [SecurityCritical]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SuppressUnmanagedCodeSecurity]
+    public unsafe extern static void* EncodePointer(void* _Ptr);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void* DeleteDate(CDate* p0, uint p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* InitString(af* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* StringFromAnsi(af* p0, sbyte* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* AssignString(af* p0, char* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void ArchiveWrite(CArchive* p0, void* p1, uint p2);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static uint ArchiveRead(CArchive* p0, void* p1, uint p2);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void AfxThrowArchiveException(int p0, sbyte* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static uint ArchiveReadCount(CArchive* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void ArchiveWriteCount(CArchive* p0, uint p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static void AfxThrowInvalidArgException();
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int atoi(sbyte* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CAmt* ConstructAmount(CAmt* p0, double p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int ExpenseDescriptionGetId(CBTaxExpenseDescription* p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ExpenseDescriptionGetCode(CBTaxExpenseDescription* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ExpenseDescriptionGetText(CBTaxExpenseDescription* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CDate* ExpenseDescriptionGetDate(CBTaxExpenseDescription* p0, CDate* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void DestroyExpenseDescription(CBTaxExpenseDescription* p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CBTaxExpenseDescription* ConstructExpenseDescription(CBTaxExpenseDescription* p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int ExpenditureRefGetId(CAccPeriodExpenditureRef* p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ExpenditureRefGetCode(CAccPeriodExpenditureRef* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ExpenditureRefGetText(CAccPeriodExpenditureRef* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void DestroyExpenditureRef(CAccPeriodExpenditureRef* p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CAccPeriodExpenditureRef* ConstructExpenditureRef(CAccPeriodExpenditureRef* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int VariantTimeToSystemTime(double p0, _SYSTEMTIME* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ConstructString(af* p0, IAtlStringMgr* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static IAtlStringMgr* GetStringManager(af* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void ConcatenateAnsi(av* p0, sbyte* p1, int p2, sbyte* p3, int p4);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static void ShowNewDialogHelp(uint p0, uint p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void* @new(uint p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void DeleteArray(void* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void delete(void* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static bool DataListMove(CDataList* p0, int p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static bool DataListMoveFirst(CDataList* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static bool AnsiStringIsEmpty(av* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int AfxMessageBox(sbyte* p0, uint p1, uint p2);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void DeleteArray(void* p0, uint p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void* NewArray(uint p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* FormatDate(CDate* p0, af* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CDate* AssignDate(CDate* p0, CDate* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CDate* ConstructDate(CDate* p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void delete(void* p0, uint p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CAmt* ConstructAmount(CAmt* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CAmt* AssignAmount(CAmt* p0, CAmt* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* FormatAmount(CAmt* p0, af* p1, int p2, int p3, int p4);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static sbyte* GetAnsiBuffer(av* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CAmt* ConstructAmount(CAmt* p0, CAmt* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* StringFromAnsi(af* p0, av* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int WideCharToMultiByte(uint p0, uint p1, char* p2, int p3, sbyte* p4, int p5, sbyte* p6, int* p7);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int AnsiLength(sbyte* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ConstructString(af* p0, sbyte* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void DestroyAmount(CAmt* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void DateAddDays(CDate* p0, int p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void DateAddMonths(CDate* p0, int p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CDate* ConstructDate(CDate* p0, CDate* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int DateGetYear(CDate* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CDate* ConstructDate(CDate* p0, int p1, int p2, int p3);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int DateGetMonth(CDate* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void DestroyDate(CDate* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int AnsiStringLength(av* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* AssignString(af* p0, af* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int* _errno();
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static void _invalid_parameter_noinfo();
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ConstructString(af* p0, af* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void DestroyString(af* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static void AfxThrowMemoryException();
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static av* ConstructAnsiString(av* p0, IAtlStringMgr* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static IAtlStringMgr* AfxGetStringManager();
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void DestroyAnsiString(av* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ConstructString(af* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int CompareString(af* p0, sbyte* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int ClientGetId(CClient* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void StringArraySetAtGrow(CStringArray* p0, int p1, af* p2);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText01(CClient* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText02(CClient* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText03(CClient* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText04(CClient* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText05(CClient* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText06(CClient* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText07(CClient* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText08(CClient* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText09(CClient* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText10(CClient* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText11(CClient* p0, af* p1, StringTrimming p2);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText12(CClient* p0, af* p1, StringTrimming p2);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText13(CClient* p0, af* p1, StringTrimming p2);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText14(CClient* p0, af* p1);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText15(CClient* p0, af* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void StringArraySetAtGrow(CStringArray* p0, int p1, sbyte* p2);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static af* ClientGetText16(CClient* p0, af* p1);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void DestroyStringArray(CStringArray* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static CStringArray* ConstructStringArray(CStringArray* p0);
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void TermComModule(CAtlComModule* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void free(void* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void* LocalFree(void* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void** __current_exception_context();
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static void terminate();
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void** __current_exception();
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal unsafe extern static void* _getFiberPtrId();
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static void _cexit();
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static void Sleep(uint p0);
+
+    [
+    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.Unmanaged)]
+    internal extern static void abort();
+
+    [SuppressUnmanagedCodeSecurity]
+    [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+    internal extern static void __security_init_cookie();
+
+    internal static unsafe COnvioAccountsImport.COnvioAccountsIncomeItem* CopyConstructIncomeItem(COnvioAccountsImport.COnvioAccountsIncomeItem* item, COnvioAccountsImport.COnvioAccountsIncomeItem* source)
+    {
+        *(int*)item = *(int*)source;
+        AssignAmount((CAmt*)((nint)item + 8), (CAmt*)((nint)source + 8));
+        AssignAmount((CAmt*)((nint)item + 40), (CAmt*)((nint)source + 40));
+        return item;
+    }
+
+    internal static unsafe COnvioAccountsImport.COnvioAccountsIncomeItem* AssignIncomeItem(COnvioAccountsImport.COnvioAccountsIncomeItem* item, COnvioAccountsImport.COnvioAccountsIncomeItem* source)
+    {
+        *(int*)item = *(int*)source;
+        AssignAmount((CAmt*)((nint)item + 8), (CAmt*)((nint)source + 8));
+        AssignAmount((CAmt*)((nint)item + 40), (CAmt*)((nint)source + 40));
+        return item;
+    }
+
+    internal static unsafe COnvioAccountsImportPeriodItem* CopyConstructPeriodItem(COnvioAccountsImportPeriodItem* item, COnvioAccountsImportPeriodItem* source)
+    {
+        AssignDate((CDate*)item, (CDate*)source);
+        AssignDate((CDate*)((nint)item + 12), (CDate*)((nint)source + 12));
+        return item;
+    }
+
+    internal static unsafe COnvioAccountsImportPeriodItem* AssignPeriodItem(COnvioAccountsImportPeriodItem* item, COnvioAccountsImportPeriodItem* source)
+    {
+        AssignDate((CDate*)item, (CDate*)source);
+        AssignDate((CDate*)((nint)item + 12), (CDate*)((nint)source + 12));
+        return item;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool DataListIteratorNext(CDataListItr* iterator)
+    {
+        var found = default(bool);
+
+        if (*(byte*)((nint)iterator + 4) != 0)
+        {
+            *(sbyte*)((nint)iterator + 4) = 0;
+            found = DataListMoveFirst((CDataList*)*(int*)iterator);
+        }
+        else
+        {
+            found = DataListMove((CDataList*)*(int*)iterator, -1);
+        }
+        return found;
+    }
+
+    internal static unsafe string GetOnvioPropertyType(short nPropertyType)
+    {
+        var t = (int)nPropertyType;
+
+        switch (t)
+        {
+            case 2:
+                return "GBFURNISHEDHOLIDAYLETTINGS";
+
+            case 8:
+                return "GBRENTALPROPERTIES";
+        }
+        
+        return "";
+    }
+
+    internal static unsafe string GetOnvioPropertyTypeFullDescription(short nPropertyType)
+    {
+        var t = (int)nPropertyType;
+
+        switch (t)
+        {
+            case 2:
+                return "Furnished Holiday Lettings (UK Business)";
+
+            case 8:
+                return "Rental Properties (UK Business)";
+        }
+        
+        return "";
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe PropertyBusinessImportHandler GetPropertyHandler(ai* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (PropertyBusinessImportHandler)handle.Target;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe PropertyBusinessImportHandler AccessPropertyHandler(ai* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (PropertyBusinessImportHandler)handle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreePropertyHandler(ai* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe DPTOnvioPropertyListCallbackHandler GetPropertyListCallback(aj* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (DPTOnvioPropertyListCallbackHandler)handle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreePropertyListCallback(aj* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe SoleTradeIncomeStatementImportHandler GetSoleTradeHandler(ak* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (SoleTradeIncomeStatementImportHandler)handle.Target;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe SoleTradeIncomeStatementImportHandler AccessSoleTradeHandler(ak* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (SoleTradeIncomeStatementImportHandler)handle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreeSoleTradeHandler(ak* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe SoleTradeIncomeStatementRequest GetSoleTradeRequest(al* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (SoleTradeIncomeStatementRequest)handle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreeSoleTradeRequest(al* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe SoleTradeIncomeStatementRequestReferenceCode GetSoleTradeReferenceCode(am* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (SoleTradeIncomeStatementRequestReferenceCode)handle.Target;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe SoleTradeIncomeStatementRequestReferenceCode AccessSoleTradeReferenceCode(am* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (SoleTradeIncomeStatementRequestReferenceCode)handle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreeSoleTradeReferenceCode(am* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe OnvioAccountsImportProcessor GetImportProcessor(an* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (OnvioAccountsImportProcessor)handle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreeImportProcessor(an* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe AccountingPeriodsImportHandler GetAccountingPeriodsHandler(ao* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (AccountingPeriodsImportHandler)handle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreeAccountingPeriodsHandler(ao* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe DPTOnvioAccountsCallbackHandler GetAccountsCallback(ap* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (DPTOnvioAccountsCallbackHandler)handle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreeAccountsCallback(ap* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+    internal static unsafe void FreeCharBuffer(msclr.interop.details.ag* buffer)
+    {
+        DeleteArray((void*)*(int*)buffer);
+    }
+
+    internal static unsafe void SerializeIncomeItemArray(aw* array, CArchive* archive)
+    {
+        if ((*(int*)((nint)archive + 24) & 1) == 0)
+        {
+            ArchiveWriteCount(archive, (uint)(*(int*)((nint)array + 8)));
+        }
+        else
+        {
+            uint count = ArchiveReadCount(archive);
+            ip(array, (int)count, -1);
+        }
+        SerializeIncomeItemElements(archive, (COnvioAccountsImport.COnvioAccountsIncomeItem**)*(int*)((nint)array + 4), *(int*)((nint)array + 8));
+    }
+
+    internal static unsafe void SerializePeriodItemArray(ax* array, CArchive* archive)
+    {
+        if ((*(int*)((nint)archive + 24) & 1) == 0)
+        {
+            ArchiveWriteCount(archive, (uint)(*(int*)((nint)array + 8)));
+        }
+        else
+        {
+            uint count = ArchiveReadCount(archive);
+            iq(array, (int)count, -1);
+        }
+        SerializePeriodItemElements(archive, (COnvioAccountsImportPeriodItem**)*(int*)((nint)array + 4), *(int*)((nint)array + 8));
+    }
+
+    internal static unsafe void SerializeIncomeItemElements(CArchive* ar, COnvioAccountsImport.COnvioAccountsIncomeItem** pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+        {
+            AfxThrowInvalidArgException();
+        }
+
+        var remaining = (uint)nCount;
+        var current = pElements;
+
+        if ((*(int*)((nint)ar + 24) & 1) == 0)
+        {
+            while (remaining > 0U)
+            {
+                var chunk = remaining >= 536870911U ? 536870911U : remaining;
+
+                ArchiveWrite(ar, current, chunk * 4U);
+                remaining -= chunk;
+                current = (COnvioAccountsImport.COnvioAccountsIncomeItem**)((nint)current + (int)(chunk * 4U));
+            }
+        }
+        else
+        {
+            while (remaining > 0U)
+            {
+                var chunk = remaining >= 536870911U ? 536870911U : remaining;
+                var bytes = chunk * 4U;
+
+                if (ArchiveRead(ar, current, bytes) != bytes)
+                {
+                    AfxThrowArchiveException(3, null);
+                    return;
+                }
+
+                remaining -= chunk;
+                current = (COnvioAccountsImport.COnvioAccountsIncomeItem**)((nint)current + (int)bytes);
+            }
+        }
+    }
+
+    internal static unsafe void SerializePeriodItemElements(CArchive* ar, COnvioAccountsImportPeriodItem** pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+        {
+            AfxThrowInvalidArgException();
+        }
+
+        var remaining = (uint)nCount;
+        var current = pElements;
+
+        if ((*(int*)((nint)ar + 24) & 1) == 0)
+        {
+            while (remaining > 0U)
+            {
+                var chunk = remaining >= 536870911U ? 536870911U : remaining;
+
+                ArchiveWrite(ar, current, chunk * 4U);
+                remaining -= chunk;
+                current = (COnvioAccountsImportPeriodItem**)((nint)current + (int)(chunk * 4U));
+            }
+        }
+        else
+        {
+            while (remaining > 0U)
+            {
+                var chunk = remaining >= 536870911U ? 536870911U : remaining;
+                var bytes = chunk * 4U;
+
+                if (ArchiveRead(ar, current, bytes) != bytes)
+                {
+                    AfxThrowArchiveException(3, null);
+                    return;
+                }
+
+                remaining -= chunk;
+                current = (COnvioAccountsImportPeriodItem**)((nint)current + (int)bytes);
+            }
+        }
+    }
+
+    internal static unsafe void DumpObject(CObject* item, CDumpContext* dc)
+    {
+    }
+
+    internal static unsafe void AssertValidObject(CObject* item)
+    {
+    }
+
+    internal static unsafe void CheckObject(CObject* item)
+    {
+    }
+
+    internal static unsafe void delete(void* pointer, void* place, c.__clr_placement_new_t tag)
+    {
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool DateIsBefore(COleDateTime* self, COleDateTime* date)
+    {
+        if (*(int*)((nint)self + 8) == 0 && 0 == *(int*)((nint)date + 8))
+        {
+            var selfValue = *(double*)self;
+
+            double left;
+
+            if (selfValue > -5.787037037037037E-06)
+            {
+                left = selfValue;
+            }
+            else
+            {
+                var whole = Math.Ceiling(selfValue);
+                left = whole - (selfValue - whole);
+            }
+
+            var dateValue = *(double*)date;
+            double right;
+
+            if (dateValue > -5.787037037037037E-06)
+            {
+                right = dateValue;
+            }
+            else
+            {
+                var whole = Math.Ceiling(dateValue);
+                right = whole - (dateValue - whole);
+            }
+
+            return left < right;
+        }
+
+        return false;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool DateEquals(COleDateTime* self, COleDateTime* date)
+    {
+        var status = *(int*)((nint)self + 8);
+
+        if (status == *(int*)((nint)date + 8))
+        {
+            if (status == 0)
+            {
+                var selfValue = *(double*)self;
+                var dateValue = *(double*)date;
+
+                if (selfValue + 5.787037037037037E-06 > dateValue && selfValue - 5.787037037037037E-06 < dateValue)
+                {
+                    return true;
+                }
+
+                return false;
+            }
+
+            return status == 2;
+        }
+
+        return false;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool DateIsAfter(COleDateTime* self, COleDateTime* date)
+    {
+        if (*(int*)((nint)self + 8) == 0 && 0 == *(int*)((nint)date + 8))
+        {
+            var selfValue = *(double*)self;
+
+            double left;
+
+            if (selfValue > -5.787037037037037E-06)
+            {
+                left = selfValue;
+            }
+            else
+            {
+                var whole = Math.Ceiling(selfValue);
+                left = whole - (selfValue - whole);
+            }
+
+            var dateValue = *(double*)date;
+            double right;
+
+            if (dateValue > -5.787037037037037E-06)
+            {
+                right = dateValue;
+            }
+            else
+            {
+                var whole = Math.Ceiling(dateValue);
+                right = whole - (dateValue - whole);
+            }
+
+            return left > right;
+        }
+
+        return false;
+    }
+
+    internal static unsafe COnvioARNItem* CopyConstructArnItem(COnvioARNItem* item, COnvioARNItem* source)
+    {
+        AssignString((af*)item, (af*)source);
+        AssignString((af*)((nint)item + 4), (af*)((nint)source + 4));
+        AssignString((af*)((nint)item + 8), (af*)((nint)source + 8));
+        AssignString((af*)((nint)item + 12), (af*)((nint)source + 12));
+        return item;
+    }
+
+    internal static unsafe COnvioARNItem* AssignArnItem(COnvioARNItem* item, COnvioARNItem* source)
+    {
+        AssignString((af*)item, (af*)source);
+        AssignString((af*)((nint)item + 4), (af*)((nint)source + 4));
+        AssignString((af*)((nint)item + 8), (af*)((nint)source + 8));
+        AssignString((af*)((nint)item + 12), (af*)((nint)source + 12));
+        return item;
+    }
+
+    internal static unsafe COnvioMTDCallbackIntr* CopyCallbackInterface(COnvioMTDCallbackIntr* item, COnvioMTDCallbackIntr* source)
+    {
+        return item;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe OnvioMTDBridgeProcessor GetMtdProcessor(bl* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (OnvioMTDBridgeProcessor)handle.Target;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe OnvioMTDBridgeProcessor AccessMtdProcessor(bl* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (OnvioMTDBridgeProcessor)handle.Target;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void FreeMtdProcessor(bl* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+    internal static unsafe bl* CreateMtdProcessorHandle(bl* root, OnvioMTDBridgeProcessor processor)
+    {
+        var pointer = (IntPtr)GCHandle.Alloc(processor);
+        *(int*)root = (int)pointer.ToPointer();
+        return root;
+    }
+
+    internal static unsafe void SerializeArnItemArray(bm* array, CArchive* archive)
+    {
+        if ((*(int*)((nint)archive + 24) & 1) == 0)
+        {
+            ArchiveWriteCount(archive, (uint)(*(int*)((nint)array + 8)));
+        }
+        else
+        {
+            uint count = ArchiveReadCount(archive);
+            jx(array, (int)count, -1);
+        }
+        SerializeArnItemElements(archive, (COnvioARNItem**)*(int*)((nint)array + 4), *(int*)((nint)array + 8));
+    }
+
+    internal static unsafe void SerializeArnItemElements(CArchive* ar, COnvioARNItem** pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+        {
+            AfxThrowInvalidArgException();
+        }
+
+        var remaining = (uint)nCount;
+        var current = pElements;
+
+        if ((*(int*)((nint)ar + 24) & 1) == 0)
+        {
+            while (remaining > 0U)
+            {
+                var chunk = remaining >= 536870911U ? 536870911U : remaining;
+
+                ArchiveWrite(ar, current, chunk * 4U);
+                remaining -= chunk;
+                current = (COnvioARNItem**)((nint)current + (int)(chunk * 4U));
+            }
+        }
+        else
+        {
+            while (remaining > 0U)
+            {
+                var chunk = remaining >= 536870911U ? 536870911U : remaining;
+                var bytes = chunk * 4U;
+
+                if (ArchiveRead(ar, current, bytes) != bytes)
+                {
+                    AfxThrowArchiveException(3, null);
+                    return;
+                }
+
+                remaining -= chunk;
+                current = (COnvioARNItem**)((nint)current + (int)bytes);
+            }
+        }
+    }
+
+    internal static unsafe void delete(void* pointer, void* place, d.__clr_placement_new_t tag)
+    {
+    }
+
+    internal static unsafe void RegisterExitCallback()
+    {
+        _atexit_m(&kb);
+    }
+
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [SecurityPermission(SecurityAction.Assert, UnmanagedCode = true)]
+    internal static unsafe int FilterTerminateException(_EXCEPTION_POINTERS* pExPtrs)
+    {
+        var record = (EHExceptionRecord*)*(int*)pExPtrs;
+
+        if (*(int*)record != -529697949)
+        {
+            return 0;
+        }
+
+        *(int*)__current_exception() = (int)record;
+        var context = *(int*)((nint)pExPtrs + 4);
+        *(int*)__current_exception_context() = context;
+        terminate();
+        return 0;
+    }
+
+    internal static void ThrowNestedModuleLoadException(Exception innerException, Exception nestedException)
+    {
+        throw new ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load.\n", innerException, nestedException);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage)
+    {
+        throw new ModuleLoadException(errorMessage);
+    }
+
+    internal static void ThrowModuleLoadException(string errorMessage, Exception innerException)
+    {
+        throw new ModuleLoadException(errorMessage, innerException);
+    }
+
+    internal static void RegisterModuleUninitializer(System.EventHandler handler)
+    {
+        ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe System.Guid ToGuid(_GUID* guid)
+    {
+        var result = new System.Guid((uint)(*(int*)guid), *(ushort*)((nint)guid + 4), *(ushort*)((nint)guid + 6), *(byte*)((nint)guid + 8), *(byte*)((nint)guid + 9), *(byte*)((nint)guid + 10), *(byte*)((nint)guid + 11), *(byte*)((nint)guid + 12), *(byte*)((nint)guid + 13), *(byte*)((nint)guid + 14), *(byte*)((nint)guid + 15));
+        return result;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool __scrt_is_safe_for_managed_code()
+    {
+        return __scrt_native_dllmain_reason > 1U;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe int KeepAliveCallback(void* cookie)
+    {
+        GC.KeepAlive(int.MaxValue);
+        return 0;
+    }
+
+    [SecuritySafeCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool NeedsNativeInitialization()
+    {
+        return km() && !fc
+               || kn() && !fj && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_uninitialized;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool GetInitializedFlag()
+    {
+        return fa;
+    }
+
+    internal static void ResetDomainInitialized()
+    {
+        domainInitialized = 0;
+    }
+
+    internal static void ResetDomainUnloadStarted()
+    {
+        domainUnloadStarted = 0;
+    }
+
+    internal static void ResetDefaultDomainInitialized()
+    {
+        defaultDomainInitialized = false;
+    }
+
+    internal static void ResetPerAppDomainProgress()
+    {
+        initializedPerAppDomain = (Progress)0;
+    }
+
+    internal static void ResetPerProcessProgress()
+    {
+        initializedPerProcess = (Progress)0;
+    }
+
+    internal static void ResetVtablesProgress()
+    {
+        initializedVtables = (Progress)0;
+    }
+
+    internal static void ResetNativeProgress()
+    {
+        initializedNative = (Progress)0;
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe void InitializeDefaultDomain(LanguageSupport* support)
+    {
+        SetMessageText((bo*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        kq();
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void InitializeUninitializer(LanguageSupport* support)
+    {
+        SetMessageText((bo*)support, "The C++ module failed to load during registration for the unload events.\n");
+        RegisterModuleUninitializer(DomainUnload);
+    }
+
+    [SecurityCritical]
+    internal static void InvokeAppExitCallback()
+    {
+        _app_exit_callback();
+    }
+
+    [SecurityCritical]
+    internal static unsafe int NativeExitCallback(void* cookie)
+    {
+        _exit_callback();
+        fc = false;
+
+        if (fg)
+        {
+            _cexit();
+            __scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_uninitialized;
+            fg = false;
+        }
+
+        fj = false;
+        return 0;
+    }
+
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [PrePrepareMethod]
+    internal static void DomainUnload(object sender, System.EventArgs e)
+    {
+        if (domainInitialized != 0 && Interlocked.Exchange(ref domainUnloadStarted, 1) == 0)
+        {
+            bool lastDomain = Interlocked.Decrement(ref fd) == 0;
+            InvokeAppExitCallback();
+
+            if (lastDomain)
+            {
+                lh();
+            }
+        }
+    }
+
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe void Cleanup(LanguageSupport* support, Exception innerException)
+    {
+        try
+        {
+            bool lastDomain = Interlocked.Decrement(ref fd) == 0;
+            InvokeAppExitCallback();
+
+            if (lastDomain)
+            {
+                lh();
+            }
+        }
+        catch (Exception nestedException)
+        {
+            ThrowNestedModuleLoadException(innerException, nestedException);
+        }
+        catch
+        {
+            ThrowNestedModuleLoadException(innerException, null);
+        }
+    }
+
+    [SecurityCritical]
+    internal static unsafe LanguageSupport* ConstructLanguageSupport(LanguageSupport* support)
+    {
+        AllocMessageHandle((bo*)support);
+        return support;
+    }
+
+    [SecurityCritical]
+    internal static unsafe void DestroyLanguageSupport(LanguageSupport* support)
+    {
+        FreeMessageHandle((bo*)support);
+    }
+
+    [SecurityCritical]
+    [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
+    [DebuggerStepThrough]
+    internal static unsafe void Initialize(LanguageSupport* support)
+    {
+        var registered = false;
+        RuntimeHelpers.PrepareConstrainedRegions();
+
+        try
+        {
+            SetMessageText((bo*)support, "The C++ module failed to load.\n");
+            RuntimeHelpers.PrepareConstrainedRegions();
+
+            try
+            {
+            }
+            finally
+            {
+                Interlocked.Increment(ref fd);
+                registered = true;
+            }
+
+            le(support);
+        }
+        catch (Exception exception)
+        {
+            if (registered)
+            {
+                Cleanup(support, exception);
+            }
+            
+            ThrowModuleLoadException(GetMessageText((bo*)support), exception);
+        }
+        catch
+        {
+            if (registered)
+            {
+                Cleanup(support, null);
+            }
+            
+            ThrowModuleLoadException(GetMessageText((bo*)support), null);
+        }
+    }
+
+    [SecuritySafeCritical]
+    internal static unsafe string GetMessageText(bo* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        return (string)handle.Target;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe bo* SetMessageText(bo* root, string message)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        handle.Target = message;
+        return root;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe void FreeMessageHandle(bo* root)
+    {
+        var pointer = new IntPtr(*(int*)root);
+        var handle = (GCHandle)pointer;
+
+        handle.Free();
+        *(int*)root = 0;
+    }
+
+    [DebuggerStepThrough]
+    [SecuritySafeCritical]
+    internal static unsafe bo* AllocMessageHandle(bo* root)
+    {
+        var pointer = (IntPtr)GCHandle.Alloc(null);
+        *(int*)root = (int)pointer.ToPointer();
+        return root;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe ValueType GetLockHandle()
+    {
+        if (lockHandle != null)
+        {
+            var pointer = new IntPtr(lockHandle);
+            return (ValueType)GCHandle.FromIntPtr(pointer);
+        }
+
+        return null;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static unsafe void SetLock(object value)
+    {
+        lockHandle = null;
+        lt(value);
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool IsLockCreated()
+    {
+        return lu() != null;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void AddLockReference()
+    {
+        if (!IsLockCreated())
+        {
+            SetLock(new object());
+            lockReferenceCount = 0;
+        }
+
+        lockReferenceCount++;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void RemoveLockReference()
+    {
+        lockReferenceCount--;
+
+        if (lockReferenceCount == 0)
+        {
+            lv();
+        }
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void EnterLock()
+    {
+        Monitor.Enter(lu());
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void ExitLock()
+    {
+        Monitor.Exit(lu());
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryEnterLock()
+    {
+        var entered = false;
+
+        if (IsLockCreated())
+        {
+            EnterLock();
+            entered = true;
+        }
+
+        return entered;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool TryExitLock()
+    {
+        var exited = false;
+
+        if (IsLockCreated())
+        {
+            ExitLock();
+            exited = true;
+        }
+
+        return exited;
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool InitializeLock()
+    {
+        AddLockReference();
+        return IsLockCreated();
+    }
+
+    [DebuggerStepThrough]
+    [SecurityCritical]
+    internal static void ReleaseLock()
+    {
+        RemoveLockReference();
+    }
+
+    [SecurityCritical]
+    internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
+    {
+        delegate*<void> registered = null;
+
+        if (func == null)
+        {
+            return -1;
+        }
+
+        if (TryEnterLock())
+        {
+            try
+            {
+                var begin = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
+                var end = (delegate*<void>*)DecodePointer(*__ponexitend_e);
+
+                var usedBytes = (int)((nint)end - (nint)begin);
+
+                if (*__pexit_list_size - 1U < (uint)usedBytes >> 2)
+                {
+                    try
+                    {
+                        var currentBytes = *__pexit_list_size * 4U;
+
+                        uint growBytes;
+
+                        if (currentBytes < 2048U)
+                        {
+                            growBytes = currentBytes;
+                        }
+                        else
+                        {
+                            growBytes = 2048U;
+                        }
+
+                        var newSize = new IntPtr((int)(currentBytes + growBytes));
+                        var oldBlock = new IntPtr(begin);
+                        var newBlock = Marshal.ReAllocHGlobal(oldBlock, newSize);
+
+                        end = (delegate*<void>*)((nint)newBlock.ToPointer() + usedBytes);
+                        begin = (delegate*<void>*)newBlock.ToPointer();
+                        var currentCount = *__pexit_list_size;
+                        uint growCount;
+
+                        if (512U < currentCount)
+                        {
+                            growCount = 512U;
+                        }
+                        else
+                        {
+                            growCount = currentCount;
+                        }
+
+                        *__pexit_list_size = currentCount + growCount;
+                    }
+                    catch (OutOfMemoryException)
+                    {
+                        var newSize = new IntPtr((int)(*__pexit_list_size * 4U + 8U));
+                        var oldBlock = new IntPtr(begin);
+                        var newBlock = Marshal.ReAllocHGlobal(oldBlock, newSize);
+
+                        end = (delegate*<void>*)((nint)newBlock.ToPointer() - (nint)begin + (nint)end);
+                        begin = (delegate*<void>*)newBlock.ToPointer();
+                        *__pexit_list_size = *__pexit_list_size + 4U;
+                    }
+                }
+
+                *end = func;
+                end++;
+
+                registered = func;
+                *__ponexitbegin_e = (delegate*<void>*)EncodePointer(begin);
+                *__ponexitend_e = (delegate*<void>*)EncodePointer(end);
+            }
+            catch (OutOfMemoryException)
+            {
+            }
+            finally
+            {
+                TryExitLock();
+            }
+
+            if (registered != null)
+            {
+                return 0;
+            }
+        }
+
+        return -1;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe int _initatexit_m()
+    {
+        var result = 0;
+
+        if (InitializeLock())
+        {
+            IntPtr block = Marshal.AllocHGlobal(128);
+            ft = (delegate*<void>*)EncodePointer(block.ToPointer());
+            fx = ft;
+            fu = 32;
+            result = 1;
+        }
+
+        return result;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe int _initatexit_app_domain()
+    {
+        if (InitializeLock())
+        {
+            IntPtr block = Marshal.AllocHGlobal(128);
+            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(block.ToPointer());
+            __onexitend_app_domain = __onexitbegin_app_domain;
+            __exit_list_size_app_domain = 32;
+        }
+
+        return 1;
+    }
+
+    [DebuggerStepThrough]
+    internal static System.ModuleHandle GetModuleHandle()
+    {
+        return typeof(ThisModule).Module.ModuleHandle;
+    }
+
+    [SecurityCritical]
+    [DebuggerStepThrough]
+    internal static unsafe delegate*<void*> ResolveMethodPointer(delegate*<void*> methodToken)
+    {
+        var module = GetModuleHandle();
+        var method = module.ResolveMethodHandle((int)methodToken);
+        var pointer = method.GetFunctionPointer();
+        return (delegate*<void*>)pointer.ToPointer();
+    }
+}

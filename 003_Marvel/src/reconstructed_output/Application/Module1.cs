@@ -1,0 +1,987 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using ATL;
+using DSERV;
+
+internal unsafe partial class Module1
+{
+    // --------------------------------------------------------------------
+    // CAccountingPeriodWithUpdates
+    // --------------------------------------------------------------------
+
+    internal static CAccountingPeriodWithUpdates.Action akb(CAccountingPeriodWithUpdates* p)
+    {
+        return (CAccountingPeriodWithUpdates.Action)(*(int*)((byte*)p + 288));
+    }
+
+    internal static void akc(CAccountingPeriodWithUpdates* p, CAccountingPeriodWithUpdates.Action action)
+    {
+        *(int*)((byte*)p + 288) = (int)action;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool akd(CAccountingPeriodWithUpdates* p)
+    {
+        return !bmd((CDataList*)p);
+    }
+
+    // --------------------------------------------------------------------
+    // Standard library helpers
+    // --------------------------------------------------------------------
+
+    internal static void aki(std.al* p)
+    {
+    }
+
+    internal static void akl(std.am._Bxty* p)
+    {
+    }
+
+    internal static uint akm(std.aj* p)
+    {
+        return 0x7FFFFFFF;
+    }
+
+    // --------------------------------------------------------------------
+    // 32-byte aligned allocation helper
+    // --------------------------------------------------------------------
+
+    internal static void* akn(uint _Bytes)
+    {
+        uint i;
+        if (_Bytes + 35u <= _Bytes)
+            ala();
+
+        i = @new(_Bytes + 35u);
+        if (i != 0u)
+        {
+            void* r = (void*)((i + 35u) & 0xFFFFFFE0u);
+            *(int*)((byte*)r - 4) = (int)i;
+            return r;
+        }
+
+        _invalid_parameter_noinfo_noreturn();
+        return null;
+    }
+
+    // --------------------------------------------------------------------
+    // CObject helpers
+    // --------------------------------------------------------------------
+
+    internal static void akt(CObject* p, CDumpContext* dc)
+    {
+    }
+
+    internal static void aku(CObject* p)
+    {
+    }
+
+    internal static void alb(CObject* p, CArchive* ar)
+    {
+    }
+
+    internal static void alc(CObject* p)
+    {
+    }
+
+    internal static void ale(void* p)
+    {
+        delete(p);
+    }
+
+    internal static CRuntimeClass* ali()
+    {
+        return bnk();
+    }
+
+    // --------------------------------------------------------------------
+    // CAccountsDataUpdatesDlg
+    // --------------------------------------------------------------------
+
+    internal static void alt(CAccountsDataUpdatesDlg* p, CDataExchange* pDX)
+    {
+        bnc((CtrlEx.CExDialog*)p, pDX);
+        DDX_Control(pDX, 6025, (CWnd*)((byte*)p + 4400));
+        DDX_Control(pDX, 6024, (CWnd*)((byte*)p + 4248));
+    }
+
+    internal static int alw(CAccountsDataUpdatesDlg* p, int nControlID)
+    {
+        switch (nControlID)
+        {
+        case 1: case 2: case 9:
+            return 24;
+        case 6024:
+            return 6;
+        default:
+            return 1;
+        }
+    }
+
+    internal static AFX_MSGMAP* ama(CAccountsDataUpdatesDlg* p)
+    {
+        return amb();
+    }
+
+    // --------------------------------------------------------------------
+    // CWnd helpers
+    // --------------------------------------------------------------------
+
+    internal static void amh(CWnd* p)
+    {
+        EnableWindow(*(int*)((byte*)p + 32), 1);
+    }
+
+    internal static void ami(CWnd* p)
+    {
+        EnableWindow(*(int*)((byte*)p + 32), 0);
+    }
+
+    // --------------------------------------------------------------------
+    // CMarvelTaxyID
+    // --------------------------------------------------------------------
+
+    internal static CMarvelTaxyID* amr(CMarvelTaxyID* p)
+    {
+        *(int*)p = 6;
+        *(int*)((byte*)p + 4) = 0;
+        return p;
+    }
+
+    internal static CMarvelTaxyID* amr(CMarvelTaxyID* p, MarvelClientType nType, int lID)
+    {
+        *(int*)p = (int)nType;
+        *(int*)((byte*)p + 4) = lID;
+        return p;
+    }
+
+    [SpecialName]
+    internal static CMarvelTaxyID* amr(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
+    {
+        if (rhs != p)
+        {
+            *(int*)((byte*)p + 4) = *(int*)((byte*)rhs + 4);
+            *(int*)p = *(int*)rhs;
+        }
+        return p;
+    }
+
+    internal static CMarvelTaxyID* ams(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
+    {
+        if (rhs != p)
+        {
+            *(int*)((byte*)p + 4) = *(int*)((byte*)rhs + 4);
+            *(int*)p = *(int*)rhs;
+        }
+        return p;
+    }
+
+    internal static int amt(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
+    {
+        return *(int*)((byte*)p + 4) == *(int*)((byte*)rhs + 4) &&
+               *(int*)p == *(int*)rhs ? 1 : 0;
+    }
+
+    internal static int amu(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
+    {
+        return *(int*)((byte*)p + 4) != *(int*)((byte*)rhs + 4) ||
+               *(int*)p != *(int*)rhs ? 1 : 0;
+    }
+
+    internal static MarvelClientType amv(CMarvelTaxyID* p)
+    {
+        return (MarvelClientType)(*(int*)p);
+    }
+
+    internal static void amv(CMarvelTaxyID* p, MarvelClientType nType)
+    {
+        *(int*)p = (int)nType;
+    }
+
+    internal static int amw(CMarvelTaxyID* p)
+    {
+        return *(int*)((byte*)p + 4);
+    }
+
+    internal static void amw(CMarvelTaxyID* p, int lID)
+    {
+        *(int*)((byte*)p + 4) = lID;
+    }
+
+    internal static int amx(CMarvelTaxyID* p)
+    {
+        return (int)(*(int*)p == 0 ? 1 : 0);
+    }
+
+    internal static int amy(CMarvelTaxyID* p)
+    {
+        return *(int*)p == 4 ? 1 : 0;
+    }
+
+    internal static int amz(CMarvelTaxyID* p)
+    {
+        return *(int*)p == 5 ? 1 : 0;
+    }
+
+    internal static int ana(CMarvelTaxyID* p)
+    {
+        return *(int*)p == 1 ? 1 : 0;
+    }
+
+    internal static int anb(CMarvelTaxyID* p)
+    {
+        return *(int*)p == 2 ? 1 : 0;
+    }
+
+    // --------------------------------------------------------------------
+    // DSERV list iterator + serialization
+    // --------------------------------------------------------------------
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool ane(CDataListItr* p)
+    {
+        if (*(byte*)((byte*)p + 4) != 0)
+        {
+            *(sbyte*)((byte*)p + 4) = 0;
+            return bvo(*(int*)p);
+        }
+        return bvn(*(int*)p, -1);
+    }
+
+    // Archive serialization of an array: element count, then the elements
+    // (data pointer at offset 4, count at offset 8).
+    internal static void ant(dr* p, CArchive* A_0)
+    {
+        if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
+        {
+            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+        }
+        else
+        {
+            uint i = blm(A_0);
+            aph(p, (int)i, -1);
+        }
+        apv(A_0, (MarvelSpouse*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+    }
+
+    internal static void anv(ds* p, CArchive* A_0)
+    {
+        if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
+        {
+            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+        }
+        else
+        {
+            uint i = blm(A_0);
+            api(p, (int)i, -1);
+        }
+        apw(A_0, (TaxYearSpouse*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+    }
+
+    internal static void anx(du* p, CArchive* A_0)
+    {
+        if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
+        {
+            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+        }
+        else
+        {
+            uint i = blm(A_0);
+            apj(p, (int)i, -1);
+        }
+        apx(A_0, (MarvelTrustEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+    }
+
+    internal static void anz(dv* p, CArchive* A_0)
+    {
+        if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
+        {
+            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+        }
+        else
+        {
+            uint i = blm(A_0);
+            apk(p, (int)i, -1);
+        }
+        apy(A_0, (MarvelEstateEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+    }
+
+    internal static void aob(dw* p, CArchive* A_0)
+    {
+        if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
+        {
+            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+        }
+        else
+        {
+            uint i = blm(A_0);
+            apl(p, (int)i, -1);
+        }
+        apz(A_0, (ClientsPartnerships*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+    }
+
+    internal static void aod(dx* p, CArchive* A_0)
+    {
+        if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
+        {
+            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+        }
+        else
+        {
+            uint i = blm(A_0);
+            apm(p, (int)i, -1);
+        }
+        aqa(A_0, (MarvelSoleTrade*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+    }
+
+    internal static void aof(dy* p, CArchive* A_0)
+    {
+        if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
+        {
+            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+        }
+        else
+        {
+            uint i = blm(A_0);
+            apn(p, (int)i, -1);
+        }
+        aqb(A_0, (MarvelEntitlement*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+    }
+
+    internal static void aoh(dz* p, CArchive* A_0)
+    {
+        if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
+        {
+            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+        }
+        else
+        {
+            uint i = blm(A_0);
+            apo(p, (int)i, -1);
+        }
+        aqc(A_0, (MarvelSettlorEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+    }
+
+    internal static void aoj(ea* p, CArchive* A_0)
+    {
+        if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
+        {
+            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+        }
+        else
+        {
+            uint i = blm(A_0);
+            app(p, (int)i, -1);
+        }
+        aqd(A_0, (MarvelTrusteeEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+    }
+
+    internal static void aol(eb* p, CArchive* A_0)
+    {
+        if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
+        {
+            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+        }
+        else
+        {
+            uint i = blm(A_0);
+            apq(p, (int)i, -1);
+        }
+        aqe(A_0, (MarvelPersonEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+    }
+
+    // Element array serialization: handles 216-byte and other element types
+    internal static void apv(CArchive* ar, MarvelSpouse* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            // Write
+            uint uCount = (uint)nCount;
+            MarvelSpouse* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(9942053u, uCount);
+                uint byteCount = chunk * 216u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (MarvelSpouse*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            // Read
+            uint uCount = (uint)nCount;
+            MarvelSpouse* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(9942053u, uCount);
+                uint byteCount = chunk * 216u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (MarvelSpouse*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    internal static void apw(CArchive* ar, TaxYearSpouse* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            uint uCount = (uint)nCount;
+            TaxYearSpouse* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(178956970u, uCount);
+                uint byteCount = chunk * 12u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (TaxYearSpouse*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            uint uCount = (uint)nCount;
+            TaxYearSpouse* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(178956970u, uCount);
+                uint byteCount = chunk * 12u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (TaxYearSpouse*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    internal static void apx(CArchive* ar, MarvelTrustEntity* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            uint uCount = (uint)nCount;
+            MarvelTrustEntity* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(6391320u, uCount);
+                uint byteCount = chunk * 336u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (MarvelTrustEntity*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            uint uCount = (uint)nCount;
+            MarvelTrustEntity* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(6391320u, uCount);
+                uint byteCount = chunk * 336u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (MarvelTrustEntity*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    internal static void apy(CArchive* ar, MarvelEstateEntity* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            uint uCount = (uint)nCount;
+            MarvelEstateEntity* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(6972349u, uCount);
+                uint byteCount = chunk * 308u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (MarvelEstateEntity*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            uint uCount = (uint)nCount;
+            MarvelEstateEntity* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(6972349u, uCount);
+                uint byteCount = chunk * 308u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (MarvelEstateEntity*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    internal static void apz(CArchive* ar, ClientsPartnerships* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            uint uCount = (uint)nCount;
+            ClientsPartnerships* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(14510024u, uCount);
+                uint byteCount = chunk * 148u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (ClientsPartnerships*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            uint uCount = (uint)nCount;
+            ClientsPartnerships* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(14510024u, uCount);
+                uint byteCount = chunk * 148u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (ClientsPartnerships*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    internal static void aqa(CArchive* ar, MarvelSoleTrade* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            uint uCount = (uint)nCount;
+            MarvelSoleTrade* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(41297762u, uCount);
+                uint byteCount = chunk * 52u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (MarvelSoleTrade*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            uint uCount = (uint)nCount;
+            MarvelSoleTrade* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(41297762u, uCount);
+                uint byteCount = chunk * 52u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (MarvelSoleTrade*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    internal static void aqb(CArchive* ar, MarvelEntitlement* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            uint uCount = (uint)nCount;
+            MarvelEntitlement* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(107374182u, uCount);
+                uint byteCount = chunk * 20u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (MarvelEntitlement*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            uint uCount = (uint)nCount;
+            MarvelEntitlement* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(107374182u, uCount);
+                uint byteCount = chunk * 20u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (MarvelEntitlement*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    internal static void aqc(CArchive* ar, MarvelSettlorEntity* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            uint uCount = (uint)nCount;
+            MarvelSettlorEntity* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(22369621u, uCount);
+                uint byteCount = chunk * 96u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (MarvelSettlorEntity*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            uint uCount = (uint)nCount;
+            MarvelSettlorEntity* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(22369621u, uCount);
+                uint byteCount = chunk * 96u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (MarvelSettlorEntity*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    internal static void aqd(CArchive* ar, MarvelTrusteeEntity* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            uint uCount = (uint)nCount;
+            MarvelTrusteeEntity* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(16777215u, uCount);
+                uint byteCount = chunk * 128u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (MarvelTrusteeEntity*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            uint uCount = (uint)nCount;
+            MarvelTrusteeEntity* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(16777215u, uCount);
+                uint byteCount = chunk * 128u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (MarvelTrusteeEntity*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    internal static void aqe(CArchive* ar, MarvelPersonEntity* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            uint uCount = (uint)nCount;
+            MarvelPersonEntity* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(5651272u, uCount);
+                uint byteCount = chunk * 380u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (MarvelPersonEntity*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            uint uCount = (uint)nCount;
+            MarvelPersonEntity* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(5651272u, uCount);
+                uint byteCount = chunk * 380u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (MarvelPersonEntity*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    internal static void aqf(CArchive* ar, short* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            uint uCount = (uint)nCount;
+            short* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(1073741823u, uCount);
+                uint byteCount = chunk * 2u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (short*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            uint uCount = (uint)nCount;
+            short* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(1073741823u, uCount);
+                uint byteCount = chunk * 2u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (short*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    internal static void aql(CArchive* ar, int* pElements, int nCount)
+    {
+        if (nCount != 0 && pElements == null)
+            AfxThrowInvalidArgException();
+
+        if ((*(int*)((byte*)ar + 24) & 1) == 0)
+        {
+            uint uCount = (uint)nCount;
+            int* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(536870911u, uCount);
+                uint byteCount = chunk * 4u;
+                blk(ar, (void*)pElem, byteCount);
+                uCount -= chunk;
+                pElem = (int*)((byte*)pElem + byteCount);
+            }
+        }
+        else
+        {
+            uint uCount = (uint)nCount;
+            int* pElem = pElements;
+            while (uCount > 0)
+            {
+                uint chunk = Math.Min(536870911u, uCount);
+                uint byteCount = chunk * 4u;
+                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                {
+                    AfxThrowArchiveException(3, 0);
+                    return;
+                }
+                uCount -= chunk;
+                pElem = (int*)((byte*)pElem + byteCount);
+            }
+        }
+    }
+
+    // --------------------------------------------------------------------
+    // COleDateTime comparison
+    // --------------------------------------------------------------------
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static bool aqm(COleDateTime* p, COleDateTime* date)
+    {
+        int uState = *(int*)((byte*)p + 8);
+        if (uState != *(int*)((byte*)date + 8))
+            return false;
+
+        if (uState != 0)
+        {
+            return uState == 2;
+        }
+
+        double dateTime = *(double*)p;
+        double dateTimeToCompare = *(double*)date;
+        if ((double)(dateTime + 5.787037037037037E-6) > dateTimeToCompare &&
+            (double)(dateTime - 5.787037037037037E-6) < dateTimeToCompare)
+        {
+            return true;
+        }
+        return false;
+    }
+
+    // --------------------------------------------------------------------
+    // Module state helpers
+    // --------------------------------------------------------------------
+
+    internal static CWinApp* AfxGetApp()
+    {
+        return (CWinApp*)*(int*)((byte*)AfxGetModuleState() + 4);
+    }
+
+    internal static void delete(void* A_0, void* A_1, c.__clr_placement_new_t A_2)
+    {
+    }
+
+    internal static void aqp(CResourceHandleTrack* p)
+    {
+        HINSTANCE__* a = (HINSTANCE__*)*(int*)((byte*)p + 4);
+        if ((int)a != *(int*)p)
+            *(int*)((byte*)AfxGetModuleState() + 12) = (int)a;
+    }
+
+    internal static CRuntimeClass* aqq()
+    {
+        return bnk();
+    }
+
+    internal static int aqv(CEntityExclusionDlg* p)
+    {
+        return *(int*)((byte*)p + 4380);
+    }
+
+    // --------------------------------------------------------------------
+    // CEntityExclusionDlg
+    // --------------------------------------------------------------------
+
+    internal static void aqw(CEntityExclusionDlg* p, CDataExchange* pDX)
+    {
+        bnc((CtrlEx.CExDialog*)p, pDX);
+        DDX_Control(pDX, 6022, (CWnd*)((byte*)p + 4248));
+        bwc((CtrlEx.CDialogMixin*)((byte*)p + 4200), pDX, 6023, (int*)((byte*)p + 4380));
+    }
+
+    internal static AFX_MSGMAP* aqx(CEntityExclusionDlg* p)
+    {
+        return aqy();
+    }
+
+    internal static int arb(CEntityExclusionDlg* p, int nControlID)
+    {
+        switch (nControlID)
+        {
+        case 6022:
+            return 6;
+        case 1:
+            return 24;
+        case 6021:
+            return 1;
+        case 6023:
+            return 16;
+        default:
+            return 1;
+        }
+    }
+
+    internal static void arh(CWnd* p, CDataExchange* pDX)
+    {
+    }
+
+    // --------------------------------------------------------------------
+    // CIntegrationBalloonButton
+    // --------------------------------------------------------------------
+
+    internal static void arj(CIntegrationBalloonButton* p, CIntegrationManager* pManager)
+    {
+        *(int*)((byte*)p + 656) = (int)pManager;
+    }
+
+    internal static void ark(CIntegrationBalloonButton* p, CIntegrationBalloonButton.SynchronisationType nSynchronisationType)
+    {
+        *(int*)((byte*)p + 676) = (int)nSynchronisationType;
+    }
+
+    internal static CIntegrationBalloonButton.SynchronisationType arl(CIntegrationBalloonButton* p)
+    {
+        return (CIntegrationBalloonButton.SynchronisationType)(*(int*)((byte*)p + 676));
+    }
+
+    // --------------------------------------------------------------------
+    // CIntegrationManager accessors
+    // --------------------------------------------------------------------
+
+    internal static CMarvelTaxyID* arp(CIntegrationManager* p, CMarvelTaxyID* t)
+    {
+        CMarvelTaxyID* aRBT = (CMarvelTaxyID*)((byte*)p + 156);
+        if (aRBT != t)
+        {
+            *(int*)((byte*)t + 4) = *(int*)((byte*)aRBT + 4);
+            *(int*)t = *(int*)aRBT;
+        }
+        return t;
+    }
+
+    internal static MarvelPersonEntity* arq(CIntegrationManager* p)
+    {
+        return (MarvelPersonEntity*)((byte*)p + 228);
+    }
+
+    internal static MarvelTrustEntity* ars(CIntegrationManager* p)
+    {
+        return (MarvelTrustEntity*)((byte*)p + 608);
+    }
+
+    internal static MarvelEstateEntity* art(CIntegrationManager* p)
+    {
+        return (MarvelEstateEntity*)((byte*)p + 944);
+    }
+
+    internal static MarvelPartnershipEntity* aru(CIntegrationManager* p)
+    {
+        return (MarvelPartnershipEntity*)((byte*)p + 1252);
+    }
+}

@@ -1,0 +1,5 @@
+using Garrirel.TaxabilityPro.ReportHelper;
+
+public class ManagedConversionHelpers
+{
+}
