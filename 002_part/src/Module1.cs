@@ -14,7 +14,7 @@ using OnvioMTDBridge;
 using OnvioAccounts.Repository.Dtos.Onvio;
 using TPro;
 using ATL;
-using b;
+using CrtImplementationDetails;
 
 internal partial class Module1
 {
@@ -33,7 +33,7 @@ internal partial class Module1
     [FixedAddressValueType]
     internal static Progress initializedPerAppDomain;
     [FixedAddressValueType]
-    internal unsafe static delegate*<void>* __onexitend_app_domain;
+    internal unsafe static void** __onexitend_app_domain;
     [FixedAddressValueType]
     internal unsafe static void* lockHandle;
     [FixedAddressValueType]
@@ -41,7 +41,7 @@ internal partial class Module1
     [FixedAddressValueType]
     internal static uint __exit_list_size_app_domain;
     [FixedAddressValueType]
-    internal unsafe static delegate*<void>* __onexitbegin_app_domain;
+    internal unsafe static void** __onexitbegin_app_domain;
 
     [
     DllImport("KERNEL32.dll", CallingConvention = CallingConvention.Winapi, PreserveSig = true, 
@@ -66,7 +66,7 @@ internal partial class Module1
     internal unsafe extern static void* DeleteDate(CDate* p0, uint p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "InitString", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -74,7 +74,7 @@ internal partial class Module1
     internal unsafe extern static af* InitString(af* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "StringFromAnsi", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -82,7 +82,7 @@ internal partial class Module1
     internal unsafe extern static af* StringFromAnsi(af* p0, sbyte* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AssignString", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -90,7 +90,7 @@ internal partial class Module1
     internal unsafe extern static af* AssignString(af* p0, char* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ArchiveWrite", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -98,7 +98,7 @@ internal partial class Module1
     internal unsafe extern static void ArchiveWrite(CArchive* p0, void* p1, uint p2);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ArchiveRead", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -106,7 +106,7 @@ internal partial class Module1
     internal unsafe extern static uint ArchiveRead(CArchive* p0, void* p1, uint p2);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AfxThrowArchiveException", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -114,7 +114,7 @@ internal partial class Module1
     internal unsafe extern static void AfxThrowArchiveException(int p0, sbyte* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ArchiveReadCount", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -122,7 +122,7 @@ internal partial class Module1
     internal unsafe extern static uint ArchiveReadCount(CArchive* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ArchiveWriteCount", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -130,7 +130,7 @@ internal partial class Module1
     internal unsafe extern static void ArchiveWriteCount(CArchive* p0, uint p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AfxThrowInvalidArgException", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -138,7 +138,7 @@ internal partial class Module1
     internal extern static void AfxThrowInvalidArgException();
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "native_atoi", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -146,7 +146,7 @@ internal partial class Module1
     internal unsafe extern static int atoi(sbyte* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructAmount", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -198,7 +198,7 @@ internal partial class Module1
     internal unsafe extern static CAccPeriodExpenditureRef* ConstructExpenditureRef(CAccPeriodExpenditureRef* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "VariantTimeToSystemTime", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -206,7 +206,7 @@ internal partial class Module1
     internal unsafe extern static int VariantTimeToSystemTime(double p0, _SYSTEMTIME* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructString", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -214,7 +214,7 @@ internal partial class Module1
     internal unsafe extern static af* ConstructString(af* p0, IAtlStringMgr* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "GetStringManager", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -222,7 +222,7 @@ internal partial class Module1
     internal unsafe extern static IAtlStringMgr* GetStringManager(af* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConcatenateAnsi", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -230,7 +230,7 @@ internal partial class Module1
     internal unsafe extern static void ConcatenateAnsi(av* p0, sbyte* p1, int p2, sbyte* p3, int p4);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ShowNewDialogHelp", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -238,19 +238,20 @@ internal partial class Module1
     internal extern static void ShowNewDialogHelp(uint p0, uint p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "new", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static void* @new(uint p0);
 
+    [DllImport("native", EntryPoint = "DeleteArray")]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     internal unsafe extern static void DeleteArray(void* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "delete", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -258,7 +259,7 @@ internal partial class Module1
     internal unsafe extern static void delete(void* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "DataListMove", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -267,7 +268,7 @@ internal partial class Module1
     internal unsafe extern static bool DataListMove(CDataList* p0, int p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "DataListMoveFirst", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -276,7 +277,7 @@ internal partial class Module1
     internal unsafe extern static bool DataListMoveFirst(CDataList* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AnsiStringIsEmpty", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -285,7 +286,7 @@ internal partial class Module1
     internal unsafe extern static bool AnsiStringIsEmpty(av* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "_CxxThrowException", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -293,7 +294,7 @@ internal partial class Module1
     internal unsafe extern static void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AfxMessageBox", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -305,7 +306,7 @@ internal partial class Module1
     internal unsafe extern static void DeleteArray(void* p0, uint p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "NewArray", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -313,7 +314,7 @@ internal partial class Module1
     internal unsafe extern static void* NewArray(uint p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "FormatDate", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -321,7 +322,7 @@ internal partial class Module1
     internal unsafe extern static af* FormatDate(CDate* p0, af* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AssignDate", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -329,19 +330,20 @@ internal partial class Module1
     internal unsafe extern static CDate* AssignDate(CDate* p0, CDate* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructDate", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static CDate* ConstructDate(CDate* p0);
 
+    [DllImport("native", EntryPoint = "delete_2")]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     internal unsafe extern static void delete(void* p0, uint p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructAmount_2", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -349,7 +351,7 @@ internal partial class Module1
     internal unsafe extern static CAmt* ConstructAmount(CAmt* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AssignAmount", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -357,7 +359,7 @@ internal partial class Module1
     internal unsafe extern static CAmt* AssignAmount(CAmt* p0, CAmt* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "FormatAmount", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -365,7 +367,7 @@ internal partial class Module1
     internal unsafe extern static af* FormatAmount(CAmt* p0, af* p1, int p2, int p3, int p4);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "GetAnsiBuffer", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -373,7 +375,7 @@ internal partial class Module1
     internal unsafe extern static sbyte* GetAnsiBuffer(av* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructAmount_3", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -381,7 +383,7 @@ internal partial class Module1
     internal unsafe extern static CAmt* ConstructAmount(CAmt* p0, CAmt* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "StringFromAnsi_2", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -389,7 +391,7 @@ internal partial class Module1
     internal unsafe extern static af* StringFromAnsi(af* p0, av* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "WideCharToMultiByte", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -397,7 +399,7 @@ internal partial class Module1
     internal unsafe extern static int WideCharToMultiByte(uint p0, uint p1, char* p2, int p3, sbyte* p4, int p5, sbyte* p6, int* p7);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AnsiLength", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -405,7 +407,7 @@ internal partial class Module1
     internal unsafe extern static int AnsiLength(sbyte* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructString_2", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -413,7 +415,7 @@ internal partial class Module1
     internal unsafe extern static af* ConstructString(af* p0, sbyte* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "DestroyAmount", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -421,7 +423,7 @@ internal partial class Module1
     internal unsafe extern static void DestroyAmount(CAmt* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "DateAddDays", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -429,7 +431,7 @@ internal partial class Module1
     internal unsafe extern static void DateAddDays(CDate* p0, int p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "DateAddMonths", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -437,7 +439,7 @@ internal partial class Module1
     internal unsafe extern static void DateAddMonths(CDate* p0, int p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructDate_2", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -445,7 +447,7 @@ internal partial class Module1
     internal unsafe extern static CDate* ConstructDate(CDate* p0, CDate* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "DateGetYear", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -453,7 +455,7 @@ internal partial class Module1
     internal unsafe extern static int DateGetYear(CDate* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructDate_3", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -461,7 +463,7 @@ internal partial class Module1
     internal unsafe extern static CDate* ConstructDate(CDate* p0, int p1, int p2, int p3);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "DateGetMonth", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -469,7 +471,7 @@ internal partial class Module1
     internal unsafe extern static int DateGetMonth(CDate* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "DestroyDate", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -477,7 +479,7 @@ internal partial class Module1
     internal unsafe extern static void DestroyDate(CDate* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AnsiStringLength", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -485,7 +487,7 @@ internal partial class Module1
     internal unsafe extern static int AnsiStringLength(av* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AssignString_2", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -493,7 +495,7 @@ internal partial class Module1
     internal unsafe extern static af* AssignString(af* p0, af* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "native_errno", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -501,7 +503,7 @@ internal partial class Module1
     internal unsafe extern static int* _errno();
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "_invalid_parameter_noinfo", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -509,7 +511,7 @@ internal partial class Module1
     internal extern static void _invalid_parameter_noinfo();
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructString_3", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -517,7 +519,7 @@ internal partial class Module1
     internal unsafe extern static af* ConstructString(af* p0, af* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "DestroyString", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -525,7 +527,7 @@ internal partial class Module1
     internal unsafe extern static void DestroyString(af* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AfxThrowMemoryException", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -533,7 +535,7 @@ internal partial class Module1
     internal extern static void AfxThrowMemoryException();
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructAnsiString", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -541,7 +543,7 @@ internal partial class Module1
     internal unsafe extern static av* ConstructAnsiString(av* p0, IAtlStringMgr* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "AfxGetStringManager", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -549,7 +551,7 @@ internal partial class Module1
     internal unsafe extern static IAtlStringMgr* AfxGetStringManager();
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "DestroyAnsiString", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -557,7 +559,7 @@ internal partial class Module1
     internal unsafe extern static void DestroyAnsiString(av* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructString_4", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -565,7 +567,7 @@ internal partial class Module1
     internal unsafe extern static af* ConstructString(af* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "CompareString", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -577,7 +579,7 @@ internal partial class Module1
     internal unsafe extern static int ClientGetId(CClient* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "StringArraySetAtGrow", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -645,7 +647,7 @@ internal partial class Module1
     internal unsafe extern static af* ClientGetText15(CClient* p0, af* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "StringArraySetAtGrow_2", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -657,7 +659,7 @@ internal partial class Module1
     internal unsafe extern static af* ClientGetText16(CClient* p0, af* p1);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "DestroyStringArray", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -665,7 +667,7 @@ internal partial class Module1
     internal unsafe extern static void DestroyStringArray(CStringArray* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "ConstructStringArray", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -677,7 +679,7 @@ internal partial class Module1
     internal unsafe extern static void TermComModule(CAtlComModule* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "native_free", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -685,7 +687,7 @@ internal partial class Module1
     internal unsafe extern static void free(void* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "LocalFree", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -693,7 +695,7 @@ internal partial class Module1
     internal unsafe extern static void* LocalFree(void* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "__FrameUnwindFilter", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -701,7 +703,7 @@ internal partial class Module1
     internal unsafe extern static int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "__current_exception_context", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -709,7 +711,7 @@ internal partial class Module1
     internal unsafe extern static void** __current_exception_context();
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "native_terminate", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -717,7 +719,7 @@ internal partial class Module1
     internal extern static void terminate();
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "__current_exception", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -729,7 +731,7 @@ internal partial class Module1
     internal unsafe extern static void* _getFiberPtrId();
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "_cexit", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -737,7 +739,7 @@ internal partial class Module1
     internal extern static void _cexit();
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "Sleep", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -745,7 +747,7 @@ internal partial class Module1
     internal extern static void Sleep(uint p0);
 
     [
-    DllImport("", EntryPoint = "", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    DllImport("native", EntryPoint = "native_abort", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
     SetLastError = true)
     ]
     [SuppressUnmanagedCodeSecurity]
@@ -1777,7 +1779,7 @@ internal partial class Module1
     }
 
     [SecurityCritical]
-    internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
+    internal static unsafe int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, void*** __ponexitend_e, void*** __ponexitbegin_e)
     {
         delegate*<void> registered = null;
 
@@ -1790,8 +1792,8 @@ internal partial class Module1
         {
             try
             {
-                var begin = (delegate*<void>*)DecodePointer(*__ponexitbegin_e);
-                var end = (delegate*<void>*)DecodePointer(*__ponexitend_e);
+                var begin = (void**)DecodePointer(*__ponexitbegin_e);
+                var end = (void**)DecodePointer(*__ponexitend_e);
 
                 var usedBytes = (int)((nint)end - (nint)begin);
 
@@ -1816,8 +1818,8 @@ internal partial class Module1
                         var oldBlock = new IntPtr(begin);
                         var newBlock = Marshal.ReAllocHGlobal(oldBlock, newSize);
 
-                        end = (delegate*<void>*)((nint)newBlock.ToPointer() + usedBytes);
-                        begin = (delegate*<void>*)newBlock.ToPointer();
+                        end = (void**)((nint)newBlock.ToPointer() + usedBytes);
+                        begin = (void**)newBlock.ToPointer();
                         var currentCount = *__pexit_list_size;
                         uint growCount;
 
@@ -1838,18 +1840,18 @@ internal partial class Module1
                         var oldBlock = new IntPtr(begin);
                         var newBlock = Marshal.ReAllocHGlobal(oldBlock, newSize);
 
-                        end = (delegate*<void>*)((nint)newBlock.ToPointer() - (nint)begin + (nint)end);
-                        begin = (delegate*<void>*)newBlock.ToPointer();
+                        end = (void**)((nint)newBlock.ToPointer() - (nint)begin + (nint)end);
+                        begin = (void**)newBlock.ToPointer();
                         *__pexit_list_size = *__pexit_list_size + 4U;
                     }
                 }
 
-                *end = func;
+                *end = (void*)func;
                 end++;
 
                 registered = func;
-                *__ponexitbegin_e = (delegate*<void>*)EncodePointer(begin);
-                *__ponexitend_e = (delegate*<void>*)EncodePointer(end);
+                *__ponexitbegin_e = (void**)EncodePointer(begin);
+                *__ponexitend_e = (void**)EncodePointer(end);
             }
             catch (OutOfMemoryException)
             {
@@ -1877,7 +1879,7 @@ internal partial class Module1
         if (InitializeLock())
         {
             IntPtr block = Marshal.AllocHGlobal(128);
-            ft = (delegate*<void>*)EncodePointer(block.ToPointer());
+            ft = (void**)EncodePointer(block.ToPointer());
             fx = ft;
             fu = 32;
             result = 1;
@@ -1893,7 +1895,7 @@ internal partial class Module1
         if (InitializeLock())
         {
             IntPtr block = Marshal.AllocHGlobal(128);
-            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(block.ToPointer());
+            __onexitbegin_app_domain = (void**)EncodePointer(block.ToPointer());
             __onexitend_app_domain = __onexitbegin_app_domain;
             __exit_list_size_app_domain = 32;
         }

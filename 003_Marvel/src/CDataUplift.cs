@@ -470,27 +470,87 @@ internal struct MarvelTrustEntity
         Module1.anj(A_0);
     }
 }
-[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 308)]
+[NativeCppClass, StructLayout(LayoutKind.Explicit, Size = 308)]
 internal struct MarvelEstateEntity
 {
+    [FieldOffset(0)] internal int m_ID;
+    [FieldOffset(4)] internal ATL.ai m_Name;
+    [FieldOffset(8)] internal ATL.ai m_NamePrefix;
+    [FieldOffset(12)] internal int m_EstateType;
+    [FieldOffset(16)] internal ATL.ai m_EstateType_EN;
+    [FieldOffset(20)] internal BankDetails m_BankDetails;
+    [FieldOffset(48)] internal EntityContacts m_BankAndContactDetails;
+    [FieldOffset(104)] internal ATL.ai m_MF;
+    [FieldOffset(108)] internal ATL.ai m_PAYE;
+    [FieldOffset(112)] internal int m_ContrSchedule;
+    [FieldOffset(116)] internal CtrlEx.CDate mu;
+    [FieldOffset(128)] internal CtrlEx.CDate mx;
+    [FieldOffset(140)] internal ATL.ai nb;
+    [FieldOffset(144)] internal ATL.ai nc;
+    [FieldOffset(148)] internal ATL.ai nd;
+    [FieldOffset(152)] internal ATL.ai ne;
+    [FieldOffset(156)] internal ea wr;
+    [FieldOffset(176)] internal eb xi;
+    [FieldOffset(196)] internal dw yc;
+    [FieldOffset(216)] internal dx oi;
+    [FieldOffset(236)] internal CtrlEx.CDate nf;
+    [FieldOffset(248)] internal CtrlEx.CDate nh;
+    [FieldOffset(260)] internal int nj;
+    [FieldOffset(264)] internal CtrlEx.CDate nk;
+    [FieldOffset(276)] internal CtrlEx.CDate nm;
+    [FieldOffset(288)] internal dy nv;
     [SpecialName]
     public unsafe static void __dt(MarvelEstateEntity* A_0)
     {
         Module1.ank(A_0);
     }
 }
-[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 232)]
+[NativeCppClass, StructLayout(LayoutKind.Explicit, Size = 232)]
 internal struct MarvelPartnershipEntity
 {
+    [FieldOffset(0)] internal int m_ID;
+    [FieldOffset(4)] internal ATL.ai m_Name;
+    [FieldOffset(8)] internal ATL.ai m_PartnershipAccRef;
+    [FieldOffset(12)] internal int m_NoEntitlements;
+    [FieldOffset(16)] internal ATL.ai m_RefNo;
+    [FieldOffset(20)] internal ATL.ai m_Type;
+    [FieldOffset(24)] internal ATL.ai m_Type_EN;
+    [FieldOffset(28)] internal EntityContacts m_Contacts;
+    [FieldOffset(84)] internal eb m8;
+    [FieldOffset(104)] internal du na;
+    [FieldOffset(124)] internal dv nw;
+    [FieldOffset(144)] internal dw ob;
+    [FieldOffset(164)] internal dw oh;
+    [FieldOffset(184)] internal CtrlEx.CDate ok;
+    [FieldOffset(196)] internal CtrlEx.CDate ol;
+    [FieldOffset(208)] internal ATL.ai om;
+    [FieldOffset(212)] internal ATL.ai on_;
+    [FieldOffset(216)] internal ATL.ai oo;
+    [FieldOffset(220)] internal ATL.ai op;
+    [FieldOffset(224)] internal ATL.ai oq;
+    [FieldOffset(228)] internal ATL.ai or;
     [SpecialName]
     public unsafe static void __dt(MarvelPartnershipEntity* A_0)
     {
         Module1.anl(A_0);
     }
 }
-[NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 76)]
+[NativeCppClass, StructLayout(LayoutKind.Explicit, Size = 76)]
 internal struct MarvelPracticeEntity
 {
+    [FieldOffset(0)] internal int m_ID;
+    [FieldOffset(4)] internal ATL.ai m_Name;
+    [FieldOffset(8)] internal ATL.ai m_LogoFileSpec;
+    [FieldOffset(12)] internal int m_Type;
+    [FieldOffset(16)] internal ATL.ai m_ReferenceProfile;
+    [FieldOffset(20)] internal ATL.ai m_ReferenceCompany;
+    [FieldOffset(24)] internal BankDetails m_BankDetails;
+    [FieldOffset(52)] internal ATL.ai m_CloudReferenceProfile;
+    [FieldOffset(56)] internal ATL.ai m_CloudReferenceGroup;
+    [FieldOffset(60)] internal ATL.ai m_CloudReferenceMember;
+    [FieldOffset(64)] internal ATL.ai m_CloudReferenceVAT;
+    [FieldOffset(68)] internal ATL.ai m_CloudReferencePAYE;
+    [FieldOffset(72)] internal ATL.ai m_CloudReferenceEMP;
     [SpecialName]
     public unsafe static void __dt(MarvelPracticeEntity* A_0)
     {
@@ -527,7 +587,7 @@ namespace std
     }
 }
 
-internal class SynchronisationResponseHandler
+internal partial class SynchronisationResponseHandler
 {
     private unsafe CMainFrame* m_pMainFrame;
 

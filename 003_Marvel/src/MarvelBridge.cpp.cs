@@ -23,26 +23,26 @@ partial class Module1
         if (&rhs->m_ID != &p->m_ID)
         {
             p->m_ID = rhs->m_ID;
-            bnt(&p->m_Name, &rhs->m_Name);
-            bnt(&p->m_NamePrefix, &rhs->m_NamePrefix);
+            AssignString(&p->m_Name, &rhs->m_Name);
+            AssignString(&p->m_NamePrefix, &rhs->m_NamePrefix);
             p->m_EstateType = rhs->m_EstateType;
-            bnt(&p->m_EstateType_EN, &rhs->m_EstateType_EN);
-            aup(&p->m_BankDetails, &rhs->m_BankDetails);
-            bai(&p->m_BankAndContactDetails, &rhs->m_BankAndContactDetails);
-            bnt(&p->m_MF, &rhs->m_MF);
-            bnt(&p->m_PAYE, &rhs->m_PAYE);
+            AssignString(&p->m_EstateType_EN, &rhs->m_EstateType_EN);
+            CopyBankDetails(&p->m_BankDetails, &rhs->m_BankDetails);
+            CopyEntityContacts(&p->m_BankAndContactDetails, &rhs->m_BankAndContactDetails);
+            AssignString(&p->m_MF, &rhs->m_MF);
+            AssignString(&p->m_PAYE, &rhs->m_PAYE);
             p->m_ContrSchedule = rhs->m_ContrSchedule;
-            bva(&p->mu, &rhs->mu);
-            bva(&p->mx, &rhs->mx);
-            bnt(&p->nb, &rhs->nb);
-            bnt(&p->nc, &rhs->nc);
-            bnt(&p->nd, &rhs->nd);
-            bnt(&p->ne, &rhs->ne);
-            bva(&p->nf, &rhs->nf);
-            bva(&p->nh, &rhs->nh);
+            AssignDate(&p->mu, &rhs->mu);
+            AssignDate(&p->mx, &rhs->mx);
+            AssignString(&p->nb, &rhs->nb);
+            AssignString(&p->nc, &rhs->nc);
+            AssignString(&p->nd, &rhs->nd);
+            AssignString(&p->ne, &rhs->ne);
+            AssignDate(&p->nf, &rhs->nf);
+            AssignDate(&p->nh, &rhs->nh);
             p->nj = rhs->nj;
-            bva(&p->nk, &rhs->nk);
-            bva(&p->nm, &rhs->nm);
+            AssignDate(&p->nk, &rhs->nk);
+            AssignDate(&p->nm, &rhs->nm);
             {
                 dy* entitlements = &p->nv;
                 apn(entitlements, rhs->nv.nx, -1);
@@ -54,8 +54,8 @@ partial class Module1
                     }
                     MarvelEntitlement* source = rhs->nv.ny + i;
                     MarvelEntitlement* target = entitlements->ny + i;
-                    bva(&target->iq, &source->iq);
-                    bnt(&target->ir, &source->ir);
+                    AssignDate(&target->iq, &source->iq);
+                    AssignString(&target->ir, &source->ir);
                     target->es = source->es;
                 }
             }
@@ -68,7 +68,7 @@ partial class Module1
                     {
                         AfxThrowInvalidArgException();
                     }
-                    bao(trustees->xj + i, rhs->wr.xj + i);
+                    CopyTrustee(trustees->xj + i, rhs->wr.xj + i);
                 }
             }
             {
@@ -80,7 +80,7 @@ partial class Module1
                     {
                         AfxThrowInvalidArgException();
                     }
-                    bah(persons->yc + i, rhs->xi.yc + i);
+                    CopyPersonEntity(persons->yc + i, rhs->xi.yc + i);
                 }
             }
             {
@@ -92,7 +92,7 @@ partial class Module1
                     {
                         AfxThrowInvalidArgException();
                     }
-                    bak(partnerships->xg + i, rhs->yc.xg + i);
+                    CopyPartnership(partnerships->xg + i, rhs->yc.xg + i);
                 }
             }
             {
@@ -104,7 +104,7 @@ partial class Module1
                     {
                         AfxThrowInvalidArgException();
                     }
-                    bal(soleTrades->ol + i, rhs->oi.ol + i);
+                    CopySoleTrade(soleTrades->ol + i, rhs->oi.ol + i);
                 }
             }
         }
@@ -120,14 +120,14 @@ partial class Module1
         if (&rhs->m_ID != &p->m_ID)
         {
             p->m_ID = rhs->m_ID;
-            bnt(&p->m_Name, &rhs->m_Name);
-            bnt(&p->m_PartnershipAccRef, &rhs->m_PartnershipAccRef);
+            AssignString(&p->m_Name, &rhs->m_Name);
+            AssignString(&p->m_PartnershipAccRef, &rhs->m_PartnershipAccRef);
             p->m_NoEntitlements = rhs->m_NoEntitlements;
-            bnt(&p->m_RefNo, &rhs->m_RefNo);
-            bnt(&p->m_Type, &rhs->m_Type);
-            bnt(&p->m_Type_EN, &rhs->m_Type_EN);
-            bnt(&p->oo, &rhs->oo);
-            bai(&p->m_Contacts, &rhs->m_Contacts);
+            AssignString(&p->m_RefNo, &rhs->m_RefNo);
+            AssignString(&p->m_Type, &rhs->m_Type);
+            AssignString(&p->m_Type_EN, &rhs->m_Type_EN);
+            AssignString(&p->oo, &rhs->oo);
+            CopyEntityContacts(&p->m_Contacts, &rhs->m_Contacts);
             {
                 eb* persons = &p->m8;
                 apq(persons, rhs->m8.yb, -1);
@@ -137,7 +137,7 @@ partial class Module1
                     {
                         AfxThrowInvalidArgException();
                     }
-                    bah(persons->yc + i, rhs->m8.yc + i);
+                    CopyPersonEntity(persons->yc + i, rhs->m8.yc + i);
                 }
             }
             {
@@ -149,7 +149,7 @@ partial class Module1
                     {
                         AfxThrowInvalidArgException();
                     }
-                    bam(trusts->nq + i, rhs->na.nq + i);
+                    CopyTrustEntity(trusts->nq + i, rhs->na.nq + i);
                 }
             }
             {
@@ -173,7 +173,7 @@ partial class Module1
                     {
                         AfxThrowInvalidArgException();
                     }
-                    bak(partnerships->xg + i, rhs->ob.xg + i);
+                    CopyPartnership(partnerships->xg + i, rhs->ob.xg + i);
                 }
             }
             {
@@ -185,17 +185,17 @@ partial class Module1
                     {
                         AfxThrowInvalidArgException();
                     }
-                    bak(partners->xg + i, rhs->oh.xg + i);
+                    CopyPartnership(partners->xg + i, rhs->oh.xg + i);
                 }
             }
-            bva(&p->ok, &rhs->ok);
-            bva(&p->ol, &rhs->ol);
-            bnt(&p->om, &rhs->om);
-            bnt(&p->on_, &rhs->on_);
-            bnt(&p->oo, &rhs->oo);
-            bnt(&p->op, &rhs->op);
-            bnt(&p->oq, &rhs->oq);
-            bnt(&p->or, &rhs->or);
+            AssignDate(&p->ok, &rhs->ok);
+            AssignDate(&p->ol, &rhs->ol);
+            AssignString(&p->om, &rhs->om);
+            AssignString(&p->on_, &rhs->on_);
+            AssignString(&p->oo, &rhs->oo);
+            AssignString(&p->op, &rhs->op);
+            AssignString(&p->oq, &rhs->oq);
+            AssignString(&p->or, &rhs->or);
         }
         return p;
     }
@@ -262,11 +262,11 @@ partial class Module1
         cda(dbTrustee, &trustee->nc);
         bur(dbTrustee, &trustee->ml);
         buq(dbTrustee, 0);
-        if (!bvm((ATL.cg*)&trustee->my))
+        if (!AnsiStringIsEmpty((ATL.cg*)&trustee->my))
         {
             ccz(dbTrustee, &trustee->my);
         }
-        if (!bvm((ATL.cg*)&trustee->nd))
+        if (!AnsiStringIsEmpty((ATL.cg*)&trustee->nd))
         {
             ccy(dbTrustee, &trustee->nd);
         }
@@ -334,11 +334,11 @@ partial class Module1
     {
         if ((A_0->m_nMode & 1) == 0)
         {
-            bln(A_0, (uint)p->_Mysize);
+            ArchiveWriteCount(A_0, (uint)p->_Mysize);
         }
         else
         {
-            uint count = blm(A_0);
+            uint count = ArchiveReadCount(A_0);
             bej(p, (int)count, -1);
         }
         aql(A_0, p->_Myptr, p->_Mysize);
@@ -430,7 +430,7 @@ partial class Module1
             for (CMarvelTaxyID* data = pElements; remaining > 0;)
             {
                 uint chunk = remaining > 268435455 ? 268435455 : remaining;
-                blk(ar, data, chunk * 8);
+                ArchiveWrite(ar, data, chunk * 8);
                 remaining = remaining - chunk;
                 data = data + chunk;
             }
@@ -442,7 +442,7 @@ partial class Module1
             {
                 uint chunk = remaining > 268435455 ? 268435455 : remaining;
                 uint bytes = chunk * 8;
-                if (bll(ar, data, bytes) != bytes)
+                if (ArchiveRead(ar, data, bytes) != bytes)
                 {
                     AfxThrowArchiveException(0x3, 0);
                     return;
@@ -468,7 +468,7 @@ partial class Module1
             for (MarvelClientType* data = pElements; remaining > 0;)
             {
                 uint chunk = remaining > 536870911 ? 536870911 : remaining;
-                blk(ar, data, chunk * 4);
+                ArchiveWrite(ar, data, chunk * 4);
                 remaining = remaining - chunk;
                 data = data + chunk;
             }
@@ -480,7 +480,7 @@ partial class Module1
             {
                 uint chunk = remaining > 536870911 ? 536870911 : remaining;
                 uint bytes = chunk * 4;
-                if (bll(ar, data, bytes) != bytes)
+                if (ArchiveRead(ar, data, bytes) != bytes)
                 {
                     AfxThrowArchiveException(0x3, 0);
                     return;
@@ -628,7 +628,7 @@ partial class Module1
         int nIndex = p->vx;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
         aph(p, nIndex + 1, -1);
-        baj(p->vw + nIndex, newElement);
+        CopySpouse(p->vw + nIndex, newElement);
         return nIndex;
     }
     internal unsafe static int AddElement(
@@ -639,7 +639,7 @@ partial class Module1
         int nIndex = p->np;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
         apj(p, nIndex + 1, -1);
-        bam(p->nq + nIndex, newElement);
+        CopyTrustEntity(p->nq + nIndex, newElement);
         return nIndex;
     }
     internal unsafe static int AddElement(
@@ -661,7 +661,7 @@ partial class Module1
         int nIndex = p->xf;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
         apl(p, nIndex + 1, -1);
-        bak(p->xg + nIndex, newElement);
+        CopyPartnership(p->xg + nIndex, newElement);
         return nIndex;
     }
     internal unsafe static int AddElement(
@@ -672,7 +672,7 @@ partial class Module1
         int nIndex = p->ok;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
         apm(p, nIndex + 1, -1);
-        bal(p->ol + nIndex, newElement);
+        CopySoleTrade(p->ol + nIndex, newElement);
         return nIndex;
     }
     internal unsafe static int AddElement(
@@ -683,7 +683,7 @@ partial class Module1
         int nIndex = p->vf;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
         apo(p, nIndex + 1, -1);
-        ban(p->vg + nIndex, newElement);
+        CopySettlor(p->vg + nIndex, newElement);
         return nIndex;
     }
     internal unsafe static int AddElement(
@@ -694,7 +694,7 @@ partial class Module1
         int nIndex = p->xi;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
         app(p, nIndex + 1, -1);
-        bao(p->xj + nIndex, newElement);
+        CopyTrustee(p->xj + nIndex, newElement);
         return nIndex;
     }
     internal unsafe static int AddElement(
@@ -705,18 +705,18 @@ partial class Module1
         int nIndex = p->yb;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
         apq(p, nIndex + 1, -1);
-        bah(p->yc + nIndex, newElement);
+        CopyPersonEntity(p->yc + nIndex, newElement);
         return nIndex;
     }
     internal unsafe static void SerializeArray(dq* p, CArchive* A_0)
     {
         if ((A_0->m_nMode & 1) == 0)
         {
-            bln(A_0, (uint)p->vs);
+            ArchiveWriteCount(A_0, (uint)p->vs);
         }
         else
         {
-            uint count = blm(A_0);
+            uint count = ArchiveReadCount(A_0);
             bgf(p, (int)count, -1);
         }
         aql(A_0, p->vq, p->vs);

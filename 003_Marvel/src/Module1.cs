@@ -75,7 +75,7 @@ internal partial class Module1
     }
     internal static unsafe int LaunchWithParent(CIntegrationManager* p, HWND__* hWndParent, sbyte* pcszInitialControl)
     {
-        bvm((ATL.cg*)((nint)p + 164));
+        AnsiStringIsEmpty((ATL.cg*)((nint)p + 164));
         int clientId = *(int*)((nint)p + 160);
         MarvelClientType clientType = (MarvelClientType)(*(int*)((nint)p + 156));
         return ats(p, clientType, clientId, hWndParent, pcszInitialControl);
@@ -83,34 +83,34 @@ internal partial class Module1
     internal static unsafe MarvelPracticeEntity* CopyPracticeEntity(MarvelPracticeEntity* p, MarvelPracticeEntity* other)
     {
         *(int*)p = *(int*)other;
-        bnt((ATL.ai*)((nint)p + 4), (ATL.ai*)((nint)other + 4));
-        bnt((ATL.ai*)((nint)p + 8), (ATL.ai*)((nint)other + 8));
+        AssignString((ATL.ai*)((nint)p + 4), (ATL.ai*)((nint)other + 4));
+        AssignString((ATL.ai*)((nint)p + 8), (ATL.ai*)((nint)other + 8));
         *(int*)((nint)p + 12) = *(int*)((nint)other + 12);
-        bnt((ATL.ai*)((nint)p + 16), (ATL.ai*)((nint)other + 16));
-        bnt((ATL.ai*)((nint)p + 20), (ATL.ai*)((nint)other + 20));
+        AssignString((ATL.ai*)((nint)p + 16), (ATL.ai*)((nint)other + 16));
+        AssignString((ATL.ai*)((nint)p + 20), (ATL.ai*)((nint)other + 20));
         CopyBankDetails((BankDetails*)((nint)p + 24), (BankDetails*)((nint)other + 24));
         CopyPracticeContacts((PracticeContacts*)((nint)p + 52), (PracticeContacts*)((nint)other + 52));
         return p;
     }
     internal static unsafe BankDetails* CopyBankDetails(BankDetails* p, BankDetails* other)
     {
-        bnt((ATL.ai*)p, (ATL.ai*)other);
-        bnt((ATL.ai*)((nint)p + 4), (ATL.ai*)((nint)other + 4));
-        bnt((ATL.ai*)((nint)p + 8), (ATL.ai*)((nint)other + 8));
-        bnt((ATL.ai*)((nint)p + 12), (ATL.ai*)((nint)other + 12));
-        bnt((ATL.ai*)((nint)p + 16), (ATL.ai*)((nint)other + 16));
-        bnt((ATL.ai*)((nint)p + 20), (ATL.ai*)((nint)other + 20));
-        bnt((ATL.ai*)((nint)p + 24), (ATL.ai*)((nint)other + 24));
+        AssignString((ATL.ai*)p, (ATL.ai*)other);
+        AssignString((ATL.ai*)((nint)p + 4), (ATL.ai*)((nint)other + 4));
+        AssignString((ATL.ai*)((nint)p + 8), (ATL.ai*)((nint)other + 8));
+        AssignString((ATL.ai*)((nint)p + 12), (ATL.ai*)((nint)other + 12));
+        AssignString((ATL.ai*)((nint)p + 16), (ATL.ai*)((nint)other + 16));
+        AssignString((ATL.ai*)((nint)p + 20), (ATL.ai*)((nint)other + 20));
+        AssignString((ATL.ai*)((nint)p + 24), (ATL.ai*)((nint)other + 24));
         return p;
     }
     internal static unsafe PracticeContacts* CopyPracticeContacts(PracticeContacts* p, PracticeContacts* other)
     {
-        bnt((ATL.ai*)p, (ATL.ai*)other);
-        bnt((ATL.ai*)((nint)p + 4), (ATL.ai*)((nint)other + 4));
-        bnt((ATL.ai*)((nint)p + 8), (ATL.ai*)((nint)other + 8));
-        bnt((ATL.ai*)((nint)p + 12), (ATL.ai*)((nint)other + 12));
-        bnt((ATL.ai*)((nint)p + 16), (ATL.ai*)((nint)other + 16));
-        bnt((ATL.ai*)((nint)p + 20), (ATL.ai*)((nint)other + 20));
+        AssignString((ATL.ai*)p, (ATL.ai*)other);
+        AssignString((ATL.ai*)((nint)p + 4), (ATL.ai*)((nint)other + 4));
+        AssignString((ATL.ai*)((nint)p + 8), (ATL.ai*)((nint)other + 8));
+        AssignString((ATL.ai*)((nint)p + 12), (ATL.ai*)((nint)other + 12));
+        AssignString((ATL.ai*)((nint)p + 16), (ATL.ai*)((nint)other + 16));
+        AssignString((ATL.ai*)((nint)p + 20), (ATL.ai*)((nint)other + 20));
         return p;
     }
     internal static unsafe uint GetStatusStringId(CIntegrationManager* p, int nStatus)
@@ -270,11 +270,11 @@ internal partial class Module1
     {
         if ((*(int*)((nint)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((nint)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((nint)p + 8)));
         }
         else
         {
-            uint count = blm(A_0);
+            uint count = ArchiveReadCount(A_0);
             axv(p, (int)count, -1);
         }
         bxc(A_0, *(int*)((nint)p + 4), *(int*)((nint)p + 8));
@@ -287,7 +287,7 @@ internal partial class Module1
             AfxThrowInvalidArgException();
         }
         axy(p, index + 1, -1);
-        bnt((ATL.ai*)((nint)(index * 4) + (nint)(*(int*)((nint)p + 4))), newElement);
+        AssignString((ATL.ai*)((nint)(index * 4) + (nint)(*(int*)((nint)p + 4))), newElement);
         return index;
     }
     internal static unsafe void RemoveStringsAt(er* p, int nIndex, int nCount)
@@ -306,7 +306,7 @@ internal partial class Module1
                     int left = nCount;
                     do
                     {
-                        bml((void*)((nint)offset + *(int*)data));
+                        DestroyString((af*)((nint)offset + *(int*)data));
                         offset += 4;
                     }
                     while ((uint)--left > 0u);
@@ -339,11 +339,11 @@ internal partial class Module1
     {
         if ((*(int*)((nint)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((nint)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((nint)p + 8)));
         }
         else
         {
-            int count = (int)blm(A_0);
+            int count = (int)ArchiveReadCount(A_0);
             axy(p, count, -1);
         }
         bxc(A_0, *(int*)((nint)p + 4), *(int*)((nint)p + 8));
@@ -393,7 +393,7 @@ internal partial class Module1
         {
             axy(p, nIndex + 1, -1);
         }
-        bnt((ATL.ai*)((nint)(nIndex * 4) + (nint)(*(int*)((nint)p + 4))), newElement);
+        AssignString((ATL.ai*)((nint)(nIndex * 4) + (nint)(*(int*)((nint)p + 4))), newElement);
     }
     internal static unsafe void SerializeBoolElements(CArchive* ar, bool *pElements, int nCount)
     {
@@ -411,7 +411,7 @@ internal partial class Module1
                 do
                 {
                     uint chunk = ((remaining >= 2147483647u) ? 2147483647u : remaining);
-                    blk(ar, (void*)pBuf, chunk);
+                    ArchiveWrite(ar, (void*)pBuf, chunk);
                     remaining -= chunk;
                     pBuf = (bool*)((int)chunk + (nint)pBuf);
                 } while (remaining > 0);
@@ -425,7 +425,7 @@ internal partial class Module1
         while (left > 0)
         {
             uint chunk = ((left >= 2147483647u) ? 2147483647u : left);
-            if (bll(ar, (void*)pElements2, chunk) != chunk)
+            if (ArchiveRead(ar, (void*)pElements2, chunk) != chunk)
             {
                 AfxThrowArchiveException(3, 0);
                 return;
@@ -451,7 +451,7 @@ internal partial class Module1
                 do
                 {
                     uint chunk = ((remaining >= 0x1FFFFFFF) ? 536870911u : remaining);
-                    blk(ar, (void*)pBuf, (chunk << 2));
+                    ArchiveWrite(ar, (void*)pBuf, (chunk << 2));
                     remaining = (remaining - chunk);
                     pBuf = (int*)((int)(chunk << 2) + (nint)pBuf);
                 } while (remaining > 0);
@@ -466,7 +466,7 @@ internal partial class Module1
         {
             uint chunk = ((left >= 0x1FFFFFFF) ? 536870911u : left);
             uint byteCount = chunk << 2;
-            if (bll(ar, (void*)pElements2, byteCount) != byteCount)
+            if (ArchiveRead(ar, (void*)pElements2, byteCount) != byteCount)
             {
                 AfxThrowArchiveException(3, 0);
                 return;
@@ -483,10 +483,7 @@ internal partial class Module1
             AfxThrowInvalidArgException();
         }
         sbyte *text = *pElement2;
-        return (bms(pElement1, text) == 0) ? 1 : 0;
-    }
-    internal static unsafe void delete(void* pointer, void* place, d.__clr_placement_new_t tag)
-    {
+        return (CompareString(pElement1, text) == 0) ? 1 : 0;
     }
     internal static unsafe int CheckedMemmove(void* _Destination, uint _DestinationSize, void* _Source, uint _SourceSize)
     {

@@ -1,4 +1,4 @@
-using f;
+using CrtImplementationDetails;
 using Scintilla;
 using System;
 using System.Diagnostics;
@@ -130,12 +130,6 @@ internal partial class Module1
     {
         Guid result = new Guid((uint)(*(int*)guid), *(ushort*)((byte*)guid + 4), *(ushort*)((byte*)guid + 6), *(byte*)((byte*)guid + 8), *(byte*)((byte*)guid + 9), *(byte*)((byte*)guid + 10), *(byte*)((byte*)guid + 11), *(byte*)((byte*)guid + 12), *(byte*)((byte*)guid + 13), *(byte*)((byte*)guid + 14), *(byte*)((byte*)guid + 15));
         return result;
-    }
-
-    [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool __scrt_is_safe_for_managed_code()
-    {
-        return __scrt_native_dllmain_reason > 1u;
     }
 
     [SecuritySafeCritical]
@@ -462,103 +456,6 @@ internal partial class Module1
     internal static void ave()
     {
         auy();
-    }
-
-    [SecurityCritical]
-    internal unsafe static int _atexit_helper(delegate*<void> func, uint* __pexit_list_size, delegate*<void>** __ponexitend_e, delegate*<void>** __ponexitbegin_e)
-    {
-        bool dt = true;
-        delegate*<void> registered = null;
-        if (func == null)
-        {
-            return -1;
-        }
-        if (avb() == dt)
-        {
-            try
-            {
-                try
-                {
-                    delegate*<void>* ptr = (delegate*<void>*)DecodePointer(*(void**)__ponexitbegin_e);
-                    delegate*<void>* ptr2 = (delegate*<void>*)DecodePointer(*(void**)__ponexitend_e);
-                    int n = (int)((byte*)ptr2 - (byte*)ptr);
-                    if ((uint)(*(int*)__pexit_list_size - 1) < ((uint)n >> 2))
-                    {
-                        try
-                        {
-                            uint e = (uint)(*(int*)__pexit_list_size * 4);
-                            uint t = ((e >= 2048) ? 2048u : e);
-                            IntPtr value = new IntPtr((int)(e + t));
-                            IntPtr value2 = new IntPtr(ptr);
-                            IntPtr intPtr = Marshal.ReAllocHGlobal(value2, value);
-                            ptr2 = (delegate*<void>*)((byte*)intPtr.ToPointer() + n);
-                            ptr = (delegate*<void>*)intPtr.ToPointer();
-                            uint r = (uint)(*(int*)__pexit_list_size);
-                            uint num = ((r >= 512) ? 512u : r);
-                            *(int*)__pexit_list_size = (int)(r + num);
-                        }
-                        catch (OutOfMemoryException)
-                        {
-                            IntPtr value3 = new IntPtr(*(int*)__pexit_list_size * 4 + 8);
-                            IntPtr value4 = new IntPtr(ptr);
-                            IntPtr intPtr2 = Marshal.ReAllocHGlobal(value4, value3);
-                            ptr2 = (delegate*<void>*)((byte*)intPtr2.ToPointer() - (byte*)ptr + (byte*)ptr2);
-                            ptr = (delegate*<void>*)intPtr2.ToPointer();
-                            *(int*)__pexit_list_size += 4;
-                        }
-                    }
-                    *ptr2 = func;
-                    ptr2 = (delegate*<void>*)((byte*)ptr2 + 4);
-                    registered = func;
-                    *(void**)__ponexitbegin_e = EncodePointer(ptr);
-                    *(void**)__ponexitend_e = EncodePointer(ptr2);
-                }
-                catch (OutOfMemoryException)
-                {
-                }
-            }
-            finally
-            {
-                avc();
-            }
-            if (registered != null)
-            {
-                return 0;
-            }
-        }
-        return -1;
-    }
-
-    [DebuggerStepThrough]
-    [SecurityCritical]
-    internal unsafe static int _initatexit_m()
-    {
-        bool c = true;
-        int result = 0;
-        if (avd() == c)
-        {
-            IntPtr hGlobal = Marshal.AllocHGlobal(128);
-            re = (delegate*<void>*)EncodePointer(hGlobal.ToPointer());
-            ri = re;
-            rf = 32u;
-            result = 1;
-        }
-        return result;
-    }
-
-    [DebuggerStepThrough]
-    [SecurityCritical]
-    internal unsafe static int _initatexit_app_domain()
-    {
-        bool b = true;
-        if (avd() == b)
-        {
-            IntPtr hGlobal = Marshal.AllocHGlobal(128);
-            __onexitbegin_app_domain = (delegate*<void>*)EncodePointer(hGlobal.ToPointer());
-            __onexitend_app_domain = __onexitbegin_app_domain;
-            __exit_list_size_app_domain = 32u;
-        }
-        return 1;
     }
 
     [DebuggerStepThrough]

@@ -65,9 +65,9 @@ internal partial class Module1 {
     }
     internal static unsafe void SerializeExcludedEntities(eo* entities, CArchive* archive) {
         if ((*(int*)((nint)archive + 24) & 1) == 0) {
-            bln(archive, (uint)(*(int*)((nint)entities + 8)));
+            ArchiveWriteCount(archive, (uint)(*(int*)((nint)entities + 8)));
         } else {
-            uint count = blm(archive);
+            uint count = ArchiveReadCount(archive);
             bgv(entities, (int)count, -1);
         }
         SerializeExcludedEntityElements(archive, (ExludedEntities*)(*(int*)((nint)entities + 4)), *(int*)((nint)entities + 8));
@@ -80,8 +80,8 @@ internal partial class Module1 {
             bgv(entities, nIndex + 1, -1);
         }
         ExludedEntities* pDest = (ExludedEntities*)(nIndex * 8 + *(int*)((nint)entities + 4));
-        bnt((ATL.ai*)pDest, (ATL.ai*)newElement);
-        bnt((ATL.ai*)((nint)pDest + 4), (ATL.ai*)((nint)newElement + 4));
+        AssignString((ATL.ai*)pDest, (ATL.ai*)newElement);
+        AssignString((ATL.ai*)((nint)pDest + 4), (ATL.ai*)((nint)newElement + 4));
     }
     internal static unsafe void SerializeExcludedEntityElements(CArchive* ar, ExludedEntities* pElements, int nCount) {
         if (nCount != 0 && pElements == null) {
@@ -93,7 +93,7 @@ internal partial class Module1 {
             if ((uint)nCount > 0u) {
                 do {
                     uint chunk = remaining >= 268435455u ? 268435455u : remaining;
-                    blk(ar, (void*)current, chunk * 8u);
+                    ArchiveWrite(ar, (void*)current, chunk * 8u);
                     remaining = remaining - chunk;
                     current = (ExludedEntities*)((int)(chunk * 8u) + (nint)current);
                 } while (remaining > 0u);
@@ -105,7 +105,7 @@ internal partial class Module1 {
                 do {
                     uint chunk = remaining >= 268435455u ? 268435455u : remaining;
                     uint bytes = chunk * 8u;
-                    if (bll(ar, (void*)current, bytes) != bytes) {
+                    if (ArchiveRead(ar, (void*)current, bytes) != bytes) {
                         AfxThrowArchiveException(3, 0);
                         return;
                     }
@@ -270,7 +270,7 @@ internal partial class Module1 {
     internal static unsafe int CompareEntitlements(MarvelEntitlement* ent1, MarvelEntitlement* ent2) {
         int nResult = 0;
 
-        if(aqm((ATL.COleDateTime*)ent1, (ATL.COleDateTime*)ent2) && bms((ATL.ai*)((nint)ent1 + 12), bmk((ATL.cg*)((nint)ent2 + 12))) < 0) {
+        if(aqm((ATL.COleDateTime*)ent1, (ATL.COleDateTime*)ent2) && CompareString((ATL.ai*)((nint)ent1 + 12), GetAnsiBuffer((ATL.cg*)((nint)ent2 + 12))) < 0) {
             nResult = 1;
         }
         else if(IsDateBefore((ATL.COleDateTime*)ent1, (ATL.COleDateTime*)ent2)) {
@@ -313,13 +313,13 @@ internal partial class Module1 {
 
     internal static unsafe void SerializeArray(ff* array, CArchive* archive) {
         if((*(int*)((nint)archive + 24) & 1) == 0) {
-            bln(archive, (uint)(*(int*)((nint)array + 8)));
+            ArchiveWriteCount(archive, (uint)(*(int*)((nint)array + 8)));
         } else {
-            uint nNewSize = blm(archive);
+            uint nNewSize = ArchiveReadCount(archive);
             bhr(array, (int)nNewSize, -1);
         }
 
-        ayl(archive, *(int*)((nint)array + 4), *(int*)((nint)array + 8));
+        aql(archive, (int*)*(int*)((nint)array + 4), *(int*)((nint)array + 8));
     }
 
     internal static unsafe void SetEntitlementAtGrow(dy* array, int nIndex, MarvelEntitlement* newElement) {
@@ -332,8 +332,8 @@ internal partial class Module1 {
         }
 
         MarvelEntitlement* pDest = (MarvelEntitlement*)(nIndex * 20 + *(int*)((nint)array + 4));
-        bva((CtrlEx.CDate*)pDest, (CtrlEx.CDate*)newElement);
-        bnt((ATL.ai*)((nint)pDest + 12), (ATL.ai*)((nint)newElement + 12));
+        AssignDate((CtrlEx.CDate*)pDest, (CtrlEx.CDate*)newElement);
+        AssignString((ATL.ai*)((nint)pDest + 12), (ATL.ai*)((nint)newElement + 12));
         *(int*)((nint)pDest + 16) = *(int*)((nint)newElement + 16);
     }
 
@@ -417,7 +417,7 @@ internal partial class Module1 {
         }
 
         axv(array, nIndex + 1, -1);
-        bnt((ATL.ai*)(nIndex * 4 + *(int*)((nint)array + 4)), newElement);
+        AssignString((ATL.ai*)(nIndex * 4 + *(int*)((nint)array + 4)), newElement);
         return nIndex;
     }
 

@@ -22,48 +22,30 @@ using Garrirel.Integration.Common.Xps.PracticeDataSet;
 using Garrirel.Integration.Common.Xps.PracticeDataSet.BulkInterface;
 using Garrirel.Integration.Core;
 using Garrirel.Integration.Framework;
-using Generic;
-using Integration;
-using PracticeDataSetTableAdapters;
 using System.Data.Common;
 using System.Data.SqlClient;
 
 internal partial class Module1
 {
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.StdCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    [SuppressUnmanagedCodeSecurity]
-    internal static extern void AfxThrowInvalidArgException();
-
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("native", EntryPoint = "AssignString_5", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe static extern ai* AssignString(ai* p0, sbyte* p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("native", EntryPoint = "AssignString", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe static extern ai* AssignString(ai* p0, ushort* p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("native", EntryPoint = "AssignDate_2", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe static extern CDate* AssignDate(CDate* p0, COleDateTime* p1);
 
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe static extern ai* AssignString(ai* p0, ai* p1);
-
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
+    [DllImport("native", EntryPoint = "AssignString_6", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
     [MethodImpl(MethodImplOptions.Unmanaged)]
     [SuppressUnmanagedCodeSecurity]
     internal unsafe static extern ai* AssignString(ai* p0, byte* p1);
-
-    [DllImport("", EntryPoint = "", SetLastError = true, CallingConvention = CallingConvention.ThisCall)]
-    [MethodImpl(MethodImplOptions.Unmanaged)]
-    [SuppressUnmanagedCodeSecurity]
-    internal unsafe static extern CDate* AssignDate(CDate* p0, CDate* p1);
 
     internal unsafe static MarvelPersonEntity* CopyPersonEntity(MarvelPersonEntity* p, MarvelPersonEntity* rhs)
     {
@@ -74,7 +56,7 @@ internal partial class Module1
             AssignString((ai*)((nint)p + 8), (ai*)((nint)rhs + 8));
             *(int*)((nint)p + 12) = *(int*)((nint)rhs + 12);
             AssignString((ai*)((nint)p + 16), (ai*)((nint)rhs + 16));
-            aup((BankDetails*)((nint)p + 20), (BankDetails*)((nint)rhs + 20));
+            CopyBankDetails((BankDetails*)((nint)p + 20), (BankDetails*)((nint)rhs + 20));
             AssignString((ai*)((nint)p + 104), (ai*)((nint)rhs + 104));
             CopyEntityContacts((EntityContacts*)((nint)p + 48), (EntityContacts*)((nint)rhs + 48));
             AssignString((ai*)((nint)p + 176), (ai*)((nint)rhs + 176));
@@ -238,7 +220,7 @@ internal partial class Module1
                     {
                         if (recordIndex < *(int*)((nint)records + 8))
                         {
-                            bap(*(int*)((nint)records + 4) + recordOffset, *(int*)((nint)rhs + 248 + 4) + recordOffset);
+                            AssignEstateEntity((MarvelEstateEntity*)(*(int*)((nint)records + 4) + recordOffset), (MarvelEstateEntity*)(*(int*)((nint)rhs + 248 + 4) + recordOffset));
                             recordIndex = recordIndex + 1;
                             recordOffset = recordOffset + 308;
                             if (recordIndex >= *(int*)((nint)rhs + 256))
@@ -354,7 +336,7 @@ internal partial class Module1
         AssignString((ai*)((nint)p + 176), (ai*)((nint)A_0 + 176));
         AssignString((ai*)((nint)p + 180), (ai*)((nint)A_0 + 180));
         AssignString((ai*)((nint)p + 184), (ai*)((nint)A_0 + 184));
-        aup((BankDetails*)((nint)p + 188), (BankDetails*)((nint)A_0 + 188));
+        CopyBankDetails((BankDetails*)((nint)p + 188), (BankDetails*)((nint)A_0 + 188));
         return p;
     }
 
@@ -402,7 +384,7 @@ internal partial class Module1
             AssignString((ai*)((nint)p + 8), (ai*)((nint)rhs + 8));
             *(int*)((nint)p + 12) = *(int*)((nint)rhs + 12);
             AssignString((ai*)((nint)p + 16), (ai*)((nint)rhs + 16));
-            aup((BankDetails*)((nint)p + 20), (BankDetails*)((nint)rhs + 20));
+            CopyBankDetails((BankDetails*)((nint)p + 20), (BankDetails*)((nint)rhs + 20));
             CopyEntityContacts((EntityContacts*)((nint)p + 48), (EntityContacts*)((nint)rhs + 48));
             AssignString((ai*)((nint)p + 104), (ai*)((nint)rhs + 104));
             AssignString((ai*)((nint)p + 108), (ai*)((nint)rhs + 108));

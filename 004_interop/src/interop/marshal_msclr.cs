@@ -15,7 +15,7 @@ namespace msclr.interop {
 
 		private unsafe void ReleasePointer()
 		{
-			NativeHeap.Delete((void*)_ptr);
+			Module1.delete((void*)_ptr);
 		}
 
 		~UnmanagedPointerHandle()
@@ -27,7 +27,7 @@ namespace msclr.interop {
 		{
 			if (disposing)
 			{
-				NativeHeap.Delete((void*)_ptr);
+				Module1.delete((void*)_ptr);
 			}
 			else
 			{

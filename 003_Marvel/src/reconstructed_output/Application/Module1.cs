@@ -53,7 +53,7 @@ internal unsafe partial class Module1
         if (_Bytes + 35u <= _Bytes)
             ala();
 
-        i = @new(_Bytes + 35u);
+        i = (uint)@new(_Bytes + 35u);
         if (i != 0u)
         {
             void* r = (void*)((i + 35u) & 0xFFFFFFE0u);
@@ -244,9 +244,9 @@ internal unsafe partial class Module1
         if (*(byte*)((byte*)p + 4) != 0)
         {
             *(sbyte*)((byte*)p + 4) = 0;
-            return bvo(*(int*)p);
+            return DataListMoveFirst((CDataList*)*(int*)p);
         }
-        return bvn(*(int*)p, -1);
+        return DataListMove((CDataList*)*(int*)p, -1);
     }
 
     // Archive serialization of an array: element count, then the elements
@@ -255,11 +255,11 @@ internal unsafe partial class Module1
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((byte*)p + 8)));
         }
         else
         {
-            uint i = blm(A_0);
+            uint i = ArchiveReadCount(A_0);
             aph(p, (int)i, -1);
         }
         apv(A_0, (MarvelSpouse*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
@@ -269,11 +269,11 @@ internal unsafe partial class Module1
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((byte*)p + 8)));
         }
         else
         {
-            uint i = blm(A_0);
+            uint i = ArchiveReadCount(A_0);
             api(p, (int)i, -1);
         }
         apw(A_0, (TaxYearSpouse*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
@@ -283,11 +283,11 @@ internal unsafe partial class Module1
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((byte*)p + 8)));
         }
         else
         {
-            uint i = blm(A_0);
+            uint i = ArchiveReadCount(A_0);
             apj(p, (int)i, -1);
         }
         apx(A_0, (MarvelTrustEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
@@ -297,11 +297,11 @@ internal unsafe partial class Module1
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((byte*)p + 8)));
         }
         else
         {
-            uint i = blm(A_0);
+            uint i = ArchiveReadCount(A_0);
             apk(p, (int)i, -1);
         }
         apy(A_0, (MarvelEstateEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
@@ -311,11 +311,11 @@ internal unsafe partial class Module1
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((byte*)p + 8)));
         }
         else
         {
-            uint i = blm(A_0);
+            uint i = ArchiveReadCount(A_0);
             apl(p, (int)i, -1);
         }
         apz(A_0, (ClientsPartnerships*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
@@ -325,11 +325,11 @@ internal unsafe partial class Module1
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((byte*)p + 8)));
         }
         else
         {
-            uint i = blm(A_0);
+            uint i = ArchiveReadCount(A_0);
             apm(p, (int)i, -1);
         }
         aqa(A_0, (MarvelSoleTrade*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
@@ -339,11 +339,11 @@ internal unsafe partial class Module1
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((byte*)p + 8)));
         }
         else
         {
-            uint i = blm(A_0);
+            uint i = ArchiveReadCount(A_0);
             apn(p, (int)i, -1);
         }
         aqb(A_0, (MarvelEntitlement*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
@@ -353,11 +353,11 @@ internal unsafe partial class Module1
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((byte*)p + 8)));
         }
         else
         {
-            uint i = blm(A_0);
+            uint i = ArchiveReadCount(A_0);
             apo(p, (int)i, -1);
         }
         aqc(A_0, (MarvelSettlorEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
@@ -367,11 +367,11 @@ internal unsafe partial class Module1
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((byte*)p + 8)));
         }
         else
         {
-            uint i = blm(A_0);
+            uint i = ArchiveReadCount(A_0);
             app(p, (int)i, -1);
         }
         aqd(A_0, (MarvelTrusteeEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
@@ -381,11 +381,11 @@ internal unsafe partial class Module1
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
-            bln(A_0, (uint)(*(int*)((byte*)p + 8)));
+            ArchiveWriteCount(A_0, (uint)(*(int*)((byte*)p + 8)));
         }
         else
         {
-            uint i = blm(A_0);
+            uint i = ArchiveReadCount(A_0);
             apq(p, (int)i, -1);
         }
         aqe(A_0, (MarvelPersonEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
@@ -406,7 +406,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(9942053u, uCount);
                 uint byteCount = chunk * 216u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (MarvelSpouse*)((byte*)pElem + byteCount);
             }
@@ -420,7 +420,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(9942053u, uCount);
                 uint byteCount = chunk * 216u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -444,7 +444,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(178956970u, uCount);
                 uint byteCount = chunk * 12u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (TaxYearSpouse*)((byte*)pElem + byteCount);
             }
@@ -457,7 +457,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(178956970u, uCount);
                 uint byteCount = chunk * 12u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -481,7 +481,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(6391320u, uCount);
                 uint byteCount = chunk * 336u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (MarvelTrustEntity*)((byte*)pElem + byteCount);
             }
@@ -494,7 +494,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(6391320u, uCount);
                 uint byteCount = chunk * 336u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -518,7 +518,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(6972349u, uCount);
                 uint byteCount = chunk * 308u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (MarvelEstateEntity*)((byte*)pElem + byteCount);
             }
@@ -531,7 +531,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(6972349u, uCount);
                 uint byteCount = chunk * 308u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -555,7 +555,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(14510024u, uCount);
                 uint byteCount = chunk * 148u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (ClientsPartnerships*)((byte*)pElem + byteCount);
             }
@@ -568,7 +568,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(14510024u, uCount);
                 uint byteCount = chunk * 148u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -592,7 +592,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(41297762u, uCount);
                 uint byteCount = chunk * 52u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (MarvelSoleTrade*)((byte*)pElem + byteCount);
             }
@@ -605,7 +605,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(41297762u, uCount);
                 uint byteCount = chunk * 52u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -629,7 +629,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(107374182u, uCount);
                 uint byteCount = chunk * 20u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (MarvelEntitlement*)((byte*)pElem + byteCount);
             }
@@ -642,7 +642,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(107374182u, uCount);
                 uint byteCount = chunk * 20u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -666,7 +666,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(22369621u, uCount);
                 uint byteCount = chunk * 96u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (MarvelSettlorEntity*)((byte*)pElem + byteCount);
             }
@@ -679,7 +679,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(22369621u, uCount);
                 uint byteCount = chunk * 96u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -703,7 +703,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(16777215u, uCount);
                 uint byteCount = chunk * 128u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (MarvelTrusteeEntity*)((byte*)pElem + byteCount);
             }
@@ -716,7 +716,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(16777215u, uCount);
                 uint byteCount = chunk * 128u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -740,7 +740,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(5651272u, uCount);
                 uint byteCount = chunk * 380u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (MarvelPersonEntity*)((byte*)pElem + byteCount);
             }
@@ -753,7 +753,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(5651272u, uCount);
                 uint byteCount = chunk * 380u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -777,7 +777,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(1073741823u, uCount);
                 uint byteCount = chunk * 2u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (short*)((byte*)pElem + byteCount);
             }
@@ -790,7 +790,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(1073741823u, uCount);
                 uint byteCount = chunk * 2u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -814,7 +814,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(536870911u, uCount);
                 uint byteCount = chunk * 4u;
-                blk(ar, (void*)pElem, byteCount);
+                ArchiveWrite(ar, (void*)pElem, byteCount);
                 uCount -= chunk;
                 pElem = (int*)((byte*)pElem + byteCount);
             }
@@ -827,7 +827,7 @@ internal unsafe partial class Module1
             {
                 uint chunk = Math.Min(536870911u, uCount);
                 uint byteCount = chunk * 4u;
-                if (bll(ar, (void*)pElem, byteCount) != byteCount)
+                if (ArchiveRead(ar, (void*)pElem, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(3, 0);
                     return;
@@ -871,10 +871,6 @@ internal unsafe partial class Module1
     internal static CWinApp* AfxGetApp()
     {
         return (CWinApp*)*(int*)((byte*)AfxGetModuleState() + 4);
-    }
-
-    internal static void delete(void* A_0, void* A_1, c.__clr_placement_new_t A_2)
-    {
     }
 
     internal static void aqp(CResourceHandleTrack* p)
