@@ -88,7 +88,7 @@ namespace Garrirel.Integration.Core
         }
     }
 
-    public class EntityServiceManager
+    public partial class EntityServiceManager
     {
         public SynchronizationQueue SynchronizationQueue { get; } = new SynchronizationQueue();
 
