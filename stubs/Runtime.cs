@@ -228,7 +228,8 @@ internal partial class Module1
         }
     }
 
-    // Runs a list newest first, each function once, then frees it.
+    // Runs a list newest first, each function once, then frees it and drops the lock reference its
+    // _initatexit took.
     private unsafe static void RunExitList(ref void** begin, ref void** end, ref uint size)
     {
         if (begin == null)
@@ -250,6 +251,7 @@ internal partial class Module1
         begin = null;
         end = null;
         size = 0;
+        ReleaseLock();
     }
 
     internal unsafe static void _exit_callback()

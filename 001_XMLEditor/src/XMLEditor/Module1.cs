@@ -13,7 +13,7 @@ internal partial class Module1
 {
     internal unsafe static void ass(LineMarker* a)
     {
-        XPM* ptr = *(XPM**)((byte*)a + 20);
+        XPM* ptr = (XPM*)(nint)(*(int*)((byte*)a + 20));
         if (ptr != null)
         {
             aks(ptr);
@@ -33,7 +33,7 @@ internal partial class Module1
         {
             do
             {
-                avi(*(void**)((byte*)(void*)a + n * 4));
+                avi((void*)(nint)(*(int*)((byte*)(void*)a + n * 4)));
                 n++;
             }
             while (n < *(int*)((byte*)a + 512));
