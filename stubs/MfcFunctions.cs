@@ -12,6 +12,7 @@ internal class StandInWindow
 {
     public bool Enabled = true;
     public int Invalidated;
+    public int DefaultResult;
     public string Text = "";
     public int CurrentSelection = -1;
     public List<int> ItemData = new List<int>();
@@ -169,10 +170,11 @@ internal partial class Module1
         return 1;
     }
 
-    // CWnd::Default
+    // CWnd::Default: what the window's default procedure answers
     internal unsafe static int bwv(CWnd* p)
     {
-        return 0;
+        StandInWindow window = StandInWindows.Get(*(int*)((byte*)p + 32));
+        return window != null ? window.DefaultResult : 0;
     }
 
     // CWnd::ModifyStyleEx-like show of the button window

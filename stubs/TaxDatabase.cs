@@ -107,6 +107,10 @@ internal partial class Module1
     internal unsafe static void cbq(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "ReferenceProfile", value);
     internal unsafe static void cbp(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "ReferenceCompany", value);
 
+    // TPro CPracticeAddress correspondents: how many the practice address has, and adding one
+    internal unsafe static int GetCorrespondantCount(CPracticeAddress* p) => TaxDatabase.Get(p, "Correspondants") as int? ?? 0;
+    internal unsafe static void AddCorrespondant(CPracticeAddress* p) => TaxDatabase.Set(p, "Correspondants", GetCorrespondantCount(p) + 1);
+
     // TPro CIntegrationEntitlement index
     internal unsafe static int cgh(CIntegrationEntitlement* p) => TaxDatabase.Get(p, "Index") as int? ?? 0;
     internal unsafe static void cgg(CIntegrationEntitlement* p, int index) => TaxDatabase.Set(p, "Index", index);

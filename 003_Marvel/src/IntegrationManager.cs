@@ -1,5 +1,3 @@
-using System;
-
 // The integration manager's own functions: its module flag, product name, launch, buttons, panel,
 // message maps and default practice correspondents.
 internal partial class Module1
@@ -24,27 +22,108 @@ internal partial class Module1
         return (sbyte*)(nint)productName;
     }
 
-    internal unsafe static AFX_MSGMAP* asg() => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    // The message maps of the module's windows: an AFX_MSGMAP whose entries (AFX_MSGMAP_ENTRY, 24
+    // bytes: message, notification code, first and last control id, signature, handler) name the
+    // messages the class's own handlers answer, ended by an empty entry; everything else goes to the
+    // base class. Each is built once in native memory and kept.
+    private static int balloonMessageMap;
+    private static int balloonButtonMessageMap;
+    private static int panelMessageMap;
+    private static int accountsDataUpdatesMessageMap;
+    private static int entityExclusionMessageMap;
+    private static int selectBusinessMessageMap;
 
-    internal unsafe static AFX_MSGMAP* asl() => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    // entries: message, notification code and control id of each handled message
+    private unsafe static AFX_MSGMAP* MessageMap(ref int messageMap, params int[] entries)
+    {
+        if (messageMap == 0)
+        {
+            int count = entries.Length / 3;
+            int* entry = (int*)@new((uint)(count + 1) * 24u);
+            for (int i = 0; i < count; i++)
+            {
+                entry[i * 6] = entries[i * 3];
+                entry[i * 6 + 1] = entries[i * 3 + 1];
+                entry[i * 6 + 2] = entries[i * 3 + 2];
+                entry[i * 6 + 3] = entries[i * 3 + 2];
+            }
+            AFX_MSGMAP* map = (AFX_MSGMAP*)@new(8);
+            map->lpEntries = (int)(nint)entry;
+            messageMap = (int)(nint)map;
+        }
+        return (AFX_MSGMAP*)(nint)messageMap;
+    }
 
-    internal unsafe static AFX_MSGMAP* aza() => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    // CIntegrationBalloon: WM_NCHITTEST, WM_LBUTTONDOWN
+    internal unsafe static AFX_MSGMAP* asg() => MessageMap(ref balloonMessageMap, 0x84, 0, 0, 0x201, 0, 0);
 
-    internal unsafe static AFX_MSGMAP* amb() => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    // CIntegrationBalloonButton: WM_CREATE, WM_NCHITTEST, WM_LBUTTONDOWN
+    internal unsafe static AFX_MSGMAP* asl() => MessageMap(ref balloonButtonMessageMap, 0x1, 0, 0, 0x84, 0, 0, 0x201, 0, 0);
 
-    internal unsafe static AFX_MSGMAP* aqy() => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    // CIntegrationPanel: WM_ERASEBKGND, WM_SETFOCUS, WM_KILLFOCUS, WM_NCHITTEST
+    internal unsafe static AFX_MSGMAP* aza() => MessageMap(ref panelMessageMap, 0x14, 0, 0, 0x7, 0, 0, 0x8, 0, 0, 0x84, 0, 0);
 
-    internal unsafe static AFX_MSGMAP* bii() => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    // CAccountsDataUpdatesDlg: no messages of its own
+    internal unsafe static AFX_MSGMAP* amb() => MessageMap(ref accountsDataUpdatesMessageMap);
 
-    internal unsafe static void asr(CIntegrationBalloonButton* p) => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    // CEntityExclusionDlg: no messages of its own
+    internal unsafe static AFX_MSGMAP* aqy() => MessageMap(ref entityExclusionMessageMap);
 
-    internal unsafe static void ast(CIntegrationBalloonButton* p, int bActive) => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    // CSelectBusinessDlg: LBN_SELCHANGE and LBN_DBLCLK of the business list, BN_CLICKED of OK
+    internal unsafe static AFX_MSGMAP* bii() => MessageMap(ref selectBusinessMessageMap, 0x111, 1, 6019, 0x111, 2, 6019, 0x111, 0, 1);
 
-    internal unsafe static void ast(uint p, int bActive) => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    // Redraws a balloon button that has its window.
+    internal unsafe static void asr(CIntegrationBalloonButton* p)
+    {
+        if (ButtonIsWindow(p) != 0)
+        {
+            InvalidateRect(*(int*)((nint)p + 504), 0, 1);
+        }
+    }
 
-    internal unsafe static int ats(CIntegrationManager* p, MarvelClientType clientType, int clientId, HWND__* hWndParent, sbyte* pcszInitialControl) => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    // Activates or resets a balloon button; an activated button launches its manager's integration.
+    internal unsafe static void ast(CIntegrationBalloonButton* p, int bActive)
+    {
+        ButtonSetActive(p, bActive);
+        CIntegrationManager* manager = (CIntegrationManager*)(nint)(*(int*)((nint)p + 656));
+        if (bActive != 0 && manager != null)
+        {
+            Launch(manager);
+        }
+    }
 
-    internal unsafe static void auw(CIntegrationManager* p) => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    internal unsafe static void ast(uint p, int bActive)
+    {
+        ast((CIntegrationBalloonButton*)(nint)p, bActive);
+    }
 
-    internal unsafe static void CreateDefaultPracticeCorrespondants(TPro.CPracticeAddress* pa) => throw new NotImplementedException("Marvel integration manager, its windows and storing to the host database (003_Marvel)");
+    // Launches the integration for a client: not while the integration is off; otherwise the client
+    // becomes the manager's load and the control to open at is kept.
+    internal unsafe static int ats(CIntegrationManager* p, MarvelClientType clientType, int clientId, HWND__* hWndParent, sbyte* pcszInitialControl)
+    {
+        if (IsIntegrationEnabled(p) == 0)
+        {
+            return 0;
+        }
+        CMarvelTaxyID client;
+        SetLoadID(p, amr(&client, clientType, clientId));
+        AssignString((ATL.ai*)((nint)p + 164), pcszInitialControl);
+        return 1;
+    }
+
+    // A panel has attached to the manager: it shows the manager's state once it has re-synchronised.
+    internal unsafe static void auw(CIntegrationManager* p)
+    {
+        SetPanelNeedsToReSync(p, 1);
+    }
+
+    // A practice address read from Marvel gets the host's default correspondent (the practice
+    // itself) when it has none yet.
+    internal unsafe static void CreateDefaultPracticeCorrespondants(TPro.CPracticeAddress* pa)
+    {
+        if (GetCorrespondantCount(pa) == 0)
+        {
+            AddCorrespondant(pa);
+        }
+    }
 }

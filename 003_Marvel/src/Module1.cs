@@ -31,12 +31,12 @@ internal partial class Module1
     }
     internal static unsafe void SetPanelNeedsToReSync(CIntegrationManager* p, int bPanelNeedsToReSync) => *(int*)((nint)p + 1656) = bPanelNeedsToReSync;
     internal static unsafe int GetPanelNeedsToReSync(CIntegrationManager* p) => *(int*)((nint)p + 1656);
-    internal static unsafe void SetBalloonButton(CIntegrationBalloon* p, CWnd* pWnd) => *(CWnd**)((nint)p + 128) = pWnd;
+    internal static unsafe void SetBalloonButton(CIntegrationBalloon* p, CWnd* pWnd) => *(int*)((nint)p + 128) = (int)(nint)pWnd;
     internal static unsafe int BalloonOnNcHitTest(CIntegrationBalloon* p, CPoint point) => 1;
     internal static unsafe AFX_MSGMAP* GetBalloonMessageMap(CIntegrationBalloon* p) => asg();
     internal static unsafe void BalloonOnLButtonDown(CIntegrationBalloon* p, uint nFlags, CPoint point)
     {
-        CIntegrationBalloonButton* button = *(CIntegrationBalloonButton**)((nint)p + 128);
+        CIntegrationBalloonButton* button = (CIntegrationBalloonButton*)(nint)(*(int*)((nint)p + 128));
         if (button != null)
         {
             ast(button, 1);
@@ -147,12 +147,12 @@ internal partial class Module1
             case 6:
                 {
                     CBitmap* bitmap = (CBitmap*)((nint)p + 1572);
-                    return bitmap == null ? null : *(HBITMAP__**)((nint)bitmap + 4);
+                    return bitmap == null ? null : (HBITMAP__*)(nint)(*(int*)((nint)bitmap + 4));
                 }
             case 1:
                 {
                     CBitmap* bitmap = (CBitmap*)((nint)p + 1580);
-                    return bitmap == null ? null : *(HBITMAP__**)((nint)bitmap + 4);
+                    return bitmap == null ? null : (HBITMAP__*)(nint)(*(int*)((nint)bitmap + 4));
                 }
             case 2:
             case 3:
@@ -160,7 +160,7 @@ internal partial class Module1
             case 5:
                 {
                     CBitmap* bitmap = (CBitmap*)((nint)p + 1588);
-                    return bitmap == null ? null : *(HBITMAP__**)((nint)bitmap + 4);
+                    return bitmap == null ? null : (HBITMAP__*)(nint)(*(int*)((nint)bitmap + 4));
                 }
             case 7:
             case 8:
@@ -168,18 +168,18 @@ internal partial class Module1
             case 9:
                 {
                     CBitmap* bitmap = (CBitmap*)((nint)p + 1596);
-                    return bitmap == null ? null : *(HBITMAP__**)((nint)bitmap + 4);
+                    return bitmap == null ? null : (HBITMAP__*)(nint)(*(int*)((nint)bitmap + 4));
                 }
             case 10:
             case 11:
             case 12:
                 {
                     CBitmap* bitmap = (CBitmap*)((nint)p + 1564);
-                    return bitmap == null ? null : *(HBITMAP__**)((nint)bitmap + 4);
+                    return bitmap == null ? null : (HBITMAP__*)(nint)(*(int*)((nint)bitmap + 4));
                 }
         }
         CBitmap* defaultBitmap = (CBitmap*)((nint)p + 1564);
-        return defaultBitmap == null ? null : *(HBITMAP__**)((nint)defaultBitmap + 4);
+        return defaultBitmap == null ? null : (HBITMAP__*)(nint)(*(int*)((nint)defaultBitmap + 4));
     }
     internal static unsafe void SetShow(CIntegrationManager* p, int bShow) => *(int*)((nint)p + 136) = bShow;
     internal static unsafe int GetShow(CIntegrationManager* p) => *(int*)((nint)p + 136);
@@ -517,7 +517,7 @@ internal partial class Module1
     {
         *(int*)((nint)p + 148) = bNoMenu;
         *(int*)((nint)p + 152) = bNoLeftClick;
-        *(CIntegrationManager**)((nint)p + 144) = pManager;
+        *(int*)((nint)p + 144) = (int)(nint)pManager;
         auw(pManager);
     }
     internal static unsafe int PanelOnEraseBkgnd(CIntegrationPanel* p, CDC* pDC) => 1;
