@@ -12,7 +12,6 @@ internal class StandInWindow
 {
     public bool Enabled = true;
     public int Invalidated;
-    public int DefaultResult;
     public string Text = "";
     public int CurrentSelection = -1;
     public List<int> ItemData = new List<int>();
@@ -170,11 +169,10 @@ internal partial class Module1
         return 1;
     }
 
-    // CWnd::Default: what the window's default procedure answers
+    // CWnd::Default
     internal unsafe static int bwv(CWnd* p)
     {
-        StandInWindow window = StandInWindows.Get(*(int*)((byte*)p + 32));
-        return window != null ? window.DefaultResult : 0;
+        return 0;
     }
 
     // CWnd::ModifyStyleEx-like show of the button window
