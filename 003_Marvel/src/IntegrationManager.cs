@@ -24,8 +24,8 @@ internal partial class Module1
 
     // The message maps of the module's windows: an AFX_MSGMAP whose entries (AFX_MSGMAP_ENTRY, 24
     // bytes: message, notification code, first and last control id, signature, handler) name the
-    // messages the class's own handlers answer, ended by an empty entry; everything else goes to the
-    // base class. Each is built once in native memory and kept.
+    // messages the class's own handlers answer, ended by an empty entry. The base map, signature and
+    // handler slots stay 0: MFC's dispatch is not here. Each is built once in native memory and kept.
     private static int balloonMessageMap;
     private static int balloonButtonMessageMap;
     private static int panelMessageMap;
