@@ -8,7 +8,9 @@ using ATL;
 internal partial class Module1
 {
     // CArray<T>::SetSize over { vfptr 0, m_pData 4, m_nSize 8, m_nMaxSize 12, m_nGrowBy 16 }:
-    // new elements are zeroed (an empty CString, a zero date), removed ones are destroyed.
+    // removed elements are destroyed; new ones are constructed as MFC does, memset to zero before
+    // the placement new, which for the arena's CString (0), CDate ({0, valid}) and CArray (empty)
+    // already is the constructed object.
     internal unsafe static void ArraySetSize(void* array, int nNewSize, int nGrowBy, int elementSize, Action<IntPtr> destroy)
     {
         int* header = (int*)array;
@@ -37,6 +39,14 @@ internal partial class Module1
             header[3] = 0;
             return;
         }
+        if (data == null)
+        {
+            int allocSize = Math.Max(nNewSize, header[4]);
+            header[1] = (int)(nint)NewArray((uint)(allocSize * elementSize));
+            header[2] = nNewSize;
+            header[3] = allocSize;
+            return;
+        }
         if (nNewSize <= header[3])
         {
             if (nNewSize > size)
@@ -56,10 +66,7 @@ internal partial class Module1
         }
         int newMax = Math.Max(nNewSize, header[3] + growBy);
         byte* newData = (byte*)NewArray((uint)(newMax * elementSize));
-        if (size > 0)
-        {
-            Buffer.MemoryCopy(data, newData, (long)newMax * elementSize, (long)Math.Min(size, nNewSize) * elementSize);
-        }
+        Buffer.MemoryCopy(data, newData, (long)newMax * elementSize, (long)size * elementSize);
         DeleteArray(data);
         header[1] = (int)(nint)newData;
         header[2] = nNewSize;
@@ -71,22 +78,28 @@ internal partial class Module1
         DestroyString((af*)element);
     }
 
-    internal unsafe static void aph(dr* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 216, null);
-    internal unsafe static void api(ds* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 12, null);
-    internal unsafe static void apj(du* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 336, null);
-    internal unsafe static void apk(dv* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 308, null);
-    internal unsafe static void apl(dw* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 148, null);
-    internal unsafe static void apm(dx* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 52, null);
-    internal unsafe static void apn(dy* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 20, null);
-    internal unsafe static void apo(dz* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 96, null);
-    internal unsafe static void app(ea* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 128, null);
-    internal unsafe static void apq(eb* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 380, null);
+    private unsafe static void DestroyExcludedEntityElement(IntPtr element)
+    {
+        DestroyString((af*)element + 1);
+        DestroyString((af*)element);
+    }
+
+    internal unsafe static void aph(dr* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 216, e => DestroySpouse((MarvelSpouse*)e));
+    internal unsafe static void api(ds* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 12, e => DestroyString((af*)((byte*)e + 4)));
+    internal unsafe static void apj(du* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 336, e => anj((MarvelTrustEntity*)e));
+    internal unsafe static void apk(dv* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 308, e => ank((MarvelEstateEntity*)e));
+    internal unsafe static void apl(dw* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 148, e => DestroyPartnership((ClientsPartnerships*)e));
+    internal unsafe static void apm(dx* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 52, e => DestroySoleTrade((MarvelSoleTrade*)e));
+    internal unsafe static void apn(dy* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 20, e => DestroyEntitlement((MarvelEntitlement*)e));
+    internal unsafe static void apo(dz* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 96, e => DestroySettlor((MarvelSettlorEntity*)e));
+    internal unsafe static void app(ea* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 128, e => DestroyTrustee((MarvelTrusteeEntity*)e));
+    internal unsafe static void apq(eb* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 380, e => ani((MarvelPersonEntity*)e));
     internal unsafe static void axv(fe* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, DestroyStringElement);
     internal unsafe static void axy(er* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, DestroyStringElement);
     internal unsafe static void bhr(ff* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
     internal unsafe static void bej(go* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
     internal unsafe static void bgf(dq* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
-    internal unsafe static void bgv(eo* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 8, null);
+    internal unsafe static void bgv(eo* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 8, DestroyExcludedEntityElement);
     internal unsafe static void ip(aw* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
     internal unsafe static void iq(ax* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
     internal unsafe static void jx(bm* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
@@ -137,7 +150,7 @@ internal partial class Module1
             Buffer.MemoryCopy((void*)(nint)p->_Myfirst, data, size * 292, size * 292);
         }
         Buffer.MemoryCopy(period, (byte*)data + size * 292, 292, 292);
-        FreeVectorBlock(p->_Myfirst, (uint)(p->_Myend - p->_Myfirst));
+        Deallocate(p->_Myfirst, (uint)(p->_Myend - p->_Myfirst));
         p->_Myfirst = (int)(nint)data;
         p->_Mylast = p->_Myfirst + (int)(size + 1) * 292;
         p->_Myend = p->_Myfirst + (int)capacity * 292;
@@ -146,7 +159,7 @@ internal partial class Module1
     // vector<CAccountingPeriodWithUpdates>::_Tidy
     internal unsafe static void axa(std.ci* p)
     {
-        FreeVectorBlock(p->_Myfirst, (uint)(p->_Myend - p->_Myfirst));
+        Deallocate(p->_Myfirst, (uint)(p->_Myend - p->_Myfirst));
         p->_Myfirst = 0;
         p->_Mylast = 0;
         p->_Myend = 0;
@@ -155,14 +168,15 @@ internal partial class Module1
     // vector<MarvelEntitlement*>::_Tidy
     internal unsafe static void bcf(std.gb* p)
     {
-        FreeVectorBlock(p->first, (uint)(p->end - p->first));
+        Deallocate(p->first, (uint)(p->end - p->first));
         p->first = 0;
         p->last = 0;
         p->end = 0;
     }
 
-    // _Deallocate: blocks of 4096 bytes or more came from the 32-byte aligned allocator (akn)
-    private unsafe static void FreeVectorBlock(int block, uint bytes)
+    // _Deallocate: blocks of 4096 bytes or more came from the 32-byte aligned allocator (akn), as
+    // _Allocate gives them to vectors and strings
+    private unsafe static void Deallocate(int block, uint bytes)
     {
         if (block == 0)
         {
@@ -187,11 +201,11 @@ internal partial class Module1
         if (size + count > capacity)
         {
             uint newCapacity = Math.Max(size + count, capacity + capacity / 2) | 15;
-            sbyte* newBuffer = (sbyte*)@new(newCapacity + 1);
+            sbyte* newBuffer = (sbyte*)(newCapacity + 1 >= 4096 ? akn(newCapacity + 1) : @new(newCapacity + 1));
             Buffer.MemoryCopy(buffer, newBuffer, size, size);
             if (capacity >= 16)
             {
-                delete(buffer);
+                Deallocate((int)(nint)buffer, capacity + 1);
             }
             text->_Ptr = (int)(nint)newBuffer;
             text->_Myres = (int)newCapacity;
