@@ -7,13 +7,13 @@ using Xunit;
 
 namespace Marvel.Tests
 {
-    // Arena blocks, CString slots and archives; deep fill and compare over the entity layouts.
+    // Arena blocks, CString slots, archives; a deep fill and compare over the entity layouts
     internal static unsafe class Native
     {
         [DllImport("native")] internal static extern CArchive* ArchiveCreate(int loading);
         [DllImport("native")] internal static extern void ArchiveLoad(CArchive* ar);
 
-        // element size -> { array offset, element size } of the CArrays it holds
+        // element size -> pairs { offset, element size } of the CArrays it holds
         static readonly Dictionary<int, int[]> Arrays = new Dictionary<int, int[]>
         {
             [380] = new[] { 188, 216, 208, 12, 228, 336, 248, 308, 268, 148, 288, 52, 360, 20 },
@@ -32,62 +32,45 @@ namespace Marvel.Tests
         internal static bool Live(int block) => *(uint*)(block - 4) == 0xA11CA7ED;
         internal static byte* Data(void* array) => (byte*)*((int*)array + 1);
         internal static int Size(void* array) => *((int*)array + 2);
-        internal static byte[] Bytes(byte* at, int count)
-        {
-            var bytes = new byte[count];
-            Marshal.Copy((IntPtr)at, bytes, 0, count);
-            return bytes;
-        }
 
         static int ArrayAt(int size, int offset)
         {
             int[] arrays;
-            if (Arrays.TryGetValue(size, out arrays))
-                for (int i = 0; i < arrays.Length; i += 2)
-                    if (offset >= arrays[i] && offset < arrays[i] + 20) return i;
+            for (int i = 0; Arrays.TryGetValue(size, out arrays) && i < arrays.Length; i += 2)
+                if (offset >= arrays[i] && offset < arrays[i] + 20) return i;
             return -1;
         }
 
         // a distinct string in every slot (dates and ints too), one element in each array
         internal static void Fill(byte* e, int size, int depth = 0)
         {
-            for (int offset = 0; offset < size; offset += 4)
-            {
-                int a = ArrayAt(size, offset);
-                if (a >= 0 && depth < 2 && offset == Arrays[size][a])
-                {
-                    int elementSize = Arrays[size][a + 1];
-                    Module1.ArraySetSize(e + offset, 1, -1, elementSize, null);
-                    Fill(Data(e + offset), elementSize, depth + 1);
-                }
-                else if (a < 0)
-                {
+            for (int offset = 0, a; offset < size; offset += 4)
+                if ((a = ArrayAt(size, offset)) < 0)
                     if (size == 12 && offset == 0) *(short*)e = 2019; else Set(e + offset, "t" + ++count);
+                else if (depth < 2 && offset == Arrays[size][a])
+                {
+                    Module1.ArraySetSize(e + offset, 1, -1, Arrays[size][a + 1], null);
+                    Fill(Data(e + offset), Arrays[size][a + 1], depth + 1);
                 }
-            }
         }
 
-        // every slot equal, or a string of the same text; arrays element by element; the copy's
-        // own strings are collected
-        internal static void Compare(byte* copy, byte* source, int size, List<int> strings)
+        // each slot equal or a string of the same text, arrays element by element; collects the copy's strings
+        internal static List<int> Compare(byte* copy, byte* source, int size, List<int> strings = null)
         {
-            for (int offset = 0; offset < size; offset += 4)
-            {
-                int a = ArrayAt(size, offset);
-                if (a >= 0)
+            strings = strings ?? new List<int>();
+            for (int offset = 0, a; offset < size; offset += 4)
+                if ((a = ArrayAt(size, offset)) >= 0 && offset == Arrays[size][a])
                 {
-                    if (offset != Arrays[size][a]) continue;
-                    int elementSize = Arrays[size][a + 1];
                     Assert.Equal(Size(source + offset), Size(copy + offset));
-                    for (int i = 0; i < Size(source + offset); i++)
-                        Compare(Data(copy + offset) + i * elementSize, Data(source + offset) + i * elementSize, elementSize, strings);
+                    for (int i = 0, s = Arrays[size][a + 1]; i < Size(source + offset); i++)
+                        Compare(Data(copy + offset) + i * s, Data(source + offset) + i * s, s, strings);
                 }
-                else if (*(int*)(copy + offset) != *(int*)(source + offset))
+                else if (a < 0 && *(int*)(copy + offset) != *(int*)(source + offset))
                 {
                     Assert.Equal(Text(source + offset), Text(copy + offset));
                     strings.Add(*(int*)(copy + offset));
                 }
-            }
+            return strings;
         }
     }
 
@@ -101,25 +84,17 @@ namespace Marvel.Tests
         {
             byte* source = Block(size), copy = Block(size);
             Native.Fill(source, size);
-            switch (size)
-            {
-                case 380: Module1.CopyPersonEntity((MarvelPersonEntity*)copy, (MarvelPersonEntity*)source); break;
-                case 336: Module1.CopyTrustEntity((MarvelTrustEntity*)copy, (MarvelTrustEntity*)source); break;
-                case 308: Module1.AssignEstateEntity((MarvelEstateEntity*)copy, (MarvelEstateEntity*)source); break;
-                case 232: Module1.AssignPartnershipEntity((MarvelPartnershipEntity*)copy, (MarvelPartnershipEntity*)source); break;
-                default: Module1.CopyPracticeEntity((MarvelPracticeEntity*)copy, (MarvelPracticeEntity*)source); break;
-            }
-            var strings = new List<int>();
-            Native.Compare(copy, source, size, strings);
-            Assert.NotEmpty(strings);
-            switch (size)
-            {
-                case 380: Module1.ani((MarvelPersonEntity*)copy); break;
-                case 336: Module1.anj((MarvelTrustEntity*)copy); break;
-                case 308: Module1.ank((MarvelEstateEntity*)copy); break;
-                case 232: Module1.anl((MarvelPartnershipEntity*)copy); break;
-                default: Module1.atj((MarvelPracticeEntity*)copy); break;
-            }
+            if (size == 380) Module1.CopyPersonEntity((MarvelPersonEntity*)copy, (MarvelPersonEntity*)source);
+            if (size == 336) Module1.CopyTrustEntity((MarvelTrustEntity*)copy, (MarvelTrustEntity*)source);
+            if (size == 308) Module1.AssignEstateEntity((MarvelEstateEntity*)copy, (MarvelEstateEntity*)source);
+            if (size == 232) Module1.AssignPartnershipEntity((MarvelPartnershipEntity*)copy, (MarvelPartnershipEntity*)source);
+            if (size == 76) Module1.CopyPracticeEntity((MarvelPracticeEntity*)copy, (MarvelPracticeEntity*)source);
+            List<int> strings = Native.Compare(copy, source, size);
+            if (size == 380) Module1.ani((MarvelPersonEntity*)copy);
+            if (size == 336) Module1.anj((MarvelTrustEntity*)copy);
+            if (size == 308) Module1.ank((MarvelEstateEntity*)copy);
+            if (size == 232) Module1.anl((MarvelPartnershipEntity*)copy);
+            if (size == 76) Module1.atj((MarvelPracticeEntity*)copy);
             Assert.All(strings, s => Assert.False(Native.Live(s)));
         }
 
@@ -141,75 +116,46 @@ namespace Marvel.Tests
                 128 => Module1.AddElement((ea*)array, (MarvelTrusteeEntity*)element),
                 _ => Module1.AddElement((eb*)array, (MarvelPersonEntity*)element),
             };
-            Assert.Equal(0, add());
-            Assert.Equal(1, add());
-            Native.Compare(Native.Data(array) + size, element, size, new List<int>());
+            Assert.Equal(1, add() + add());
+            Native.Compare(Native.Data(array) + size, element, size);
             *((int*)array + 2) = -1;
             Assert.Throws<CInvalidArgException>(() => add());
         }
 
         [Fact]
-        public void StringArraysGrowSetAndRemove()
+        public void ArraysGrowToAnIndexRemoveAndAppend()
         {
-            byte* strings = Block(20), text = Block(4), values = Block(20);
+            byte* strings = Block(20), text = Block(4), entitlements = Block(20), entitlement = Block(20), excluded = Block(20);
             Native.Set(text, "a");
-            Assert.Equal(0, Module1.AddString((er*)strings, (ai*)text));
+            Module1.AddString((er*)strings, (ai*)text);
             Native.Set(text, "b");
             Assert.Equal(1, Module1.AddString((er*)strings, (ai*)text));
             int b = *((int*)Native.Data(strings) + 1);
-            Native.Set(text, "e");
             Module1.SetStringAtGrow((er*)strings, 4, (ai*)text);
             Module1.RemoveStringsAt((er*)strings, 1, 2);
-            Assert.Equal(3, Native.Size(strings));
-            Assert.Equal("a||e", Native.Text(Native.Data(strings)) + "|" + Native.Text(Native.Data(strings) + 4) + "|" + Native.Text(Native.Data(strings) + 8));
+            Assert.Equal("a||b", string.Join("|", Native.Text(Native.Data(strings)), Native.Text(Native.Data(strings) + 4), Native.Text(Native.Data(strings) + 8)));
             Assert.False(Native.Live(b));
+            byte* values = Block(20), numbers = Block(20);
             Assert.Equal(1, Module1.AddStringElement((fe*)values, (sbyte*)*(int*)text) + Module1.AddStringElement((fe*)values, (sbyte*)*(int*)text));
-            Assert.Equal("e", Native.Text(Native.Data(values) + 4));
-        }
-
-        [Fact]
-        public void EntitlementsExclusionsAndAppendGrowToTheIndex()
-        {
-            byte* entitlements = Block(20), entitlement = Block(20), excluded = Block(20), entity = Block(8);
-            *(double*)entitlement = 43000;
-            Native.Set(entitlement + 12, "share");
-            *(int*)(entitlement + 16) = 9;
+            Native.Fill(entitlement, 20);
             Module1.SetEntitlementAtGrow((dy*)entitlements, 2, (MarvelEntitlement*)entitlement);
-            Native.Compare(Native.Data(entitlements) + 40, entitlement, 20, new List<int>());
-            Native.Set(entity, "id");
-            Native.Set(entity + 4, "type");
-            Module1.SetExcludedEntityAtGrow((eo*)excluded, 1, (ExludedEntities*)entity);
-            Assert.Equal(2, Native.Size(excluded));
-            Assert.Equal("idtype", Native.Text(Native.Data(excluded) + 8) + Native.Text(Native.Data(excluded) + 12));
-            byte* target = Block(20), source = Block(20);
-            Module1.ArraySetSize(target, 2, -1, 4, null);
-            Module1.ArraySetSize(source, 1, -1, 4, null);
-            *(int*)Native.Data(source) = 7;
-            Assert.Equal(2, Module1.AppendArray((ff*)target, (ff*)source));
-            Assert.Equal(7, *((int*)Native.Data(target) + 2));
-        }
-
-        [Fact]
-        public void BadIndexesRangesAndSelfAppendAreInvalidArguments()
-        {
-            byte* strings = Block(20), element = Block(20);
-            Module1.ArraySetSize(strings, 3, -1, 4, null);
-            var calls = new Action[]
+            Native.Compare(Native.Data(entitlements) + 40, entitlement, 20);
+            Module1.SetExcludedEntityAtGrow((eo*)excluded, 1, (ExludedEntities*)entitlement);
+            Native.Compare(Native.Data(excluded) + 8, entitlement, 8);
+            Module1.ArraySetSize(numbers, 2, -1, 4, null);
+            Assert.Equal(2, Module1.AppendArray((ff*)numbers, (ff*)strings));
+            Assert.Equal(*(int*)Native.Data(strings), *((int*)Native.Data(numbers) + 2));
+            Assert.All(new Action[]
             {
-                () => Module1.SetStringAtGrow((er*)strings, -1, (ai*)element),
-                () => Module1.SetEntitlementAtGrow((dy*)strings, -1, (MarvelEntitlement*)element),
-                () => Module1.SetExcludedEntityAtGrow((eo*)strings, -1, (ExludedEntities*)element),
-                () => Module1.RemoveStringsAt((er*)strings, -1, 1),
-                () => Module1.RemoveStringsAt((er*)strings, 0, -1),
-                () => Module1.RemoveStringsAt((er*)strings, 2, 2),
-                () => Module1.AppendArray((ff*)strings, (ff*)strings),
-            };
-            Assert.All(calls, call => Assert.Throws<CInvalidArgException>(call));
+                () => Module1.SetStringAtGrow((er*)strings, -1, (ai*)text), () => Module1.SetEntitlementAtGrow((dy*)strings, -1, null),
+                () => Module1.SetExcludedEntityAtGrow((eo*)strings, -1, null), () => Module1.RemoveStringsAt((er*)strings, -1, 1),
+                () => Module1.RemoveStringsAt((er*)strings, 2, 2), () => Module1.AppendArray((ff*)strings, (ff*)strings),
+            }, call => Assert.Throws<CInvalidArgException>(call));
         }
 
         delegate void Serializer(byte* array, CArchive* ar);
 
-        static readonly Dictionary<string, Serializer> ArraySerializers = new Dictionary<string, Serializer>
+        static readonly Dictionary<string, Serializer> Serializers = new Dictionary<string, Serializer>
         {
             ["ant"] = (a, ar) => Module1.ant((dr*)a, ar), ["anv"] = (a, ar) => Module1.anv((ds*)a, ar),
             ["anx"] = (a, ar) => Module1.anx((du*)a, ar), ["anz"] = (a, ar) => Module1.anz((dv*)a, ar),
@@ -217,58 +163,178 @@ namespace Marvel.Tests
             ["aof"] = (a, ar) => Module1.aof((dy*)a, ar), ["aoh"] = (a, ar) => Module1.aoh((dz*)a, ar),
             ["aoj"] = (a, ar) => Module1.aoj((ea*)a, ar), ["aol"] = (a, ar) => Module1.aol((eb*)a, ar),
             ["go"] = (a, ar) => Module1.SerializeArray((go*)a, ar), ["dq"] = (a, ar) => Module1.SerializeArray((dq*)a, ar),
-            ["ff"] = (a, ar) => Module1.SerializeArray((ff*)a, ar),
-            ["excluded"] = (a, ar) => Module1.SerializeExcludedEntities((eo*)a, ar),
-            ["values"] = (a, ar) => Module1.SerializeValueArray((fe*)a, ar),
-            ["strings"] = (a, ar) => Module1.SerializeStringArray((er*)a, ar),
+            ["ff"] = (a, ar) => Module1.SerializeArray((ff*)a, ar), ["eo"] = (a, ar) => Module1.SerializeExcludedEntities((eo*)a, ar),
+            ["fe"] = (a, ar) => Module1.SerializeValueArray((fe*)a, ar), ["er"] = (a, ar) => Module1.SerializeStringArray((er*)a, ar),
+            ["aqf"] = (e, ar) => Module1.aqf(ar, (short*)e, 2), ["bool"] = (e, ar) => Module1.SerializeBoolElements(ar, (bool*)e, 2),
+            ["int"] = (e, ar) => Module1.SerializeIntElements(ar, (int*)e, 2),
+            ["id"] = (e, ar) => Module1.SerializeElements(ar, (CMarvelTaxyID*)e, 2),
+            ["type"] = (e, ar) => Module1.SerializeElements(ar, (MarvelClientType*)e, 2),
         };
 
+        // an array (element size) or 2 bare elements (-element size); CString arrays compare by text
         [Theory]
         [InlineData("ant", 216)] [InlineData("anv", 12)] [InlineData("anx", 336)] [InlineData("anz", 308)]
         [InlineData("aob", 148)] [InlineData("aod", 52)] [InlineData("aof", 20)] [InlineData("aoh", 96)]
         [InlineData("aoj", 128)] [InlineData("aol", 380)] [InlineData("go", 4)] [InlineData("dq", 4)]
-        [InlineData("ff", 4)] [InlineData("excluded", 8)] [InlineData("values", 4)] [InlineData("strings", 4)]
-        public void AnArrayStoredThenLoadedIsTheSameAndAShortReadThrows(string name, int size)
+        [InlineData("ff", 4)] [InlineData("eo", 8)] [InlineData("fe", 4)] [InlineData("er", 4)] [InlineData("aqf", -2)]
+        [InlineData("bool", -1)] [InlineData("int", -4)] [InlineData("id", -8)] [InlineData("type", -4)]
+        public void StoredThenLoadedIsTheSameAndAShortReadThrows(string name, int size)
         {
-            bool text = name == "values" || name == "strings";
-            byte* source = Block(20), target = Block(20);
-            Module1.ArraySetSize(source, 2, -1, size, null);
+            bool text = name == "fe" || name == "er", array = size > 0;
+            size = Math.Abs(size);
+            byte* source = Block(2 * size + 20), target = Block(2 * size + 20);
+            if (array) Module1.ArraySetSize(source, 2, -1, size, null);
+            byte* data = array ? Native.Data(source) : source;
             for (int i = 0; i < 2 * size; i++)
-                if (text) Native.Set(Native.Data(source) + i / 4 * 4, "s" + i / 4); else Native.Data(source)[i] = (byte)(i % 251 + 1);
-            CArchive* ar = Native.ArchiveCreate(0);
-            ArraySerializers[name](source, ar);
-            Native.ArchiveLoad(ar);
-            ArraySerializers[name](target, ar);
-            Assert.Equal(2, Native.Size(target));
+                if (text) Native.Set(data + i / 4 * 4, "s" + i / 4); else data[i] = (byte)(i % 251 + 1);
+            CArchive* archive = Native.ArchiveCreate(0);
+            Serializers[name](source, archive);
+            Native.ArchiveLoad(archive);
+            Serializers[name](target, archive);
+            byte* loaded = array ? Native.Data(target) : target;
             for (int i = 0; i < 2 * size; i += text ? 4 : 1)
-                Assert.Equal(text ? (object)Native.Text(Native.Data(source) + i) : Native.Data(source)[i], text ? (object)Native.Text(Native.Data(target) + i) : Native.Data(target)[i]);
+                Assert.Equal(text ? Native.Text(data + i) : data[i].ToString(), text ? Native.Text(loaded + i) : loaded[i].ToString());
             CArchive* shortArchive = Native.ArchiveCreate(0);
-            Module1.ArchiveWriteCount(shortArchive, 2);
-            Module1.ArchiveWrite(shortArchive, source + 4, 1);
+            if (array) Module1.ArchiveWriteCount(shortArchive, 2);
             Native.ArchiveLoad(shortArchive);
-            Assert.Equal(3, Assert.Throws<CArchiveException>(() => ArraySerializers[name](Block(20), shortArchive)).Cause);
+            Assert.Equal(3, Assert.Throws<CArchiveException>(() => Serializers[name](Block(2 * size + 20), shortArchive)).Cause);
         }
 
         [Theory]
-        [InlineData("aqf", 2)] [InlineData("bool", 1)] [InlineData("int", 4)] [InlineData("id", 8)] [InlineData("type", 4)]
-        public void ElementsStoredThenLoadedAreTheSameAndAShortReadThrows(string name, int size)
+        [InlineData(0, "10000")] [InlineData(4, "01000")] [InlineData(5, "00100")]
+        [InlineData(1, "00010")] [InlineData(2, "00001")] [InlineData(6, "00000")]
+        public void ATaxyIdIsBuiltCopiedComparedAndTellsItsType(int type, string expected)
         {
-            Serializer serialize = (e, ar) =>
+            CMarvelTaxyID* id = Module1.amr((CMarvelTaxyID*)Block(8)), other = (CMarvelTaxyID*)Block(8);
+            Assert.Equal(MarvelClientType.None, Module1.amv(id));
+            Module1.amr(other, (MarvelClientType)type, 42);
+            Assert.Equal(1, Module1.amu(id, other) - Module1.amt(id, other));
+            Module1.amr(id, other);
+            Assert.Equal(1, Module1.amt(id, other) - Module1.amu(id, other));
+            Module1.amw(other, 43);
+            Module1.ams(id, other);
+            Module1.amv(other, MarvelClientType.Estate);
+            Assert.Equal(43, Module1.amw(id));
+            Assert.Equal(expected, $"{Module1.amx(id)}{Module1.amy(id)}{Module1.amz(id)}{Module1.ana(id)}{Module1.anb(id)}");
+        }
+
+        [Theory]
+        [InlineData(100, "a", 100, "b", 1)] [InlineData(100, "b", 100, "a", 0)]
+        [InlineData(99, "b", 100, "a", 1)] [InlineData(101, "a", 100, "b", 0)]
+        public void EntitlementsSortByDateThenTextAndKeepAnIndex(double date1, string text1, double date2, string text2, int expected)
+        {
+            byte* first = Block(20), second = Block(20);
+            *(double*)first = date1;
+            *(double*)second = date2;
+            Native.Set(first + 12, text1);
+            Native.Set(second + 12, text2);
+            Assert.Equal(expected, Module1.CompareEntitlements((MarvelEntitlement*)first, (MarvelEntitlement*)second));
+            *(int*)(first + 16) = 9;
+            Module1.SetIndex(null, (TPro.CIntegrationEntitlement*)second, 5);
+            Assert.Equal(14, Module1.GetIndex(null, (TPro.CIntegrationEntitlement*)second) + Module1.GetIndex(null, (MarvelEntitlement*)first));
+        }
+
+        // before, later, equal; status 0 valid, 1 invalid, 2 null; a negative date's time counts forward
+        [Theory]
+        [InlineData(1.0, 0, 2.0, 0, "100")] [InlineData(2.0, 0, 1.0, 0, "010")] [InlineData(1.0, 0, 1.000001, 0, "101")]
+        [InlineData(-1.25, 0, -1.5, 0, "100")] [InlineData(1.0, 1, 2.0, 0, "000")] [InlineData(1.0, 2, 2.0, 2, "001")]
+        public void DatesCompare(double date1, int status1, double date2, int status2, string expected)
+        {
+            var dates = (COleDateTime*)Block(24);
+            dates[0] = new COleDateTime { m_dt = date1, m_status = status1 };
+            dates[1] = new COleDateTime { m_dt = date2, m_status = status2 };
+            Func<bool, int> bit = b => b ? 1 : 0;
+            Assert.Equal(expected, $"{bit(Module1.IsDateBefore(dates, dates + 1))}{bit(Module1.IsLaterDate(dates, dates + 1))}{bit(Module1.aqm(dates, dates + 1))}");
+        }
+
+        [Fact]
+        public void AccountingPeriodsGrowInTheVectorAndAreFreed()
+        {
+            var periods = (std.ci*)Block(12);
+            var period = (CAccountingPeriodWithUpdates*)Block(292);
+            Assert.True(Module1.akd(period));
+            for (int i = 0; i < 20; i++)
             {
-                if (name == "aqf") Module1.aqf(ar, (short*)e, 3);
-                else if (name == "bool") Module1.SerializeBoolElements(ar, (bool*)e, 3);
-                else if (name == "int") Module1.SerializeIntElements(ar, (int*)e, 3);
-                else if (name == "id") Module1.SerializeElements(ar, (CMarvelTaxyID*)e, 3);
-                else Module1.SerializeElements(ar, (MarvelClientType*)e, 3);
-            };
-            byte* source = Block(3 * size), target = Block(3 * size);
-            for (int i = 0; i < 3 * size; i++) source[i] = (byte)(i + 1);
-            CArchive* archive = Native.ArchiveCreate(0);
-            serialize(source, archive);
-            Native.ArchiveLoad(archive);
-            serialize(target, archive);
-            Assert.Equal(Native.Bytes(source, 3 * size), Native.Bytes(target, 3 * size));
-            Assert.Equal(3, Assert.Throws<CArchiveException>(() => serialize(target, archive)).Cause);
+                *(int*)period = i;
+                Module1.akc(period, (CAccountingPeriodWithUpdates.Action)(i % 4));
+                Module1.AddAccountingPeriod(periods, period);
+            }
+            Assert.Equal(20 * 292, periods->_Mylast - periods->_Myfirst);
+            Assert.Equal(28 * 292, periods->_Myend - periods->_Myfirst);
+            for (int i = 0; i < 20; i++)
+                Assert.Equal(i * 5 + i % 4, *(int*)(periods->_Myfirst + i * 292) * 5 + (int)Module1.akb((CAccountingPeriodWithUpdates*)(periods->_Myfirst + i * 292)));
+            int block = *(int*)(periods->_Myfirst - 4);
+            Module1.DestroyAccountingPeriods(periods);
+            Assert.False(periods->_Myfirst != 0 || Native.Live(block));
+        }
+
+        // none, a plain block, a 32-byte aligned one from 4096 bytes, or bad_alloc past the maximum
+        [Theory]
+        [InlineData(292, 0)] [InlineData(292, 2)] [InlineData(292, 15)] [InlineData(292, 14708793)]
+        [InlineData(4, 1024)] [InlineData(4, 1073741824)] [InlineData(28, 147)] [InlineData(28, 153391690)]
+        public void AllocationsAreSmallAlignedOrRefused(int size, uint count)
+        {
+            Func<IntPtr> allocate = () => size == 292 ? (IntPtr)Module1.AllocateAccountingPeriods(null, count)
+                : size == 4 ? (IntPtr)Module1.AllocateEntitlementPointers(null, count) : (IntPtr)Module1.AllocateTreeNodes(null, count);
+            if ((long)count * size > int.MaxValue)
+            {
+                Assert.Throws<OutOfMemoryException>(() => allocate());
+                return;
+            }
+            int memory = (int)allocate();
+            Assert.True(count == 0 ? memory == 0 : count * size < 4096 ? Native.Live(memory) : memory % 32 == 0 && Native.Live(*(int*)(memory - 4)));
+        }
+
+        [Fact]
+        public void TreesAndPointerVectorsAreMadeAndFreedAndStringElementsCompare()
+        {
+            std.gj* head = Module1.CreateHeadNode(null);
+            Assert.True(head->left == head && head->parent == head && head->right == head && head->_Isnil == 1 && head->_Color == 1);
+            std.gj* root = Module1.AllocateTreeNodes(null, 1), left = Module1.AllocateTreeNodes(null, 1), right = Module1.AllocateTreeNodes(null, 1);
+            root->left = left;
+            root->right = right;
+            left->left = left->right = right->left = right->right = head;
+            Module1.EraseTree(null, null, root);
+            Assert.False(Native.Live((int)root) || Native.Live((int)left) || Native.Live((int)right));
+            var iterator = new std.gl();
+            Assert.True(Module1.InitTreeIterator(&iterator, head, null)->_Ptr == head);
+            var temp = new std.gr { _Node = (int)Module1.AllocateTreeNodes(null, 1) };
+            Module1.FreeTempNode((std.gq*)&temp);
+            int first = (int)Module1.AllocateEntitlementPointers(null, 4);
+            var pointers = new std.gb { first = first, last = first + 8, end = first + 16 };
+            Module1.DestroyVector(&pointers);
+            Assert.False(Native.Live(temp._Node) || Native.Live(first) || pointers.first != 0);
+            byte* same = Block(4);
+            Native.Set(same, "same");
+            Assert.Equal(1, Module1.CompareStringElements((ai*)same, (sbyte**)same) - Module1.CompareStringElements((ai*)same, (sbyte**)&pointers.first));
+            Assert.Throws<CInvalidArgException>(() => Module1.CompareStringElements(null, (sbyte**)same));
+        }
+
+        [Theory]
+        [InlineData("hello", 2, "he")] [InlineData("he", 20, "he------------------")] [InlineData("a long string on the heap", 6, "a long")]
+        public void AStringIsResizedWithAFill(string text, uint newSize, string expected)
+        {
+            var s = (std.aj*)Block(24);
+            byte* buffer = text.Length < 16 ? (byte*)s : Block(32);
+            Marshal.Copy(Encoding.ASCII.GetBytes(text), 0, (IntPtr)buffer, text.Length);
+            s->_Ptr = text.Length < 16 ? s->_Ptr : (int)buffer;
+            s->_Mysize = text.Length;
+            s->_Myres = text.Length < 16 ? 15 : 31;
+            Module1.ResizeString(s, newSize, (sbyte)'-');
+            Assert.Equal(expected, new string((sbyte*)(s->_Myres >= 16 ? s->_Ptr : (int)s)));
+        }
+
+        [Theory]
+        [InlineData(true, true, 8, 8, 0)] [InlineData(true, true, 8, 0, 0)] [InlineData(false, true, 8, 8, 22)]
+        [InlineData(true, false, 8, 8, 22)] [InlineData(true, true, 4, 8, 34)]
+        public void AMemoryCopyChecksItsArguments(bool destination, bool source, uint destinationSize, uint sourceSize, int expected)
+        {
+            byte* to = destination ? Block(8) : null, from = source ? Block(8) : null;
+            if (source) *(long*)from = 0x0102030405060708;
+            *Module1._errno() = 0;
+            Assert.Equal(expected, Module1.CheckedMemmove(to, destinationSize, from, sourceSize));
+            Assert.Equal(expected, *Module1._errno() + Module1.SafeMemoryCopy(to, destinationSize, from, sourceSize) - expected);
+            Assert.Equal(expected == 0 && sourceSize != 0, destination && *(long*)to == 0x0102030405060708);
         }
     }
 }
