@@ -1,4 +1,3 @@
-using System;
 using ATL;
 using CtrlEx;
 
