@@ -145,15 +145,16 @@ namespace Marvel.Tests
         }
 
         [Fact]
-        public void SyntaxErrorsAreMarkedAndCleared()
+        public void SyntaxErrorsAreMarkedKeptWhenShownAndCleared()
         {
-            using XMLEditor editor = Editor("<a>\n<b></c>\n</a>");
+            using XMLEditor editor = new XMLEditor { Text = "<a>\n<b></c>\n</a>" };
             RichTextBox box = Box(editor);
             int changes = 0;
             editor.DataChanged += (sender, e) => changes++;
             editor.CurrentPositionIndex = 2;
             editor.MarkAsSyntaxError(new PositionInfo(1, 3), 4);
             Assert.Equal((0, 2, false), (changes, editor.CurrentPositionIndex, editor.IsTextSelected));
+            editor.CreateControl();
             Func<int, int, (Color, bool)> format = (index, length) =>
             {
                 box.Select(index, length);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -10,11 +11,26 @@ namespace Garrirel.Reporting.Design
 	// start at 0. Syntax errors are marked red and underlined.
 	public class XMLEditor : EditorBase
 	{
-		private readonly RichTextBox box = new RichTextBox();
+		// Under Mono a RichTextBox given its font before its window applies it to all its text after
+		// OnHandleCreated, which clears the marks: they are made again then
+		private sealed class MarkedRichTextBox : RichTextBox
+		{
+			internal Action HandleReady;
+
+			protected override void OnHandleCreated(EventArgs e)
+			{
+				base.OnHandleCreated(e);
+				HandleReady();
+			}
+		}
+
+		private readonly MarkedRichTextBox box = new MarkedRichTextBox();
 
 		private readonly ContextMenu popUp = new ContextMenu();
 
 		private readonly Timer dwellTimer = new Timer();
+
+		private readonly List<(int Index, int Length)> syntaxErrors = new List<(int Index, int Length)>();
 
 		private int anchor;
 
@@ -55,6 +71,7 @@ namespace Garrirel.Reporting.Design
 			box.KeyPress += BoxKeyPress;
 			box.MouseMove += BoxMouseMove;
 			box.MouseLeave += (sender, e) => EndDwell();
+			box.HandleReady = () => syntaxErrors.ForEach(error => Format(error.Index, error.Length, Color.Red, FontStyle.Underline));
 			dwellTimer.Interval = 500;
 			dwellTimer.Tick += (sender, e) => { dwellTimer.Stop(); dwelling = true; OnDwellStart(PositionFromPoint(mousePoint)); };
 			popUp.MenuItems.Add("Undo", (sender, e) => box.Undo());
@@ -77,6 +94,7 @@ namespace Garrirel.Reporting.Design
 			}
 			set
 			{
+				syntaxErrors.Clear();
 				box.Text = Lines(value);
 			}
 		}
@@ -552,11 +570,13 @@ namespace Garrirel.Reporting.Design
 
 		public override void MarkAsSyntaxError(PositionInfo pi, int length)
 		{
+			syntaxErrors.Add((IndexFromPosition(pi), length));
 			Format(IndexFromPosition(pi), length, Color.Red, FontStyle.Underline);
 		}
 
 		public override void ClearSyntaxErrors()
 		{
+			syntaxErrors.Clear();
 			Format(0, box.TextLength, box.ForeColor, FontStyle.Regular);
 		}
 
@@ -569,11 +589,11 @@ namespace Garrirel.Reporting.Design
 		// After "</" completes the end tag of the element still open
 		public override void AutoCompleteCheck()
 		{
-			int index = CurrentPositionIndex;
-			string name = GetParentElementName(PositionFromIndex(index));
-			if (index >= 2 && TextAtIndex(index - 2, 2) == "</" && name.Length > 0)
+			PositionInfo position = CurrentPosition;
+			string name = TextAtIndex(CurrentPositionIndex - 2, 2) == "</" ? GetParentElementName(position) : "";
+			if (name.Length > 0)
 			{
-				InsertTextAndPosition(PositionFromIndex(index), name + ">", name.Length + 1);
+				InsertTextAndPosition(position, name + ">", name.Length + 1);
 			}
 		}
 
