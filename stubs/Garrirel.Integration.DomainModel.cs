@@ -4,6 +4,10 @@ using System;
 using System.Collections.Generic;
 using Garrirel.Integration.Common.Xps.DomainModel;
 using Garrirel.Integration.Common.Xps.DomainModel.Activity;
+using Garrirel.Integration.Common.Xps.DomainModel.Activity.UnincorporatedBody.Estate;
+using Garrirel.Integration.Common.Xps.DomainModel.Activity.UnincorporatedBody.Partnership;
+using Garrirel.Integration.Common.Xps.DomainModel.Activity.UnincorporatedBody.SoleTrade;
+using Garrirel.Integration.Common.Xps.DomainModel.Activity.UnincorporatedBody.Trust;
 using Garrirel.Integration.Common.Xps.DomainModel.Contacts;
 using Garrirel.Integration.Common.Xps.DomainModel.People;
 using Garrirel.Integration.Framework;
@@ -71,6 +75,7 @@ namespace Garrirel.Integration.Common.Xps.DomainModel.Contacts
 
     public interface IContactableEntity : IDomainEntity
     {
+        string Name { get; set; }
     }
 }
 
@@ -78,6 +83,11 @@ namespace Garrirel.Integration.Common.Xps.DomainModel.People
 {
     public interface IPerson : IContactableEntity
     {
+        MaritalStatusType MaritalStatus { get; set; }
+
+        IList<IPersonContact> PersonContacts { get; }
+
+        IList<ISoleTrade> SoleTrades { get; }
     }
 
     public interface IPersonContact
@@ -96,6 +106,16 @@ namespace Garrirel.Integration.Common.Xps.DomainModel.Activity
 {
     public interface IActivity : IContactableEntity
     {
+        IList<IActivityContact> ActivityContacts { get; }
+    }
+
+    public interface IPractice : IActivity
+    {
+        string LogoFileSpec { get; set; }
+
+        string ReferenceProfile { get; set; }
+
+        string ReferenceCompany { get; set; }
     }
 
     public interface IActivityContact
@@ -140,6 +160,7 @@ namespace Garrirel.Integration.Common.Xps.DomainModel.Activity.UnincorporatedBod
 {
     public interface ISoleTrade : IActivity
     {
+        IList<ITrade> Trades { get; }
     }
 }
 
@@ -237,6 +258,18 @@ namespace Garrirel.Integration.Framework.Base.Messages
         IPersonContact CreatePersonContact();
 
         IActivityContact CreateActivityContact();
+
+        IPerson CreatePerson();
+
+        ITrust CreateTrust();
+
+        IEstate CreateEstate();
+
+        IPartnership CreatePartnership();
+
+        ISoleTrade CreateSoleTrade();
+
+        ITrade CreateTrade();
     }
 
     public class EntityTransferData

@@ -108,6 +108,10 @@ namespace Garrirel.Integration.Core
 
         public DialogResult ChangeListResult { get; set; } = DialogResult.OK;
 
+        public DialogResult SelectionResult { get; set; } = DialogResult.Cancel;
+
+        public IEntitySynchronizationData Selection { get; set; }
+
         public void ShowImportExceptionReport(IWin32Window owner)
         {
             LastOwner = owner;
@@ -148,6 +152,13 @@ namespace Garrirel.Integration.Core
         {
             Shown.Add("ChangeList");
             return ChangeListResult;
+        }
+
+        public DialogResult ShowEntitySelection(int entityKind, out IEntitySynchronizationData selection)
+        {
+            Shown.Add("EntitySelection " + entityKind);
+            selection = SelectionResult == DialogResult.OK ? Selection : null;
+            return SelectionResult;
         }
 
         public void RaiseReImport(string entityId, EntityType entityType)

@@ -551,6 +551,20 @@ partial class Module1
         , int options
     )
     {
+        IPractice selected = syncData.SubjectEntity.SelectedEntity as IPractice;
+        if (selected != null)
+        {
+            AssignString(&practice->m_Name, selected.Name);
+            AssignString(&practice->m_LogoFileSpec, selected.LogoFileSpec);
+            AssignString(&practice->m_ReferenceProfile, selected.ReferenceProfile);
+            AssignString(&practice->m_ReferenceCompany, selected.ReferenceCompany);
+            IMetadata metadata = new Metadata();
+            MetadataItem item = new MetadataItem(selected.EntityID, selected.DomainEntityType, selected.EntityID, EntityRelationship.Sibling
+                , selected.DomainEntityType, selected.EntityID, false, selected.DateModified, selected.DateModified, "Practice details");
+            item.Value = selected.ToString();
+            metadata.Items.Add(item);
+            return metadata;
+        }
         return null;
     }
     internal static int ConfirmChangeList(IEntitySynchronizationData pMessage)
@@ -596,7 +610,7 @@ partial class Module1
         {
             return 0;
         }
-        return 0;
+        return ExtractPracticeData(Practice, data, 0) != null ? 1 : 0;
     }
     internal unsafe static int HasChangesToSynchronize(
           IEntitySynchronizationData pMessage
