@@ -165,7 +165,7 @@ internal unsafe partial class CDataUplift : IDisposable
             Dispose();
         }
     }
-    private void OnEntityDataRequired(object sender, EntityUpliftEventArguments eventArguments)
+    internal void OnEntityDataRequired(object sender, EntityUpliftEventArguments eventArguments)
     {
         IPerson person = null;
         ITrust trust = null;

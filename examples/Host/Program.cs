@@ -2,8 +2,8 @@ using System;
 using Garrirel.Integration.Core;
 
 // Does the host application's part: loading the module runs its start; then the host reads what
-// the start set up, starts the integration with its connection string and user, changes the user
-// and stops the integration.
+// the start set up, starts the integration with its connection string and user, answers one uplift
+// request for a person, changes the user and stops the integration.
 internal static class Program
 {
     private static unsafe int Main()
@@ -27,11 +27,25 @@ internal static class Program
         Integration.Instance.EntityServiceManager.RaiseReImport("12", Garrirel.Integration.Framework.EntityType.Client_Person);
         Console.WriteLine("  main frame told:        {0}", string.Join("; ", HostWindows.Told));
 
+        ClientDatabase.Records[1] = new ClientRecord
+        {
+            ID = 1, Type = MarvelClientType.Person, Title = "Mrs", FirstNames = "Jane", Surname = "Smith", RefCode = "SMI01", MaritalStatus = "Married",
+            Addresses = { new ClientAddress { Type = "Home", Address = "1 High Street\r\nLeeds", Postcode = "LS1 1AA" } },
+        };
+        var request = Integration.Instance.EntityServiceManager.RequestEntityData(Garrirel.Integration.Framework.EntityType.Client_Person, "1");
+        Console.WriteLine("  uplift of client 1:     {0}", request.EntityTransferData.Result);
+        foreach (var entity in ((Garrirel.Integration.Common.Xps.DomainModel.Implementation.PracticeDomain)request.EntityTransferData.PracticeDomain).Entities)
+        {
+            Console.WriteLine("    {0,-20} {1}", entity.DomainEntityType, entity);
+        }
+        Console.WriteLine("  client 1 locked by:     {0}", ClientDatabase.Records[1].LockedBy);
+
         Module1.UpdateIntegrationUser(Text("bob"));
         Console.WriteLine("  user changed to:        {0}", CurrentUser());
 
         Module1.DisposeIntegration();
         Console.WriteLine("Integration stopped:      {0}", Integration.Instance == null);
+        Console.WriteLine("  client 1 locked by:     {0}", ClientDatabase.Records[1].LockedBy ?? "nobody");
         return Module1.domainInitialized == 1 ? 0 : 1;
     }
 

@@ -39,6 +39,8 @@ internal partial class Module1 {
         Garrirel.Integration.Core.Integration.Instance.EntityServiceManager.SynchronizationQueue.MessageAdded += new Garrirel.Integration.Framework.Interfaces.RepositoryUpdated(responseHandler.OnMessageAdded);
         Garrirel.Integration.Core.Integration.Instance.EntityServiceManager.ReImport += new Garrirel.Integration.Framework.Interfaces.ImportData(responseHandler.OnReImport);
         Garrirel.Integration.Core.Integration.Instance.EntityServiceManager.EditClient += new Garrirel.Integration.Framework.Interfaces.ImportData(responseHandler.OnEditExceptionClient);
+        dataUplift = new CDataUplift(cszUser);
+        Garrirel.Integration.Core.Integration.Instance.EntityServiceManager.EntityDataRequired += new System.EventHandler<Garrirel.Integration.Framework.Base.Messages.EntityUpliftEventArguments>(dataUplift.OnEntityDataRequired);
     }
     internal static unsafe void UpdateIntegrationUser(sbyte* cszUser) {
         Garrirel.Integration.Core.IntegrationManager.Instance.GetUserContextProvider().CurrentUserContext = new Garrirel.Integration.Client.UserContext(new string(cszUser));
@@ -47,6 +49,10 @@ internal partial class Module1 {
         Garrirel.Integration.Core.Integration integration = Garrirel.Integration.Core.Integration.Instance;
         if (integration != null) {
             integration.Dispose();
+        }
+        if (dataUplift != null) {
+            dataUplift.Dispose();
+            dataUplift = null;
         }
     }
     internal static unsafe void ResizeString(std.aj* text, uint newSize, sbyte fill) {
