@@ -85,8 +85,11 @@ namespace Marvel.Tests
         {
             HostWindows.Meanwhile = () =>
             {
-                Entities.RaiseReImport("12", EntityType.Client_Person);
-                Entities.RaiseEditClient("12", EntityType.Client_Person);
+                if (HostWindows.Told.Count < 8)
+                {
+                    Entities.RaiseReImport("12", EntityType.Client_Person);
+                    Entities.RaiseEditClient("12", EntityType.Client_Person);
+                }
             };
             Entities.RaiseReImport("12", EntityType.Client_Person);
             Entities.RaiseEditClient("7", EntityType.Client_Trust);
