@@ -73,19 +73,8 @@ internal partial class Module1
         header[3] = newMax;
     }
 
-    private unsafe static void DestroyStringElement(IntPtr element)
-    {
-        DestroyString((af*)element);
-    }
-
-    private unsafe static void DestroyExcludedEntityElement(IntPtr element)
-    {
-        DestroyString((af*)element + 1);
-        DestroyString((af*)element);
-    }
-
     internal unsafe static void aph(dr* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 216, e => DestroySpouse((MarvelSpouse*)e));
-    internal unsafe static void api(ds* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 12, e => DestroyString((af*)((byte*)e + 4)));
+    internal unsafe static void api(ds* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 12, e => DestroyStrings((nint)e + 4, 1));
     internal unsafe static void apj(du* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 336, e => anj((MarvelTrustEntity*)e));
     internal unsafe static void apk(dv* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 308, e => ank((MarvelEstateEntity*)e));
     internal unsafe static void apl(dw* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 148, e => DestroyPartnership((ClientsPartnerships*)e));
@@ -94,12 +83,12 @@ internal partial class Module1
     internal unsafe static void apo(dz* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 96, e => DestroySettlor((MarvelSettlorEntity*)e));
     internal unsafe static void app(ea* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 128, e => DestroyTrustee((MarvelTrusteeEntity*)e));
     internal unsafe static void apq(eb* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 380, e => ani((MarvelPersonEntity*)e));
-    internal unsafe static void axv(fe* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, DestroyStringElement);
-    internal unsafe static void axy(er* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, DestroyStringElement);
+    internal unsafe static void axv(fe* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, e => DestroyStrings((nint)e, 1));
+    internal unsafe static void axy(er* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, e => DestroyStrings((nint)e, 1));
     internal unsafe static void bhr(ff* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
     internal unsafe static void bej(go* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
     internal unsafe static void bgf(dq* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
-    internal unsafe static void bgv(eo* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 8, DestroyExcludedEntityElement);
+    internal unsafe static void bgv(eo* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 8, e => DestroyStrings((nint)e, 2));
     internal unsafe static void ip(aw* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
     internal unsafe static void iq(ax* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
     internal unsafe static void jx(bm* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);

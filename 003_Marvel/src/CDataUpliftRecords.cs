@@ -71,10 +71,9 @@ internal unsafe partial class CDataUplift
 
     private void AddContactAddresses(IContactableEntity entity, ClientRecord record)
     {
-        ATL.ai* addressType = (ATL.ai*)Module1.@new(4);
         foreach (ClientAddress address in record.Addresses)
         {
-            Module1.AssignString(addressType, address.Type);
+            ATL.ai* addressType = Module1.NewString(address.Type);
             sbyte* pcszAddressType = Module1.GetAnsiBuffer((ATL.cg*)addressType);
             if (entity is IPerson)
             {
@@ -84,9 +83,8 @@ internal unsafe partial class CDataUplift
             {
                 this.AddContactAddress((IActivity)entity, pcszAddressType, address.Address, address.Postcode, address.TaxSpecific ? 1 : 0);
             }
+            Module1.DeleteString(addressType);
         }
-        Module1.DestroyString(addressType);
-        Module1.delete(addressType);
     }
 
     private void UpliftActivity(IActivity activity, int clientId, ClientRecord record)

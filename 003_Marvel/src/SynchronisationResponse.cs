@@ -15,6 +15,21 @@ internal partial class Module1
         }
     }
 
+    // new CString(String^) and its delete
+    internal unsafe static ATL.ai* NewString(string text)
+    {
+        ATL.ai* result = (ATL.ai*)@new(4);
+        result->m_pszData = 0;
+        AssignString(result, text);
+        return result;
+    }
+
+    internal unsafe static void DeleteString(ATL.ai* text)
+    {
+        DestroyString(text);
+        delete(text);
+    }
+
     private static void LogImportException(ImportExceptionLog log, object owner, string message)
     {
         if (log != null)
@@ -85,7 +100,7 @@ internal partial class SynchronisationResponseHandler
             return;
         }
         importing = true;
-        ATL.ai* id = NewString(entityId);
+        ATL.ai* id = Module1.NewString(entityId);
         try
         {
             if (this.m_pMainFrame != null)
@@ -99,7 +114,7 @@ internal partial class SynchronisationResponseHandler
         }
         finally
         {
-            DeleteString(id);
+            Module1.DeleteString(id);
             importing = false;
         }
     }
@@ -111,7 +126,7 @@ internal partial class SynchronisationResponseHandler
             return;
         }
         editing = true;
-        ATL.ai* id = NewString(entityId);
+        ATL.ai* id = Module1.NewString(entityId);
         try
         {
             if (this.m_pMainFrame != null)
@@ -125,22 +140,8 @@ internal partial class SynchronisationResponseHandler
         }
         finally
         {
-            DeleteString(id);
+            Module1.DeleteString(id);
             editing = false;
         }
-    }
-
-    private static unsafe ATL.ai* NewString(string text)
-    {
-        ATL.ai* result = (ATL.ai*)Module1.@new(4);
-        result->m_pszData = 0;
-        Module1.AssignString(result, text);
-        return result;
-    }
-
-    private static unsafe void DeleteString(ATL.ai* text)
-    {
-        Module1.DestroyString(text);
-        Module1.delete(text);
     }
 }
