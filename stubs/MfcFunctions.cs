@@ -56,11 +56,8 @@ internal partial class Module1
         return AfxMessageBox((sbyte*)null, nType, nIDHelp);
     }
 
-    internal unsafe static void* memmove(void* destination, void* source, uint count)
-    {
-        Buffer.MemoryCopy(source, destination, count, count);
-        return destination;
-    }
+    [DllImport("native", EntryPoint = "native_memmove")]
+    internal unsafe static extern void* memmove(void* destination, void* source, uint count);
 
     // std::_Xbad_alloc
     internal static void ala()

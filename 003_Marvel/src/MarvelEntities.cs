@@ -110,7 +110,9 @@ internal partial class Module1
 
     internal unsafe static void DestroyPartnership(ClientsPartnerships* p)
     {
-        DestroyStrings((nint)p + 100, 12);
+        DestroyStrings((nint)p + 128, 5);
+        DestroyDates((nint)p + 104, 2);
+        DestroyStrings((nint)p + 100, 1);
         DestroyDates((nint)p + 76, 2);
         DestroyEntityContacts((EntityContacts*)((nint)p + 20));
         DestroyStrings((nint)p + 4, 4);

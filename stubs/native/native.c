@@ -132,6 +132,7 @@ void _invalid_parameter_noinfo(void) { }
 void _invalid_parameter_noinfo_noreturn(void) { throw_kind(1, 0); }
 int *native_errno(void) { return &errno_value; }
 int native_atoi(const char *s) { return atoi(s); }
+void *native_memmove(void *destination, const void *source, uint32_t count) { return memmove(destination, source, count); }
 void _cexit(void) { cexit_calls++; }
 int CExitCalls(void) { return cexit_calls; }
 void **__current_exception(void) { return &current_exception; }

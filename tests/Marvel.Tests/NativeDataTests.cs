@@ -21,6 +21,12 @@ namespace Marvel.Tests
             [308] = new[] { 156, 128, 176, 380, 196, 148, 216, 52, 288, 20 },
             [232] = new[] { 84, 380, 104, 336, 124, 308, 144, 148, 164, 148 },
         };
+        // element size -> offsets of the CDates it holds
+        static readonly Dictionary<int, int[]> Dates = new Dictionary<int, int[]>
+        {
+            [148] = new[] { 76, 88, 104, 116 },
+            [232] = new[] { 184, 196 },
+        };
         static int count;
 
         internal static byte* Block(int size) => (byte*)Module1.@new((uint)size);
@@ -41,11 +47,17 @@ namespace Marvel.Tests
             return -1;
         }
 
-        // a distinct string in every slot (dates and ints too), one element in each array
+        // a distinct date in each partnership date (a day in 2017: its low word, read as a CString, points at
+        // page 0), a distinct string in every other slot (ints too), one element in each array
         internal static void Fill(byte* e, int size, int depth = 0)
         {
             for (int offset = 0, a; offset < size; offset += 4)
-                if ((a = ArrayAt(size, offset)) < 0)
+                if (Dates.ContainsKey(size) && Array.IndexOf(Dates[size], offset) >= 0)
+                {
+                    *(long*)(e + offset) = 0x40E5000000000000 + ++count;
+                    offset += 8;
+                }
+                else if ((a = ArrayAt(size, offset)) < 0)
                     if (size == 12 && offset == 0) *(short*)e = 2019; else Set(e + offset, "t" + ++count);
                 else if (depth < 2 && offset == Arrays[size][a])
                 {
@@ -335,6 +347,15 @@ namespace Marvel.Tests
             Assert.Equal(expected, Module1.CheckedMemmove(to, destinationSize, from, sourceSize));
             Assert.Equal(expected, *Module1._errno() + Module1.SafeMemoryCopy(to, destinationSize, from, sourceSize) - expected);
             Assert.Equal(expected == 0 && sourceSize != 0, destination && *(long*)to == 0x0102030405060708);
+        }
+
+        [Fact]
+        public void AnOverlappingCopyMovesAsMemmoveDoes()
+        {
+            byte* text = Block(9);
+            Marshal.Copy(Encoding.ASCII.GetBytes("12345678"), 0, (IntPtr)text, 8);
+            Assert.Equal(0, Module1.SafeMemoryCopy(text + 1, 7, text, 7));
+            Assert.Equal("11234567", new string((sbyte*)text));
         }
     }
 }
