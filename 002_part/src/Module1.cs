@@ -245,7 +245,10 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static void* @new(uint p0);
 
-    [DllImport("native", EntryPoint = "DeleteArray")]
+    [
+    DllImport("native", EntryPoint = "DeleteArray", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     internal unsafe extern static void DeleteArray(void* p0);
@@ -337,7 +340,10 @@ internal partial class Module1
     [MethodImpl(MethodImplOptions.Unmanaged)]
     internal unsafe extern static CDate* ConstructDate(CDate* p0);
 
-    [DllImport("native", EntryPoint = "delete_2")]
+    [
+    DllImport("native", EntryPoint = "delete_2", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi, PreserveSig = true,
+    SetLastError = true)
+    ]
     [SuppressUnmanagedCodeSecurity]
     [MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
     internal unsafe extern static void delete(void* p0, uint p1);

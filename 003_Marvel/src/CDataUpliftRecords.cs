@@ -52,7 +52,7 @@ internal unsafe partial class CDataUplift
         {
             transferData.Result = MessageResult.IdentityRejected;
             transferData.ResultData = "Not found";
-            transferData.ResultDetails = string.Format("Client {0} is not a {1} in the client database", clientId, clientType);
+            transferData.ResultDetails = string.Format("Client {0} is not {1} {2} in the client database", clientId, clientType == MarvelClientType.Estate ? "an" : "a", clientType);
             return null;
         }
         if (lockFlag != 0)

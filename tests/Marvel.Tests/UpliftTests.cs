@@ -101,7 +101,7 @@ namespace Marvel.Tests
 
         [Theory]
         [InlineData(EntityType.Client_Person, "9", "Client 9 is not a Person in the client database")]
-        [InlineData(EntityType.Client_Trust, "1", "Client 1 is not a Trust in the client database")]
+        [InlineData(EntityType.Client_Estate, "1", "Client 1 is not an Estate in the client database")]
         public void AMissingClientIsRefusedWithItsReason(EntityType entityType, string entityId, string details)
         {
             Assert.Equal((MessageResult.IdentityRejected, "Not found", details), Outcome(Request(entityType, entityId)));
