@@ -166,6 +166,7 @@ namespace Marvel.Tests
             context._clean_up_list.AddLast(PointerHandle(block));
 
             context.Dispose();
+            context.Dispose();
 
             Assert.True(block == Module1.@new(24));
             Module1.delete(block);

@@ -33,6 +33,7 @@ namespace msclr.interop {
 			{
 				ReleasePointer();
 			}
+			_ptr = null;
 		}
 
 		public void Dispose()
@@ -58,6 +59,7 @@ namespace msclr.interop {
 			if (_ip != IntPtr.Zero)
 			{
 				Marshal.FreeHGlobal(_ip);
+				_ip = IntPtr.Zero;
 			}
 		}
 
