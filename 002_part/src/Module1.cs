@@ -1842,7 +1842,7 @@ internal partial class Module1
                     }
                     catch (OutOfMemoryException)
                     {
-                        var newSize = new IntPtr((int)(*__pexit_list_size * 4U + 8U));
+                        var newSize = new IntPtr((int)(*__pexit_list_size * 4U + 16U));
                         var oldBlock = new IntPtr(begin);
                         var newBlock = Marshal.ReAllocHGlobal(oldBlock, newSize);
 
