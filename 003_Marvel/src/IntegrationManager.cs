@@ -17,6 +17,7 @@ internal partial class Module1
             {
                 text[i] = (sbyte)name[i];
             }
+            text[name.Length] = 0;
             productName = (int)(nint)text;
         }
         return (sbyte*)(nint)productName;
@@ -40,6 +41,10 @@ internal partial class Module1
         {
             int count = entries.Length / 3;
             int* entry = (int*)@new((uint)(count + 1) * 24u);
+            for (int i = 0; i < (count + 1) * 6; i++)
+            {
+                entry[i] = 0;
+            }
             for (int i = 0; i < count; i++)
             {
                 entry[i * 6] = entries[i * 3];
@@ -48,6 +53,7 @@ internal partial class Module1
                 entry[i * 6 + 3] = entries[i * 3 + 2];
             }
             AFX_MSGMAP* map = (AFX_MSGMAP*)@new(8);
+            map->pfnGetBaseMap = 0;
             map->lpEntries = (int)(nint)entry;
             messageMap = (int)(nint)map;
         }
