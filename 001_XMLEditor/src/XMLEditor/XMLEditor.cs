@@ -32,6 +32,9 @@ namespace Garrirel.Reporting.Design
 
 		private readonly List<(int Index, int Length)> syntaxErrors = new List<(int Index, int Length)>();
 
+		// The box's font in each style that marking uses, made once
+		private readonly Dictionary<FontStyle, Font> styleFonts = new Dictionary<FontStyle, Font>();
+
 		private int anchor;
 
 		private int caret;
@@ -559,7 +562,11 @@ namespace Garrirel.Reporting.Design
 			{
 				box.Select(Clamp(index), Clamp(index + length) - Clamp(index));
 				box.SelectionColor = colour;
-				box.SelectionFont = new Font(box.Font, style);
+				if (!styleFonts.TryGetValue(style, out Font font))
+				{
+					styleFonts[style] = font = new Font(box.Font, style);
+				}
+				box.SelectionFont = font;
 				SetSelection(selectionAnchor, selectionCaret);
 			}
 			finally
@@ -718,6 +725,10 @@ namespace Garrirel.Reporting.Design
 			{
 				dwellTimer.Dispose();
 				popUp.Dispose();
+				foreach (Font font in styleFonts.Values)
+				{
+					font.Dispose();
+				}
 			}
 			base.Dispose(disposing);
 		}
