@@ -112,7 +112,7 @@ internal partial class Module1
             return 0;
         }
         CMarvelTaxyID client;
-        SetLoadID(p, amr(&client, clientType, clientId));
+        SetLoadID(p, ConstructTaxyID(&client, clientType, clientId));
         AssignString((ATL.ai*)((nint)p + 164), pcszInitialControl);
         return 1;
     }

@@ -371,7 +371,7 @@ internal partial class Module1
         void* memory;
         if (byteCount >= 4096)
         {
-            memory = akn(byteCount);
+            memory = AllocateAligned(byteCount);
         }
         else if (byteCount != 0)
         {

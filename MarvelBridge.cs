@@ -341,7 +341,7 @@ partial class Module1
             uint count = ArchiveReadCount(A_0);
             bej(p, (int)count, -1);
         }
-        aql(A_0, p->_Myptr, p->_Mysize);
+        SerializeElements(A_0, p->_Myptr, p->_Mysize);
     }
     internal unsafe static std.gj* CreateHeadNode(std.gm* _Al)
     {
@@ -379,7 +379,7 @@ partial class Module1
         if (_Count > 1073741823) { ala(); }
         uint bytes = _Count * 4;
         void* memory;
-        if (bytes >= 4096) { memory = akn(bytes); }
+        if (bytes >= 4096) { memory = AllocateAligned(bytes); }
         else
         {
             if (bytes != 0) { memory = @new(bytes); }
@@ -392,7 +392,7 @@ partial class Module1
         if (_Count > 153391689) { ala(); }
         uint bytes = _Count * 28;
         void* memory;
-        if (bytes >= 4096) { memory = akn(bytes); }
+        if (bytes >= 4096) { memory = AllocateAligned(bytes); }
         else
         {
             if (bytes != 0) { memory = @new(bytes); }
@@ -733,6 +733,6 @@ partial class Module1
             uint count = ArchiveReadCount(A_0);
             bgf(p, (int)count, -1);
         }
-        aql(A_0, p->vq, p->vs);
+        SerializeElements(A_0, p->vq, p->vs);
     }
 }

@@ -325,7 +325,7 @@ internal partial class Module1 {
             bhr(array, (int)nNewSize, -1);
         }
 
-        aql(archive, (int*)*(int*)((nint)array + 4), *(int*)((nint)array + 8));
+        SerializeElements(archive, (int*)*(int*)((nint)array + 4), *(int*)((nint)array + 8));
     }
 
     internal static unsafe void SetEntitlementAtGrow(dy* array, int nIndex, MarvelEntitlement* newElement) {

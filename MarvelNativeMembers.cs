@@ -10,18 +10,18 @@ internal unsafe partial class Module1
     // CAccountingPeriodWithUpdates
     // --------------------------------------------------------------------
 
-    internal static CAccountingPeriodWithUpdates.Action akb(CAccountingPeriodWithUpdates* p)
+    internal static CAccountingPeriodWithUpdates.Action GetAction(CAccountingPeriodWithUpdates* p)
     {
         return (CAccountingPeriodWithUpdates.Action)(*(int*)((byte*)p + 288));
     }
 
-    internal static void akc(CAccountingPeriodWithUpdates* p, CAccountingPeriodWithUpdates.Action action)
+    internal static void SetAction(CAccountingPeriodWithUpdates* p, CAccountingPeriodWithUpdates.Action action)
     {
         *(int*)((byte*)p + 288) = (int)action;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool akd(CAccountingPeriodWithUpdates* p)
+    internal static bool HasRecord(CAccountingPeriodWithUpdates* p)
     {
         return !bmd((CDataList*)p);
     }
@@ -38,7 +38,7 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static uint akm(std.aj* p)
+    internal static uint GetStringMaxSize(std.aj* p)
     {
         return 0x7FFFFFFF;
     }
@@ -47,7 +47,7 @@ internal unsafe partial class Module1
     // 32-byte aligned allocation helper
     // --------------------------------------------------------------------
 
-    internal static void* akn(uint _Bytes)
+    internal static void* AllocateAligned(uint _Bytes)
     {
         uint i;
         if (_Bytes + 35u <= _Bytes)
@@ -77,7 +77,7 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static void alb(CObject* p, CArchive* ar)
+    internal static void SerializeObject(CObject* p, CArchive* ar)
     {
     }
 
@@ -85,12 +85,12 @@ internal unsafe partial class Module1
     {
     }
 
-    internal static void ale(void* p)
+    internal static void DeleteObject(void* p)
     {
         delete(p);
     }
 
-    internal static CRuntimeClass* ali()
+    internal static CRuntimeClass* GetObjectRuntimeClass()
     {
         return bnk();
     }
@@ -99,14 +99,14 @@ internal unsafe partial class Module1
     // CAccountsDataUpdatesDlg
     // --------------------------------------------------------------------
 
-    internal static void alt(CAccountsDataUpdatesDlg* p, CDataExchange* pDX)
+    internal static void AccountsDataUpdatesDoDataExchange(CAccountsDataUpdatesDlg* p, CDataExchange* pDX)
     {
         bnc((CtrlEx.CExDialog*)p, pDX);
         DDX_Control(pDX, 6025, (CWnd*)((byte*)p + 4400));
         DDX_Control(pDX, 6024, (CWnd*)((byte*)p + 4248));
     }
 
-    internal static int alw(CAccountsDataUpdatesDlg* p, int nControlID)
+    internal static int AccountsDataUpdatesGetControlLayout(CAccountsDataUpdatesDlg* p, int nControlID)
     {
         switch (nControlID)
         {
@@ -119,7 +119,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static AFX_MSGMAP* ama(CAccountsDataUpdatesDlg* p)
+    internal static AFX_MSGMAP* AccountsDataUpdatesGetMessageMap(CAccountsDataUpdatesDlg* p)
     {
         return amb();
     }
@@ -128,12 +128,12 @@ internal unsafe partial class Module1
     // CWnd helpers
     // --------------------------------------------------------------------
 
-    internal static void amh(CWnd* p)
+    internal static void EnableWnd(CWnd* p)
     {
         EnableWindow(*(int*)((byte*)p + 32), 1);
     }
 
-    internal static void ami(CWnd* p)
+    internal static void DisableWnd(CWnd* p)
     {
         EnableWindow(*(int*)((byte*)p + 32), 0);
     }
@@ -142,14 +142,14 @@ internal unsafe partial class Module1
     // CMarvelTaxyID
     // --------------------------------------------------------------------
 
-    internal static CMarvelTaxyID* amr(CMarvelTaxyID* p)
+    internal static CMarvelTaxyID* ConstructTaxyID(CMarvelTaxyID* p)
     {
         *(int*)p = 6;
         *(int*)((byte*)p + 4) = 0;
         return p;
     }
 
-    internal static CMarvelTaxyID* amr(CMarvelTaxyID* p, MarvelClientType nType, int lID)
+    internal static CMarvelTaxyID* ConstructTaxyID(CMarvelTaxyID* p, MarvelClientType nType, int lID)
     {
         *(int*)p = (int)nType;
         *(int*)((byte*)p + 4) = lID;
@@ -157,7 +157,7 @@ internal unsafe partial class Module1
     }
 
     [SpecialName]
-    internal static CMarvelTaxyID* amr(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
+    internal static CMarvelTaxyID* ConstructTaxyID(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
     {
         if (rhs != p)
         {
@@ -167,7 +167,7 @@ internal unsafe partial class Module1
         return p;
     }
 
-    internal static CMarvelTaxyID* ams(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
+    internal static CMarvelTaxyID* AssignTaxyID(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
     {
         if (rhs != p)
         {
@@ -177,59 +177,59 @@ internal unsafe partial class Module1
         return p;
     }
 
-    internal static int amt(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
+    internal static int TaxyIDEquals(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
     {
         return *(int*)((byte*)p + 4) == *(int*)((byte*)rhs + 4) &&
                *(int*)p == *(int*)rhs ? 1 : 0;
     }
 
-    internal static int amu(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
+    internal static int TaxyIDNotEquals(CMarvelTaxyID* p, CMarvelTaxyID* rhs)
     {
         return *(int*)((byte*)p + 4) != *(int*)((byte*)rhs + 4) ||
                *(int*)p != *(int*)rhs ? 1 : 0;
     }
 
-    internal static MarvelClientType amv(CMarvelTaxyID* p)
+    internal static MarvelClientType GetTaxyIDType(CMarvelTaxyID* p)
     {
         return (MarvelClientType)(*(int*)p);
     }
 
-    internal static void amv(CMarvelTaxyID* p, MarvelClientType nType)
+    internal static void SetTaxyIDType(CMarvelTaxyID* p, MarvelClientType nType)
     {
         *(int*)p = (int)nType;
     }
 
-    internal static int amw(CMarvelTaxyID* p)
+    internal static int GetTaxyIDNumber(CMarvelTaxyID* p)
     {
         return *(int*)((byte*)p + 4);
     }
 
-    internal static void amw(CMarvelTaxyID* p, int lID)
+    internal static void SetTaxyIDNumber(CMarvelTaxyID* p, int lID)
     {
         *(int*)((byte*)p + 4) = lID;
     }
 
-    internal static int amx(CMarvelTaxyID* p)
+    internal static int IsPerson(CMarvelTaxyID* p)
     {
         return (int)(*(int*)p == 0 ? 1 : 0);
     }
 
-    internal static int amy(CMarvelTaxyID* p)
+    internal static int IsPartnership(CMarvelTaxyID* p)
     {
         return *(int*)p == 4 ? 1 : 0;
     }
 
-    internal static int amz(CMarvelTaxyID* p)
+    internal static int IsPractice(CMarvelTaxyID* p)
     {
         return *(int*)p == 5 ? 1 : 0;
     }
 
-    internal static int ana(CMarvelTaxyID* p)
+    internal static int IsTrust(CMarvelTaxyID* p)
     {
         return *(int*)p == 1 ? 1 : 0;
     }
 
-    internal static int anb(CMarvelTaxyID* p)
+    internal static int IsEstate(CMarvelTaxyID* p)
     {
         return *(int*)p == 2 ? 1 : 0;
     }
@@ -251,7 +251,7 @@ internal unsafe partial class Module1
 
     // Archive serialization of an array: element count, then the elements
     // (data pointer at offset 4, count at offset 8).
-    internal static void ant(dr* p, CArchive* A_0)
+    internal static void SerializeArray(dr* p, CArchive* A_0)
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
@@ -262,10 +262,10 @@ internal unsafe partial class Module1
             uint i = ArchiveReadCount(A_0);
             aph(p, (int)i, -1);
         }
-        apv(A_0, (MarvelSpouse*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+        SerializeElements(A_0, (MarvelSpouse*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
 
-    internal static void anv(ds* p, CArchive* A_0)
+    internal static void SerializeArray(ds* p, CArchive* A_0)
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
@@ -276,10 +276,10 @@ internal unsafe partial class Module1
             uint i = ArchiveReadCount(A_0);
             api(p, (int)i, -1);
         }
-        apw(A_0, (TaxYearSpouse*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+        SerializeElements(A_0, (TaxYearSpouse*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
 
-    internal static void anx(du* p, CArchive* A_0)
+    internal static void SerializeArray(du* p, CArchive* A_0)
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
@@ -290,10 +290,10 @@ internal unsafe partial class Module1
             uint i = ArchiveReadCount(A_0);
             apj(p, (int)i, -1);
         }
-        apx(A_0, (MarvelTrustEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+        SerializeElements(A_0, (MarvelTrustEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
 
-    internal static void anz(dv* p, CArchive* A_0)
+    internal static void SerializeArray(dv* p, CArchive* A_0)
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
@@ -304,10 +304,10 @@ internal unsafe partial class Module1
             uint i = ArchiveReadCount(A_0);
             apk(p, (int)i, -1);
         }
-        apy(A_0, (MarvelEstateEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+        SerializeElements(A_0, (MarvelEstateEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
 
-    internal static void aob(dw* p, CArchive* A_0)
+    internal static void SerializeArray(dw* p, CArchive* A_0)
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
@@ -318,10 +318,10 @@ internal unsafe partial class Module1
             uint i = ArchiveReadCount(A_0);
             apl(p, (int)i, -1);
         }
-        apz(A_0, (ClientsPartnerships*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+        SerializeElements(A_0, (ClientsPartnerships*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
 
-    internal static void aod(dx* p, CArchive* A_0)
+    internal static void SerializeArray(dx* p, CArchive* A_0)
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
@@ -332,10 +332,10 @@ internal unsafe partial class Module1
             uint i = ArchiveReadCount(A_0);
             apm(p, (int)i, -1);
         }
-        aqa(A_0, (MarvelSoleTrade*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+        SerializeElements(A_0, (MarvelSoleTrade*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
 
-    internal static void aof(dy* p, CArchive* A_0)
+    internal static void SerializeArray(dy* p, CArchive* A_0)
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
@@ -346,10 +346,10 @@ internal unsafe partial class Module1
             uint i = ArchiveReadCount(A_0);
             apn(p, (int)i, -1);
         }
-        aqb(A_0, (MarvelEntitlement*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+        SerializeElements(A_0, (MarvelEntitlement*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
 
-    internal static void aoh(dz* p, CArchive* A_0)
+    internal static void SerializeArray(dz* p, CArchive* A_0)
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
@@ -360,10 +360,10 @@ internal unsafe partial class Module1
             uint i = ArchiveReadCount(A_0);
             apo(p, (int)i, -1);
         }
-        aqc(A_0, (MarvelSettlorEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+        SerializeElements(A_0, (MarvelSettlorEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
 
-    internal static void aoj(ea* p, CArchive* A_0)
+    internal static void SerializeArray(ea* p, CArchive* A_0)
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
@@ -374,10 +374,10 @@ internal unsafe partial class Module1
             uint i = ArchiveReadCount(A_0);
             app(p, (int)i, -1);
         }
-        aqd(A_0, (MarvelTrusteeEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+        SerializeElements(A_0, (MarvelTrusteeEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
 
-    internal static void aol(eb* p, CArchive* A_0)
+    internal static void SerializeArray(eb* p, CArchive* A_0)
     {
         if ((*(int*)((byte*)A_0 + 24) & 1) == 0)
         {
@@ -388,11 +388,11 @@ internal unsafe partial class Module1
             uint i = ArchiveReadCount(A_0);
             apq(p, (int)i, -1);
         }
-        aqe(A_0, (MarvelPersonEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
+        SerializeElements(A_0, (MarvelPersonEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
 
     // Element array serialization: handles 216-byte and other element types
-    internal static void apv(CArchive* ar, MarvelSpouse* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, MarvelSpouse* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -431,7 +431,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void apw(CArchive* ar, TaxYearSpouse* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, TaxYearSpouse* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -468,7 +468,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void apx(CArchive* ar, MarvelTrustEntity* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, MarvelTrustEntity* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -505,7 +505,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void apy(CArchive* ar, MarvelEstateEntity* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, MarvelEstateEntity* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -542,7 +542,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void apz(CArchive* ar, ClientsPartnerships* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, ClientsPartnerships* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -579,7 +579,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void aqa(CArchive* ar, MarvelSoleTrade* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, MarvelSoleTrade* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -616,7 +616,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void aqb(CArchive* ar, MarvelEntitlement* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, MarvelEntitlement* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -653,7 +653,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void aqc(CArchive* ar, MarvelSettlorEntity* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, MarvelSettlorEntity* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -690,7 +690,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void aqd(CArchive* ar, MarvelTrusteeEntity* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, MarvelTrusteeEntity* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -727,7 +727,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void aqe(CArchive* ar, MarvelPersonEntity* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, MarvelPersonEntity* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -764,7 +764,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void aqf(CArchive* ar, short* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, short* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -801,7 +801,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void aql(CArchive* ar, int* pElements, int nCount)
+    internal static void SerializeElements(CArchive* ar, int* pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
             AfxThrowInvalidArgException();
@@ -873,7 +873,7 @@ internal unsafe partial class Module1
         return (CWinApp*)*(int*)((byte*)AfxGetModuleState() + 4);
     }
 
-    internal static void aqp(CResourceHandleTrack* p)
+    internal static void RestoreResourceHandle(CResourceHandleTrack* p)
     {
         HINSTANCE__* a = (HINSTANCE__*)*(int*)((byte*)p + 4);
         if ((int)a != *(int*)p)
@@ -885,7 +885,7 @@ internal unsafe partial class Module1
         return bnk();
     }
 
-    internal static int aqv(CEntityExclusionDlg* p)
+    internal static int EntityExclusionIsExcluded(CEntityExclusionDlg* p)
     {
         return *(int*)((byte*)p + 4380);
     }
@@ -894,19 +894,19 @@ internal unsafe partial class Module1
     // CEntityExclusionDlg
     // --------------------------------------------------------------------
 
-    internal static void aqw(CEntityExclusionDlg* p, CDataExchange* pDX)
+    internal static void EntityExclusionDoDataExchange(CEntityExclusionDlg* p, CDataExchange* pDX)
     {
         bnc((CtrlEx.CExDialog*)p, pDX);
         DDX_Control(pDX, 6022, (CWnd*)((byte*)p + 4248));
         bwc((CtrlEx.CDialogMixin*)((byte*)p + 4200), pDX, 6023, (int*)((byte*)p + 4380));
     }
 
-    internal static AFX_MSGMAP* aqx(CEntityExclusionDlg* p)
+    internal static AFX_MSGMAP* EntityExclusionGetMessageMap(CEntityExclusionDlg* p)
     {
         return aqy();
     }
 
-    internal static int arb(CEntityExclusionDlg* p, int nControlID)
+    internal static int EntityExclusionGetControlLayout(CEntityExclusionDlg* p, int nControlID)
     {
         switch (nControlID)
         {
@@ -923,7 +923,7 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static void arh(CWnd* p, CDataExchange* pDX)
+    internal static void WndDoDataExchange(CWnd* p, CDataExchange* pDX)
     {
     }
 
@@ -931,17 +931,17 @@ internal unsafe partial class Module1
     // CIntegrationBalloonButton
     // --------------------------------------------------------------------
 
-    internal static void arj(CIntegrationBalloonButton* p, CIntegrationManager* pManager)
+    internal static void ButtonSetManager(CIntegrationBalloonButton* p, CIntegrationManager* pManager)
     {
         *(int*)((byte*)p + 656) = (int)pManager;
     }
 
-    internal static void ark(CIntegrationBalloonButton* p, CIntegrationBalloonButton.SynchronisationType nSynchronisationType)
+    internal static void ButtonSetSynchronisationType(CIntegrationBalloonButton* p, CIntegrationBalloonButton.SynchronisationType nSynchronisationType)
     {
         *(int*)((byte*)p + 676) = (int)nSynchronisationType;
     }
 
-    internal static CIntegrationBalloonButton.SynchronisationType arl(CIntegrationBalloonButton* p)
+    internal static CIntegrationBalloonButton.SynchronisationType ButtonGetSynchronisationType(CIntegrationBalloonButton* p)
     {
         return (CIntegrationBalloonButton.SynchronisationType)(*(int*)((byte*)p + 676));
     }
@@ -950,7 +950,7 @@ internal unsafe partial class Module1
     // CIntegrationManager accessors
     // --------------------------------------------------------------------
 
-    internal static CMarvelTaxyID* arp(CIntegrationManager* p, CMarvelTaxyID* t)
+    internal static CMarvelTaxyID* GetClientID(CIntegrationManager* p, CMarvelTaxyID* t)
     {
         CMarvelTaxyID* aRBT = (CMarvelTaxyID*)((byte*)p + 156);
         if (aRBT != t)
@@ -961,22 +961,22 @@ internal unsafe partial class Module1
         return t;
     }
 
-    internal static MarvelPersonEntity* arq(CIntegrationManager* p)
+    internal static MarvelPersonEntity* GetPersonEntity(CIntegrationManager* p)
     {
         return (MarvelPersonEntity*)((byte*)p + 228);
     }
 
-    internal static MarvelTrustEntity* ars(CIntegrationManager* p)
+    internal static MarvelTrustEntity* GetTrustEntity(CIntegrationManager* p)
     {
         return (MarvelTrustEntity*)((byte*)p + 608);
     }
 
-    internal static MarvelEstateEntity* art(CIntegrationManager* p)
+    internal static MarvelEstateEntity* GetEstateEntity(CIntegrationManager* p)
     {
         return (MarvelEstateEntity*)((byte*)p + 944);
     }
 
-    internal static MarvelPartnershipEntity* aru(CIntegrationManager* p)
+    internal static MarvelPartnershipEntity* GetPartnershipEntity(CIntegrationManager* p)
     {
         return (MarvelPartnershipEntity*)((byte*)p + 1252);
     }

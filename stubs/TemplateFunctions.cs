@@ -190,7 +190,7 @@ internal partial class Module1
         if (size + count > capacity)
         {
             uint newCapacity = Math.Max(size + count, capacity + capacity / 2) | 15;
-            sbyte* newBuffer = (sbyte*)(newCapacity + 1 >= 4096 ? akn(newCapacity + 1) : @new(newCapacity + 1));
+            sbyte* newBuffer = (sbyte*)(newCapacity + 1 >= 4096 ? AllocateAligned(newCapacity + 1) : @new(newCapacity + 1));
             Buffer.MemoryCopy(buffer, newBuffer, size, size);
             if (capacity >= 16)
             {

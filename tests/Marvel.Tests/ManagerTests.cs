@@ -130,7 +130,7 @@ namespace Marvel.Tests
                 CIntegrationBalloon* balloon = (CIntegrationBalloon*)Block(132);
                 CIntegrationBalloonButton* button = (CIntegrationBalloonButton*)Block(680);
                 StandInWindow window = Window((byte*)button, 504);
-                Module1.arj(button, manager);
+                Module1.ButtonSetManager(button, manager);
                 Module1.SetBalloonButton(balloon, (CWnd*)button);
                 *(int*)((byte*)balloon + 132) = 0x5A5A;
                 Module1.BalloonOnLButtonDown(balloon, 0, default(CPoint));
@@ -200,9 +200,9 @@ namespace Marvel.Tests
             dialog->m_bWarning = 1;
             Assert.Equal(0, Module1.IsWarningUnchecked(dialog));
 
-            Module1.ami((CWnd*)dialog);
+            Module1.DisableWnd((CWnd*)dialog);
             Assert.False(window.Enabled);
-            Module1.amh((CWnd*)dialog);
+            Module1.EnableWnd((CWnd*)dialog);
             Assert.True(window.Enabled);
         }
 

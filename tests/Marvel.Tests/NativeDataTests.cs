@@ -169,15 +169,15 @@ namespace Marvel.Tests
 
         static readonly Dictionary<string, Serializer> Serializers = new Dictionary<string, Serializer>
         {
-            ["ant"] = (a, ar) => Module1.ant((dr*)a, ar), ["anv"] = (a, ar) => Module1.anv((ds*)a, ar),
-            ["anx"] = (a, ar) => Module1.anx((du*)a, ar), ["anz"] = (a, ar) => Module1.anz((dv*)a, ar),
-            ["aob"] = (a, ar) => Module1.aob((dw*)a, ar), ["aod"] = (a, ar) => Module1.aod((dx*)a, ar),
-            ["aof"] = (a, ar) => Module1.aof((dy*)a, ar), ["aoh"] = (a, ar) => Module1.aoh((dz*)a, ar),
-            ["aoj"] = (a, ar) => Module1.aoj((ea*)a, ar), ["aol"] = (a, ar) => Module1.aol((eb*)a, ar),
+            ["ant"] = (a, ar) => Module1.SerializeArray((dr*)a, ar), ["anv"] = (a, ar) => Module1.SerializeArray((ds*)a, ar),
+            ["anx"] = (a, ar) => Module1.SerializeArray((du*)a, ar), ["anz"] = (a, ar) => Module1.SerializeArray((dv*)a, ar),
+            ["aob"] = (a, ar) => Module1.SerializeArray((dw*)a, ar), ["aod"] = (a, ar) => Module1.SerializeArray((dx*)a, ar),
+            ["aof"] = (a, ar) => Module1.SerializeArray((dy*)a, ar), ["aoh"] = (a, ar) => Module1.SerializeArray((dz*)a, ar),
+            ["aoj"] = (a, ar) => Module1.SerializeArray((ea*)a, ar), ["aol"] = (a, ar) => Module1.SerializeArray((eb*)a, ar),
             ["go"] = (a, ar) => Module1.SerializeArray((go*)a, ar), ["dq"] = (a, ar) => Module1.SerializeArray((dq*)a, ar),
             ["ff"] = (a, ar) => Module1.SerializeArray((ff*)a, ar), ["eo"] = (a, ar) => Module1.SerializeExcludedEntities((eo*)a, ar),
             ["fe"] = (a, ar) => Module1.SerializeValueArray((fe*)a, ar), ["er"] = (a, ar) => Module1.SerializeStringArray((er*)a, ar),
-            ["aqf"] = (e, ar) => Module1.aqf(ar, (short*)e, 2), ["bool"] = (e, ar) => Module1.SerializeBoolElements(ar, (bool*)e, 2),
+            ["aqf"] = (e, ar) => Module1.SerializeElements(ar, (short*)e, 2), ["bool"] = (e, ar) => Module1.SerializeBoolElements(ar, (bool*)e, 2),
             ["int"] = (e, ar) => Module1.SerializeIntElements(ar, (int*)e, 2),
             ["id"] = (e, ar) => Module1.SerializeElements(ar, (CMarvelTaxyID*)e, 2),
             ["type"] = (e, ar) => Module1.SerializeElements(ar, (MarvelClientType*)e, 2),
@@ -217,17 +217,17 @@ namespace Marvel.Tests
         [InlineData(1, "00010")] [InlineData(2, "00001")] [InlineData(6, "00000")]
         public void ATaxyIdIsBuiltCopiedComparedAndTellsItsType(int type, string expected)
         {
-            CMarvelTaxyID* id = Module1.amr((CMarvelTaxyID*)Block(8)), other = (CMarvelTaxyID*)Block(8);
-            Assert.Equal(MarvelClientType.None, Module1.amv(id));
-            Module1.amr(other, (MarvelClientType)type, 42);
-            Assert.Equal(1, Module1.amu(id, other) - Module1.amt(id, other));
-            Module1.amr(id, other);
-            Assert.Equal(1, Module1.amt(id, other) - Module1.amu(id, other));
-            Module1.amw(other, 43);
-            Module1.ams(id, other);
-            Module1.amv(other, MarvelClientType.Estate);
-            Assert.Equal(43, Module1.amw(id));
-            Assert.Equal(expected, $"{Module1.amx(id)}{Module1.amy(id)}{Module1.amz(id)}{Module1.ana(id)}{Module1.anb(id)}");
+            CMarvelTaxyID* id = Module1.ConstructTaxyID((CMarvelTaxyID*)Block(8)), other = (CMarvelTaxyID*)Block(8);
+            Assert.Equal(MarvelClientType.None, Module1.GetTaxyIDType(id));
+            Module1.ConstructTaxyID(other, (MarvelClientType)type, 42);
+            Assert.Equal(1, Module1.TaxyIDNotEquals(id, other) - Module1.TaxyIDEquals(id, other));
+            Module1.ConstructTaxyID(id, other);
+            Assert.Equal(1, Module1.TaxyIDEquals(id, other) - Module1.TaxyIDNotEquals(id, other));
+            Module1.SetTaxyIDNumber(other, 43);
+            Module1.AssignTaxyID(id, other);
+            Module1.SetTaxyIDType(other, MarvelClientType.Estate);
+            Assert.Equal(43, Module1.GetTaxyIDNumber(id));
+            Assert.Equal(expected, $"{Module1.IsPerson(id)}{Module1.IsPartnership(id)}{Module1.IsPractice(id)}{Module1.IsTrust(id)}{Module1.IsEstate(id)}");
         }
 
         [Theory]
@@ -264,17 +264,17 @@ namespace Marvel.Tests
         {
             var periods = (std.ci*)Block(12);
             var period = (CAccountingPeriodWithUpdates*)Block(292);
-            Assert.True(Module1.akd(period));
+            Assert.True(Module1.HasRecord(period));
             for (int i = 0; i < 20; i++)
             {
                 *(int*)period = i;
-                Module1.akc(period, (CAccountingPeriodWithUpdates.Action)(i % 4));
+                Module1.SetAction(period, (CAccountingPeriodWithUpdates.Action)(i % 4));
                 Module1.AddAccountingPeriod(periods, period);
             }
             Assert.Equal(20 * 292, periods->_Mylast - periods->_Myfirst);
             Assert.Equal(28 * 292, periods->_Myend - periods->_Myfirst);
             for (int i = 0; i < 20; i++)
-                Assert.Equal(i * 5 + i % 4, *(int*)(periods->_Myfirst + i * 292) * 5 + (int)Module1.akb((CAccountingPeriodWithUpdates*)(periods->_Myfirst + i * 292)));
+                Assert.Equal(i * 5 + i % 4, *(int*)(periods->_Myfirst + i * 292) * 5 + (int)Module1.GetAction((CAccountingPeriodWithUpdates*)(periods->_Myfirst + i * 292)));
             int block = *(int*)(periods->_Myfirst - 4);
             Module1.DestroyAccountingPeriods(periods);
             Assert.False(periods->_Myfirst != 0 || Native.Live(block));
