@@ -172,7 +172,7 @@ internal unsafe partial class CDataUplift : IDisposable
         IEstate estate = null;
         IPartnership partnership = null;
         this.UnlockAll();
-        Module1.bux();
+        Module1.ReloadClientDatabase();
         this._eventArguments = eventArguments;
         eventArguments.EntityTransferData.Result = MessageResult.OK;
         if (eventArguments.EntityTransferData.EntityType == EntityType.Client_Person)
@@ -458,7 +458,7 @@ internal struct MarvelPersonEntity
     [SpecialName]
     public unsafe static void __dt(MarvelPersonEntity* A_0)
     {
-        Module1.ani(A_0);
+        Module1.DestroyPersonEntity(A_0);
     }
 }
 [NativeCppClass, StructLayout(LayoutKind.Sequential, Size = 336)]
@@ -467,7 +467,7 @@ internal struct MarvelTrustEntity
     [SpecialName]
     public unsafe static void __dt(MarvelTrustEntity* A_0)
     {
-        Module1.anj(A_0);
+        Module1.DestroyTrustEntity(A_0);
     }
 }
 [NativeCppClass, StructLayout(LayoutKind.Explicit, Size = 308)]
@@ -502,7 +502,7 @@ internal struct MarvelEstateEntity
     [SpecialName]
     public unsafe static void __dt(MarvelEstateEntity* A_0)
     {
-        Module1.ank(A_0);
+        Module1.DestroyEstateEntity(A_0);
     }
 }
 [NativeCppClass, StructLayout(LayoutKind.Explicit, Size = 232)]
@@ -532,7 +532,7 @@ internal struct MarvelPartnershipEntity
     [SpecialName]
     public unsafe static void __dt(MarvelPartnershipEntity* A_0)
     {
-        Module1.anl(A_0);
+        Module1.DestroyPartnershipEntity(A_0);
     }
 }
 [NativeCppClass, StructLayout(LayoutKind.Explicit, Size = 76)]
@@ -554,7 +554,7 @@ internal struct MarvelPracticeEntity
     [SpecialName]
     public unsafe static void __dt(MarvelPracticeEntity* A_0)
     {
-        Module1.atj(A_0);
+        Module1.DestroyPracticeEntity(A_0);
     }
 }
 

@@ -15,7 +15,7 @@ internal partial class Module1
     internal static CDataUplift dataUplift;
 
     // Start of an uplift request: the host's client database is read afresh.
-    internal static void bux()
+    internal static void ReloadClientDatabase()
     {
         ClientDatabase.Requery();
     }

@@ -93,7 +93,7 @@ internal partial class Module1
             int entitlementOffset;
             int entitlementIndex;
             dy* entitlements = (dy*)((nint)p + 360);
-            apn(entitlements, *(int*)((nint)rhs + 368), -1);
+            SetSize(entitlements, *(int*)((nint)rhs + 368), -1);
             entitlementIndex = 0;
             if (0 < *(int*)((nint)rhs + 368))
             {
@@ -124,7 +124,7 @@ internal partial class Module1
                 }
             }
             dr* spouses = (dr*)((nint)p + 188);
-            aph(spouses, *(int*)((nint)rhs + 196), -1);
+            SetSize(spouses, *(int*)((nint)rhs + 196), -1);
             spouseIndex = 0;
             if (0 < *(int*)((nint)rhs + 196))
             {
@@ -151,7 +151,7 @@ internal partial class Module1
                 }
             }
             ds* taxYearSpouses = (ds*)((nint)p + 208);
-            api(taxYearSpouses, *(int*)((nint)rhs + 216), -1);
+            SetSize(taxYearSpouses, *(int*)((nint)rhs + 216), -1);
             taxYearIndex = 0;
             if (0 < *(int*)((nint)rhs + 216))
             {
@@ -182,7 +182,7 @@ internal partial class Module1
                 }
             }
             du* trusts = (du*)((nint)p + 228);
-            apj(trusts, *(int*)((nint)rhs + 236), -1);
+            SetSize(trusts, *(int*)((nint)rhs + 236), -1);
             trustIndex = 0;
             if (0 < *(int*)((nint)rhs + 236))
             {
@@ -209,7 +209,7 @@ internal partial class Module1
                 }
             }
             dv* records = (dv*)((nint)p + 248);
-            apk(records, *(int*)((nint)rhs + 256), -1);
+            SetSize(records, *(int*)((nint)rhs + 256), -1);
             recordIndex = 0;
             if (0 < *(int*)((nint)rhs + 256))
             {
@@ -236,7 +236,7 @@ internal partial class Module1
                 }
             }
             dw* partnerships = (dw*)((nint)p + 268);
-            apl(partnerships, *(int*)((nint)rhs + 276), -1);
+            SetSize(partnerships, *(int*)((nint)rhs + 276), -1);
             partnershipIndex = 0;
             if (0 < *(int*)((nint)rhs + 276))
             {
@@ -263,7 +263,7 @@ internal partial class Module1
                 }
             }
             dx* soleTrades = (dx*)((nint)p + 288);
-            apm(soleTrades, *(int*)((nint)rhs + 296), -1);
+            SetSize(soleTrades, *(int*)((nint)rhs + 296), -1);
             soleTradeIndex = 0;
             if (0 < *(int*)((nint)rhs + 296))
             {
@@ -415,7 +415,7 @@ internal partial class Module1
             int entitlementOffset;
             int entitlementIndex;
             dy* entitlements = (dy*)((nint)p + 316);
-            apn(entitlements, *(int*)((nint)rhs + 324), -1);
+            SetSize(entitlements, *(int*)((nint)rhs + 324), -1);
             entitlementIndex = 0;
             if (0 < *(int*)((nint)rhs + 324))
             {
@@ -446,7 +446,7 @@ internal partial class Module1
                 }
             }
             dz* settlors = (dz*)((nint)p + 164);
-            apo(settlors, *(int*)((nint)rhs + 172), -1);
+            SetSize(settlors, *(int*)((nint)rhs + 172), -1);
             settlorIndex = 0;
             if (0 < *(int*)((nint)rhs + 172))
             {
@@ -473,7 +473,7 @@ internal partial class Module1
                 }
             }
             ea* trustees = (ea*)((nint)p + 184);
-            app(trustees, *(int*)((nint)rhs + 192), -1);
+            SetSize(trustees, *(int*)((nint)rhs + 192), -1);
             trusteeIndex = 0;
             if (0 < *(int*)((nint)rhs + 192))
             {
@@ -500,7 +500,7 @@ internal partial class Module1
                 }
             }
             eb* persons = (eb*)((nint)p + 204);
-            apq(persons, *(int*)((nint)rhs + 212), -1);
+            SetSize(persons, *(int*)((nint)rhs + 212), -1);
             personIndex = 0;
             if (0 < *(int*)((nint)rhs + 212))
             {
@@ -527,7 +527,7 @@ internal partial class Module1
                 }
             }
             dw* partnerships = (dw*)((nint)p + 224);
-            apl(partnerships, *(int*)((nint)rhs + 232), -1);
+            SetSize(partnerships, *(int*)((nint)rhs + 232), -1);
             partnershipIndex = 0;
             if (0 < *(int*)((nint)rhs + 232))
             {
@@ -554,7 +554,7 @@ internal partial class Module1
                 }
             }
             dx* soleTrades = (dx*)((nint)p + 244);
-            apm(soleTrades, *(int*)((nint)rhs + 252), -1);
+            SetSize(soleTrades, *(int*)((nint)rhs + 252), -1);
             soleTradeIndex = 0;
             if (0 < *(int*)((nint)rhs + 252))
             {

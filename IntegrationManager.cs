@@ -3,7 +3,7 @@
 internal partial class Module1
 {
     // Set when the integration is switched off for this module.
-    internal static int xd;
+    internal static int integrationSwitchedOff;
 
     private static int productName;
 
@@ -61,25 +61,25 @@ internal partial class Module1
     }
 
     // CIntegrationBalloon: WM_NCHITTEST, WM_LBUTTONDOWN
-    internal unsafe static AFX_MSGMAP* asg() => MessageMap(ref balloonMessageMap, 0x84, 0, 0, 0x201, 0, 0);
+    internal unsafe static AFX_MSGMAP* GetBalloonThisMessageMap() => MessageMap(ref balloonMessageMap, 0x84, 0, 0, 0x201, 0, 0);
 
     // CIntegrationBalloonButton: WM_CREATE, WM_NCHITTEST, WM_LBUTTONDOWN
-    internal unsafe static AFX_MSGMAP* asl() => MessageMap(ref balloonButtonMessageMap, 0x1, 0, 0, 0x84, 0, 0, 0x201, 0, 0);
+    internal unsafe static AFX_MSGMAP* GetBalloonButtonThisMessageMap() => MessageMap(ref balloonButtonMessageMap, 0x1, 0, 0, 0x84, 0, 0, 0x201, 0, 0);
 
     // CIntegrationPanel: WM_ERASEBKGND, WM_SETFOCUS, WM_KILLFOCUS, WM_NCHITTEST
-    internal unsafe static AFX_MSGMAP* aza() => MessageMap(ref panelMessageMap, 0x14, 0, 0, 0x7, 0, 0, 0x8, 0, 0, 0x84, 0, 0);
+    internal unsafe static AFX_MSGMAP* GetPanelThisMessageMap() => MessageMap(ref panelMessageMap, 0x14, 0, 0, 0x7, 0, 0, 0x8, 0, 0, 0x84, 0, 0);
 
     // CAccountsDataUpdatesDlg: no messages of its own
-    internal unsafe static AFX_MSGMAP* amb() => MessageMap(ref accountsDataUpdatesMessageMap);
+    internal unsafe static AFX_MSGMAP* GetAccountsDataUpdatesThisMessageMap() => MessageMap(ref accountsDataUpdatesMessageMap);
 
     // CEntityExclusionDlg: no messages of its own
-    internal unsafe static AFX_MSGMAP* aqy() => MessageMap(ref entityExclusionMessageMap);
+    internal unsafe static AFX_MSGMAP* GetEntityExclusionThisMessageMap() => MessageMap(ref entityExclusionMessageMap);
 
     // CSelectBusinessDlg: LBN_SELCHANGE and LBN_DBLCLK of the business list, BN_CLICKED of OK
-    internal unsafe static AFX_MSGMAP* bii() => MessageMap(ref selectBusinessMessageMap, 0x111, 1, 6019, 0x111, 2, 6019, 0x111, 0, 1);
+    internal unsafe static AFX_MSGMAP* GetSelectBusinessThisMessageMap() => MessageMap(ref selectBusinessMessageMap, 0x111, 1, 6019, 0x111, 2, 6019, 0x111, 0, 1);
 
     // Redraws a balloon button that has its window.
-    internal unsafe static void asr(CIntegrationBalloonButton* p)
+    internal unsafe static void RedrawButtonWindow(CIntegrationBalloonButton* p)
     {
         if (ButtonIsWindow(p) != 0)
         {
@@ -88,7 +88,7 @@ internal partial class Module1
     }
 
     // Activates or resets a balloon button; an activated button launches its manager's integration.
-    internal unsafe static void ast(CIntegrationBalloonButton* p, int bActive)
+    internal unsafe static void ActivateButton(CIntegrationBalloonButton* p, int bActive)
     {
         ButtonSetActive(p, bActive);
         CIntegrationManager* manager = (CIntegrationManager*)(nint)(*(int*)((nint)p + 656));
@@ -98,14 +98,14 @@ internal partial class Module1
         }
     }
 
-    internal unsafe static void ast(uint p, int bActive)
+    internal unsafe static void ActivateButton(uint p, int bActive)
     {
-        ast((CIntegrationBalloonButton*)(nint)p, bActive);
+        ActivateButton((CIntegrationBalloonButton*)(nint)p, bActive);
     }
 
     // Launches the integration for a client: not while the integration is off; otherwise the client
     // becomes the manager's load and the control to open at is kept.
-    internal unsafe static int ats(CIntegrationManager* p, MarvelClientType clientType, int clientId, HWND__* hWndParent, sbyte* pcszInitialControl)
+    internal unsafe static int LaunchIntegration(CIntegrationManager* p, MarvelClientType clientType, int clientId, HWND__* hWndParent, sbyte* pcszInitialControl)
     {
         if (IsIntegrationEnabled(p) == 0)
         {
@@ -118,7 +118,7 @@ internal partial class Module1
     }
 
     // A panel has attached to the manager: it shows the manager's state once it has re-synchronised.
-    internal unsafe static void auw(CIntegrationManager* p)
+    internal unsafe static void AttachPanel(CIntegrationManager* p)
     {
         SetPanelNeedsToReSync(p, 1);
     }

@@ -33,52 +33,52 @@ internal partial class Module1
     internal static unsafe int GetPanelNeedsToReSync(CIntegrationManager* p) => *(int*)((nint)p + 1656);
     internal static unsafe void SetBalloonButton(CIntegrationBalloon* p, CWnd* pWnd) => *(int*)((nint)p + 128) = (int)(nint)pWnd;
     internal static unsafe int BalloonOnNcHitTest(CIntegrationBalloon* p, CPoint point) => 1;
-    internal static unsafe AFX_MSGMAP* GetBalloonMessageMap(CIntegrationBalloon* p) => asg();
+    internal static unsafe AFX_MSGMAP* GetBalloonMessageMap(CIntegrationBalloon* p) => GetBalloonThisMessageMap();
     internal static unsafe void BalloonOnLButtonDown(CIntegrationBalloon* p, uint nFlags, CPoint point)
     {
         CIntegrationBalloonButton* button = (CIntegrationBalloonButton*)(nint)(*(int*)((nint)p + 128));
         if (button != null)
         {
-            ast(button, 1);
+            ActivateButton(button, 1);
         }
     }
-    internal static unsafe AFX_MSGMAP* GetBalloonButtonMessageMap(CIntegrationBalloonButton* p) => asl();
+    internal static unsafe AFX_MSGMAP* GetBalloonButtonMessageMap(CIntegrationBalloonButton* p) => GetBalloonButtonThisMessageMap();
     internal static unsafe int ButtonOnCreate(CIntegrationBalloonButton* p, tagCREATESTRUCTA* lpCreateStruct)
     {
-        if (bwv((CWnd*)p) == -1)
+        if (WndDefault((CWnd*)p) == -1)
         {
             return -1;
         }
-        bwu((CWnd*)p, 1);
+        WndShowWindow((CWnd*)p, 1);
         return 0;
     }
     internal static unsafe int ButtonOnNcHitTest(CIntegrationBalloonButton* p, CPoint point) => 1;
-    internal static unsafe void ButtonOnLButtonDown(CIntegrationBalloonButton* p, uint nFlags, CPoint point) => ast(p, 1);
+    internal static unsafe void ButtonOnLButtonDown(CIntegrationBalloonButton* p, uint nFlags, CPoint point) => ActivateButton(p, 1);
     internal static unsafe void ButtonSetActive(CIntegrationBalloonButton* p, int bActive)
     {
         *(int*)((nint)p + 672) = bActive;
-        asr(p);
+        RedrawButtonWindow(p);
     }
-    internal static unsafe void ButtonRedraw(CIntegrationBalloonButton* p) => asr(p);
+    internal static unsafe void ButtonRedraw(CIntegrationBalloonButton* p) => RedrawButtonWindow(p);
     internal static unsafe int ButtonIsWindow(CIntegrationBalloonButton* p) => IsWindow(*(int*)((nint)p + 504));
     internal static unsafe int LoadBitmap(CBitmap* p, uint nIDResource)
     {
         ushort resourceId = (ushort)nIDResource;
-        return bwi((CGdiObject*)p, (void*)LoadBitmapW(AfxFindResourceHandle(resourceId, 2), resourceId));
+        return GdiObjectAttach((CGdiObject*)p, (void*)LoadBitmapW(AfxFindResourceHandle(resourceId, 2), resourceId));
     }
-    internal static unsafe void OnActivate(CWnd* p, uint nState, CWnd* pWndOther, int bMinimized) => bwv(p);
+    internal static unsafe void OnActivate(CWnd* p, uint nState, CWnd* pWndOther, int bMinimized) => WndDefault(p);
     internal static unsafe int Launch(CIntegrationManager* p)
     {
         int clientId = *(int*)((nint)p + 160);
         MarvelClientType clientType = (MarvelClientType)(*(int*)((nint)p + 156));
-        return ats(p, clientType, clientId, null, null);
+        return LaunchIntegration(p, clientType, clientId, null, null);
     }
     internal static unsafe int LaunchWithParent(CIntegrationManager* p, HWND__* hWndParent, sbyte* pcszInitialControl)
     {
         AnsiStringIsEmpty((ATL.cg*)((nint)p + 164));
         int clientId = *(int*)((nint)p + 160);
         MarvelClientType clientType = (MarvelClientType)(*(int*)((nint)p + 156));
-        return ats(p, clientType, clientId, hWndParent, pcszInitialControl);
+        return LaunchIntegration(p, clientType, clientId, hWndParent, pcszInitialControl);
     }
     internal static unsafe MarvelPracticeEntity* CopyPracticeEntity(MarvelPracticeEntity* p, MarvelPracticeEntity* other)
     {
@@ -195,11 +195,11 @@ internal partial class Module1
                     (*(int*)((nint)p + 148) == 2) ? 1 : 0;
     internal static unsafe int IsIntegrationEnabled(CIntegrationManager* p)
     {
-        if (xd != 0)
+        if (integrationSwitchedOff != 0)
         {
             return 0;
         }
-        if (*(int*)((nint)bzl(bzk()) + 8) == 0)
+        if (*(int*)((nint)GetHostSettings(GetHostApplication()) + 8) == 0)
         {
             return 0;
         }
@@ -208,11 +208,11 @@ internal partial class Module1
     }
     internal static unsafe int IsSynchronizationEnabled(CIntegrationManager* p)
     {
-        if (xd != 0)
+        if (integrationSwitchedOff != 0)
         {
             return 0;
         }
-        if (*(int*)((nint)bzl(bzk()) + 8) == 0)
+        if (*(int*)((nint)GetHostSettings(GetHostApplication()) + 8) == 0)
         {
             return 0;
         }
@@ -224,7 +224,7 @@ internal partial class Module1
         uint handle = (uint)(*(int*)((nint)p + 4));
         if (handle != 0)
         {
-            atf(handle);
+            ReleaseSharedCount(handle);
         }
     }
     internal static unsafe bool HasBankingProviders(CIntegrationManager* p)
@@ -242,7 +242,7 @@ internal partial class Module1
         uint button = (uint)(*(int*)((nint)p + 1636));
         if (button != 0)
         {
-            ast(button, 0);
+            ActivateButton(button, 0);
         }
     }
     internal static unsafe void ResetSecondaryButton(CIntegrationManager* p)
@@ -250,7 +250,7 @@ internal partial class Module1
         uint button = (uint)(*(int*)((nint)p + 1640));
         if (button != 0)
         {
-            ast(button, 0);
+            ActivateButton(button, 0);
         }
     }
     internal static unsafe void AddAccountingPeriod(std.ci* p, CAccountingPeriodWithUpdates* period)
@@ -258,14 +258,14 @@ internal partial class Module1
         uint last = (uint)(*(int*)((nint)p + 4));
         if ((int)last != *(int*)((nint)p + 8))
         {
-            awy(p, period);
+            EmplaceAccountingPeriod(p, period);
         }
         else
         {
-            axn(p, last, period);
+            ReallocateAccountingPeriods(p, last, period);
         }
     }
-    internal static unsafe void DestroyAccountingPeriods(std.ci* p) => axa(p);
+    internal static unsafe void DestroyAccountingPeriods(std.ci* p) => TidyAccountingPeriods(p);
     internal static unsafe void SerializeValueArray(fe* p, CArchive* A_0)
     {
         if ((*(int*)((nint)A_0 + 24) & 1) == 0)
@@ -275,9 +275,9 @@ internal partial class Module1
         else
         {
             uint count = ArchiveReadCount(A_0);
-            axv(p, (int)count, -1);
+            SetSize(p, (int)count, -1);
         }
-        bxc(A_0, *(int*)((nint)p + 4), *(int*)((nint)p + 8));
+        SerializeStringElements(A_0, *(int*)((nint)p + 4), *(int*)((nint)p + 8));
     }
     internal static unsafe int AddString(er* p, ATL.ai* newElement)
     {
@@ -286,7 +286,7 @@ internal partial class Module1
         {
             AfxThrowInvalidArgException();
         }
-        axy(p, index + 1, -1);
+        SetSize(p, index + 1, -1);
         AssignString((ATL.ai*)((nint)(index * 4) + (nint)(*(int*)((nint)p + 4))), newElement);
         return index;
     }
@@ -344,9 +344,9 @@ internal partial class Module1
         else
         {
             int count = (int)ArchiveReadCount(A_0);
-            axy(p, count, -1);
+            SetSize(p, count, -1);
         }
-        bxc(A_0, *(int*)((nint)p + 4), *(int*)((nint)p + 8));
+        SerializeStringElements(A_0, *(int*)((nint)p + 4), *(int*)((nint)p + 8));
     }
     internal static unsafe uint CalculateGrowth(std.ci* p, uint _Newsize)
     {
@@ -365,7 +365,7 @@ internal partial class Module1
     {
         if (_Count > 14708792u)
         {
-            ala();
+            ThrowBadAlloc();
         }
         uint byteCount = _Count * 292;
         void* memory;
@@ -391,7 +391,7 @@ internal partial class Module1
         }
         if (nIndex >= *(int*)((nint)p + 8))
         {
-            axy(p, nIndex + 1, -1);
+            SetSize(p, nIndex + 1, -1);
         }
         AssignString((ATL.ai*)((nint)(nIndex * 4) + (nint)(*(int*)((nint)p + 4))), newElement);
     }
@@ -512,13 +512,13 @@ internal partial class Module1
         _invalid_parameter_noinfo();
         return 34;
     }
-    internal static unsafe AFX_MSGMAP* GetPanelMessageMap(CIntegrationPanel* p) => aza();
+    internal static unsafe AFX_MSGMAP* GetPanelMessageMap(CIntegrationPanel* p) => GetPanelThisMessageMap();
     internal static unsafe void PanelInitialise(CIntegrationPanel* p, CIntegrationManager* pManager, int bNoMenu, int bNoLeftClick)
     {
         *(int*)((nint)p + 148) = bNoMenu;
         *(int*)((nint)p + 152) = bNoLeftClick;
         *(int*)((nint)p + 144) = (int)(nint)pManager;
-        auw(pManager);
+        AttachPanel(pManager);
     }
     internal static unsafe int PanelOnEraseBkgnd(CIntegrationPanel* p, CDC* pDC) => 1;
     internal static unsafe void PanelOnSetFocus(CIntegrationPanel* p, CWnd* pOldWnd)
@@ -535,18 +535,18 @@ internal partial class Module1
     internal static unsafe int LoadMenu(CMenu* p, uint nIDResource)
     {
         ushort resourceId = (ushort)nIDResource;
-        return cae(p, LoadMenuW(AfxFindResourceHandle(resourceId, 4), resourceId));
+        return MenuAttach(p, LoadMenuW(AfxFindResourceHandle(resourceId, 4), resourceId));
     }
-    internal static unsafe CRuntimeClass* GetRuntimeClass() => caj();
+    internal static unsafe CRuntimeClass* GetRuntimeClass() => ObjectGetThisClass();
     internal static unsafe void WarningDlgDoDataExchange(CIntegrationWarningDlg* p, CDataExchange* pDX) => DDX_Check(pDX, 6015, (int*)((nint)p + 168));
     internal static unsafe int IsWarningUnchecked(CIntegrationWarningDlg* p) => 
                     (*(int*)((nint)p + 168) == 0) ? 1 : 0;
     internal static unsafe int WarningDlgOnInitDialog(CIntegrationWarningDlg* p)
     {
-        int result = cag((CDialog*)p);
-        bvw((CWnd*)p, GetProductName());
+        int result = DialogOnInitDialog((CDialog*)p);
+        WndSetWindowText((CWnd*)p, GetProductName());
         return result;
     }
     internal static unsafe int CreateDialog(CDialog* p, uint nIDTemplate, CWnd* pParentWnd) 
-        => bag(p, (ushort)nIDTemplate, pParentWnd);
+        => DialogCreate(p, (ushort)nIDTemplate, pParentWnd);
 }

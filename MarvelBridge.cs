@@ -45,7 +45,7 @@ partial class Module1
             AssignDate(&p->nm, &rhs->nm);
             {
                 dy* entitlements = &p->nv;
-                apn(entitlements, rhs->nv.nx, -1);
+                SetSize(entitlements, rhs->nv.nx, -1);
                 for (int i = 0; i < rhs->nv.nx; ++i)
                 {
                     if (i >= entitlements->nx)
@@ -61,7 +61,7 @@ partial class Module1
             }
             {
                 ea* trustees = &p->wr;
-                app(trustees, rhs->wr.xi, -1);
+                SetSize(trustees, rhs->wr.xi, -1);
                 for (int i = 0; i < rhs->wr.xi; ++i)
                 {
                     if (i >= trustees->xi)
@@ -73,7 +73,7 @@ partial class Module1
             }
             {
                 eb* persons = &p->xi;
-                apq(persons, rhs->xi.yb, -1);
+                SetSize(persons, rhs->xi.yb, -1);
                 for (int i = 0; i < rhs->xi.yb; ++i)
                 {
                     if (i >= persons->yb)
@@ -85,7 +85,7 @@ partial class Module1
             }
             {
                 dw* partnerships = &p->yc;
-                apl(partnerships, rhs->yc.xf, -1);
+                SetSize(partnerships, rhs->yc.xf, -1);
                 for (int i = 0; i < rhs->yc.xf; ++i)
                 {
                     if (i >= partnerships->xf)
@@ -97,7 +97,7 @@ partial class Module1
             }
             {
                 dx* soleTrades = &p->oi;
-                apm(soleTrades, rhs->oi.ok, -1);
+                SetSize(soleTrades, rhs->oi.ok, -1);
                 for (int i = 0; i < rhs->oi.ok; ++i)
                 {
                     if (i >= soleTrades->ok)
@@ -130,7 +130,7 @@ partial class Module1
             CopyEntityContacts(&p->m_Contacts, &rhs->m_Contacts);
             {
                 eb* persons = &p->m8;
-                apq(persons, rhs->m8.yb, -1);
+                SetSize(persons, rhs->m8.yb, -1);
                 for (int i = 0; i < rhs->m8.yb; ++i)
                 {
                     if (i >= persons->yb)
@@ -142,7 +142,7 @@ partial class Module1
             }
             {
                 du* trusts = &p->na;
-                apj(trusts, rhs->na.np, -1);
+                SetSize(trusts, rhs->na.np, -1);
                 for (int i = 0; i < rhs->na.np; ++i)
                 {
                     if (i >= trusts->np)
@@ -154,7 +154,7 @@ partial class Module1
             }
             {
                 dv* estates = &p->nw;
-                apk(estates, rhs->nw.nf, -1);
+                SetSize(estates, rhs->nw.nf, -1);
                 for (int i = 0; i < rhs->nw.nf; ++i)
                 {
                     if (i >= estates->nf)
@@ -166,7 +166,7 @@ partial class Module1
             }
             {
                 dw* partnerships = &p->ob;
-                apl(partnerships, rhs->ob.xf, -1);
+                SetSize(partnerships, rhs->ob.xf, -1);
                 for (int i = 0; i < rhs->ob.xf; ++i)
                 {
                     if (i >= partnerships->xf)
@@ -178,7 +178,7 @@ partial class Module1
             }
             {
                 dw* partners = &p->oh;
-                apl(partners, rhs->oh.xf, -1);
+                SetSize(partners, rhs->oh.xf, -1);
                 for (int i = 0; i < rhs->oh.xf; ++i)
                 {
                     if (i >= partners->xf)
@@ -204,14 +204,14 @@ partial class Module1
         , ClientsPartnerships* clientPart
     )
     {
-        if (cak((DSERV.CDataList*)part) != false)
+        if (DataListIsNew((DSERV.CDataList*)part) != false)
         {
-            cgq(part, &clientPart->m_Link);
+            PartnershipSetLink(part, &clientPart->m_Link);
         }
         bcv(part, clientPart);
-        buk(part, &clientPart->m_CorpRef);
-        btx(part, &clientPart->m_ClientRef);
-        but((DSERV.CDataList*)part);
+        PartnershipSetCorpRef(part, &clientPart->m_CorpRef);
+        PartnershipSetClientRef(part, &clientPart->m_ClientRef);
+        DataListUpdate((DSERV.CDataList*)part);
         bbb(part);
     }
     internal unsafe static int GetIndex(
@@ -219,7 +219,7 @@ partial class Module1
         , TPro.CIntegrationEntitlement* pIE
     )
     {
-        return cgh(pIE);
+        return IntegrationEntitlementGetIndex(pIE);
     }
     internal unsafe static int GetIndex(
           CIntegrationEntitlementUpdater* p
@@ -234,7 +234,7 @@ partial class Module1
         , int nIndex
     )
     {
-        cgg(pIE, nIndex);
+        IntegrationEntitlementSetIndex(pIE, nIndex);
     }
     internal unsafe static void StoreTrustee(
           TPro.CTrustee* dbTrustee
@@ -270,7 +270,7 @@ partial class Module1
         {
             ccy(dbTrustee, &trustee->nd);
         }
-        but((DSERV.CDataList*)dbTrustee);
+        DataListUpdate((DSERV.CDataList*)dbTrustee);
     }
 
 
@@ -289,7 +289,7 @@ partial class Module1
         ccq(dbSettlor, &settlor->na);
         buv(dbSettlor, &settlor->ml);
         buu(dbSettlor, 0);
-        but((DSERV.CDataList*)dbSettlor);
+        DataListUpdate((DSERV.CDataList*)dbSettlor);
     }
     internal unsafe static void LoadPracticeData(
           MarvelPracticeEntity* Practice
@@ -297,21 +297,21 @@ partial class Module1
     )
     {
         cby(pa, 1);
-        cbx(pa, &Practice->m_LogoFileSpec);
-        cbw(pa, &Practice->m_CloudReferenceProfile);
-        cbv(pa, &Practice->m_CloudReferenceGroup);
-        cbu(pa, &Practice->m_CloudReferenceMember);
-        cbt(pa, &Practice->m_CloudReferenceVAT);
-        cbs(pa, &Practice->m_CloudReferencePAYE);
-        cbr(pa, &Practice->m_CloudReferenceEMP);
-        cbq(pa, &Practice->m_ReferenceProfile);
-        cbp(pa, &Practice->m_ReferenceCompany);
-        but((DSERV.CDataList*)pa);
+        PracticeAddressSetLogoFileSpec(pa, &Practice->m_LogoFileSpec);
+        PracticeAddressSetCloudReferenceProfile(pa, &Practice->m_CloudReferenceProfile);
+        PracticeAddressSetCloudReferenceGroup(pa, &Practice->m_CloudReferenceGroup);
+        PracticeAddressSetCloudReferenceMember(pa, &Practice->m_CloudReferenceMember);
+        PracticeAddressSetCloudReferenceVAT(pa, &Practice->m_CloudReferenceVAT);
+        PracticeAddressSetCloudReferencePAYE(pa, &Practice->m_CloudReferencePAYE);
+        PracticeAddressSetCloudReferenceEMP(pa, &Practice->m_CloudReferenceEMP);
+        PracticeAddressSetReferenceProfile(pa, &Practice->m_ReferenceProfile);
+        PracticeAddressSetReferenceCompany(pa, &Practice->m_ReferenceCompany);
+        DataListUpdate((DSERV.CDataList*)pa);
         CreateDefaultPracticeCorrespondants(pa);
     }
     internal unsafe static void DestroyVector(std.gb* p)
     {
-        bcf(p);
+        TidyEntitlementPointers(p);
         return;
     }
     internal unsafe static std.gl* InitTreeIterator(
@@ -339,7 +339,7 @@ partial class Module1
         else
         {
             uint count = ArchiveReadCount(A_0);
-            bej(p, (int)count, -1);
+            SetSize(p, (int)count, -1);
         }
         SerializeElements(A_0, p->_Myptr, p->_Mysize);
     }
@@ -376,7 +376,7 @@ partial class Module1
         , uint _Count
     )
     {
-        if (_Count > 1073741823) { ala(); }
+        if (_Count > 1073741823) { ThrowBadAlloc(); }
         uint bytes = _Count * 4;
         void* memory;
         if (bytes >= 4096) { memory = AllocateAligned(bytes); }
@@ -389,7 +389,7 @@ partial class Module1
     }
     internal unsafe static std.gj* AllocateTreeNodes(std.gm* p, uint _Count)
     {
-        if (_Count > 153391689) { ala(); }
+        if (_Count > 153391689) { ThrowBadAlloc(); }
         uint bytes = _Count * 28;
         void* memory;
         if (bytes >= 4096) { memory = AllocateAligned(bytes); }
@@ -641,7 +641,7 @@ partial class Module1
     {
         int nIndex = p->vx;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
-        aph(p, nIndex + 1, -1);
+        SetSize(p, nIndex + 1, -1);
         CopySpouse(p->vw + nIndex, newElement);
         return nIndex;
     }
@@ -652,7 +652,7 @@ partial class Module1
     {
         int nIndex = p->np;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
-        apj(p, nIndex + 1, -1);
+        SetSize(p, nIndex + 1, -1);
         CopyTrustEntity(p->nq + nIndex, newElement);
         return nIndex;
     }
@@ -663,7 +663,7 @@ partial class Module1
     {
         int nIndex = p->nf;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
-        apk(p, nIndex + 1, -1);
+        SetSize(p, nIndex + 1, -1);
         AssignEstateEntity(p->ng + nIndex, newElement);
         return nIndex;
     }
@@ -674,7 +674,7 @@ partial class Module1
     {
         int nIndex = p->xf;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
-        apl(p, nIndex + 1, -1);
+        SetSize(p, nIndex + 1, -1);
         CopyPartnership(p->xg + nIndex, newElement);
         return nIndex;
     }
@@ -685,7 +685,7 @@ partial class Module1
     {
         int nIndex = p->ok;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
-        apm(p, nIndex + 1, -1);
+        SetSize(p, nIndex + 1, -1);
         CopySoleTrade(p->ol + nIndex, newElement);
         return nIndex;
     }
@@ -696,7 +696,7 @@ partial class Module1
     {
         int nIndex = p->vf;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
-        apo(p, nIndex + 1, -1);
+        SetSize(p, nIndex + 1, -1);
         CopySettlor(p->vg + nIndex, newElement);
         return nIndex;
     }
@@ -707,7 +707,7 @@ partial class Module1
     {
         int nIndex = p->xi;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
-        app(p, nIndex + 1, -1);
+        SetSize(p, nIndex + 1, -1);
         CopyTrustee(p->xj + nIndex, newElement);
         return nIndex;
     }
@@ -718,7 +718,7 @@ partial class Module1
     {
         int nIndex = p->yb;
         if (nIndex < 0) { AfxThrowInvalidArgException(); }
-        apq(p, nIndex + 1, -1);
+        SetSize(p, nIndex + 1, -1);
         CopyPersonEntity(p->yc + nIndex, newElement);
         return nIndex;
     }
@@ -731,7 +731,7 @@ partial class Module1
         else
         {
             uint count = ArchiveReadCount(A_0);
-            bgf(p, (int)count, -1);
+            SetSize(p, (int)count, -1);
         }
         SerializeElements(A_0, p->vq, p->vs);
     }

@@ -6,17 +6,17 @@ using CtrlEx;
 // then its block (SetSize to 0).
 internal partial class Module1
 {
-    internal unsafe static void ani(MarvelPersonEntity* p)
+    internal unsafe static void DestroyPersonEntity(MarvelPersonEntity* p)
     {
-        apn((dy*)((nint)p + 360), 0, -1);
+        SetSize((dy*)((nint)p + 360), 0, -1);
         DestroyDates((nint)p + 336, 2);
         DestroyDates((nint)p + 308, 2);
-        apm((dx*)((nint)p + 288), 0, -1);
-        apl((dw*)((nint)p + 268), 0, -1);
-        apk((dv*)((nint)p + 248), 0, -1);
-        apj((du*)((nint)p + 228), 0, -1);
-        api((ds*)((nint)p + 208), 0, -1);
-        aph((dr*)((nint)p + 188), 0, -1);
+        SetSize((dx*)((nint)p + 288), 0, -1);
+        SetSize((dw*)((nint)p + 268), 0, -1);
+        SetSize((dv*)((nint)p + 248), 0, -1);
+        SetSize((du*)((nint)p + 228), 0, -1);
+        SetSize((ds*)((nint)p + 208), 0, -1);
+        SetSize((dr*)((nint)p + 188), 0, -1);
         DestroyStrings((nint)p + 144, 11);
         DestroyDates((nint)p + 108, 3);
         DestroyStrings((nint)p + 104, 1);
@@ -26,16 +26,16 @@ internal partial class Module1
         DestroyStrings((nint)p + 4, 2);
     }
 
-    internal unsafe static void anj(MarvelTrustEntity* p)
+    internal unsafe static void DestroyTrustEntity(MarvelTrustEntity* p)
     {
-        apn((dy*)((nint)p + 316), 0, -1);
+        SetSize((dy*)((nint)p + 316), 0, -1);
         DestroyDates((nint)p + 292, 2);
         DestroyDates((nint)p + 264, 2);
-        apm((dx*)((nint)p + 244), 0, -1);
-        apl((dw*)((nint)p + 224), 0, -1);
-        apq((eb*)((nint)p + 204), 0, -1);
-        app((ea*)((nint)p + 184), 0, -1);
-        apo((dz*)((nint)p + 164), 0, -1);
+        SetSize((dx*)((nint)p + 244), 0, -1);
+        SetSize((dw*)((nint)p + 224), 0, -1);
+        SetSize((eb*)((nint)p + 204), 0, -1);
+        SetSize((ea*)((nint)p + 184), 0, -1);
+        SetSize((dz*)((nint)p + 164), 0, -1);
         DestroyStrings((nint)p + 148, 4);
         DestroyDates((nint)p + 124, 2);
         DestroyStrings((nint)p + 120, 1);
@@ -46,17 +46,17 @@ internal partial class Module1
         DestroyStrings((nint)p + 4, 2);
     }
 
-    internal unsafe static void ank(MarvelEstateEntity* p)
+    internal unsafe static void DestroyEstateEntity(MarvelEstateEntity* p)
     {
-        apn(&p->nv, 0, -1);
+        SetSize(&p->nv, 0, -1);
         DestroyDate(&p->nm);
         DestroyDate(&p->nk);
         DestroyDate(&p->nh);
         DestroyDate(&p->nf);
-        apm(&p->oi, 0, -1);
-        apl(&p->yc, 0, -1);
-        apq(&p->xi, 0, -1);
-        app(&p->wr, 0, -1);
+        SetSize(&p->oi, 0, -1);
+        SetSize(&p->yc, 0, -1);
+        SetSize(&p->xi, 0, -1);
+        SetSize(&p->wr, 0, -1);
         DestroyStrings((nint)(&p->nb), 4);
         DestroyDate(&p->mx);
         DestroyDate(&p->mu);
@@ -69,16 +69,16 @@ internal partial class Module1
         DestroyString(&p->m_Name);
     }
 
-    internal unsafe static void anl(MarvelPartnershipEntity* p)
+    internal unsafe static void DestroyPartnershipEntity(MarvelPartnershipEntity* p)
     {
         DestroyStrings((nint)(&p->om), 6);
         DestroyDate(&p->ol);
         DestroyDate(&p->ok);
-        apl(&p->oh, 0, -1);
-        apl(&p->ob, 0, -1);
-        apk(&p->nw, 0, -1);
-        apj(&p->na, 0, -1);
-        apq(&p->m8, 0, -1);
+        SetSize(&p->oh, 0, -1);
+        SetSize(&p->ob, 0, -1);
+        SetSize(&p->nw, 0, -1);
+        SetSize(&p->na, 0, -1);
+        SetSize(&p->m8, 0, -1);
         DestroyEntityContacts(&p->m_Contacts);
         DestroyString(&p->m_Type_EN);
         DestroyString(&p->m_Type);
@@ -87,7 +87,7 @@ internal partial class Module1
         DestroyString(&p->m_Name);
     }
 
-    internal unsafe static void atj(MarvelPracticeEntity* p)
+    internal unsafe static void DestroyPracticeEntity(MarvelPracticeEntity* p)
     {
         DestroyStrings((nint)p + 52, 6); // PracticeContacts
         DestroyBankDetails(&p->m_BankDetails);

@@ -66,7 +66,7 @@ internal partial class Module1 {
             }
             *(sbyte*)((nint)buffer + (int)newSize) = 0;
         } else {
-            bgq(text, newSize - currentSize, fill);
+            StringAppend(text, newSize - currentSize, fill);
         }
     }
     internal static unsafe void SerializeExcludedEntities(eo* entities, CArchive* archive) {
@@ -74,7 +74,7 @@ internal partial class Module1 {
             ArchiveWriteCount(archive, (uint)(*(int*)((nint)entities + 8)));
         } else {
             uint count = ArchiveReadCount(archive);
-            bgv(entities, (int)count, -1);
+            SetSize(entities, (int)count, -1);
         }
         SerializeExcludedEntityElements(archive, (ExludedEntities*)(*(int*)((nint)entities + 4)), *(int*)((nint)entities + 8));
     }
@@ -83,7 +83,7 @@ internal partial class Module1 {
             AfxThrowInvalidArgException();
         }
         if (nIndex >= *(int*)((nint)entities + 8)) {
-            bgv(entities, nIndex + 1, -1);
+            SetSize(entities, nIndex + 1, -1);
         }
         ExludedEntities* pDest = (ExludedEntities*)(nIndex * 8 + *(int*)((nint)entities + 4));
         AssignString((ATL.ai*)pDest, (ATL.ai*)newElement);
@@ -221,9 +221,9 @@ internal partial class Module1 {
 
             if(pTrade.TradeAddress != null) {
                 nTrades = 1; //Record the fact that there was a postal address on the Trade
-                bhf(pLog, (ATL.ai*)((nint)SoleTrade + 4), pTrade.TradeAddress, pSoleTrade, false, false,
+                AssignAddress(pLog, (ATL.ai*)((nint)SoleTrade + 4), pTrade.TradeAddress, pSoleTrade, false, false,
                      5, nMaxAddressLength);
-                bhg(pLog, (ATL.ai*)((nint)SoleTrade + 8), pTrade.TradeAddress, pSoleTrade, nMaxPostcodeLength);
+                AssignPostcode(pLog, (ATL.ai*)((nint)SoleTrade + 8), pTrade.TradeAddress, pSoleTrade, nMaxPostcodeLength);
             }
         }
 
@@ -251,9 +251,9 @@ internal partial class Module1 {
                     {
                         nTrades = 1;
                         nItemRelevance = Garrirel.Integration.Common.Metadata.Relevance.Medium;
-                        bhf(pLog, (ATL.ai*)((nint)SoleTrade + 4), pPostalContact, pSoleTrade, false, false,
+                        AssignAddress(pLog, (ATL.ai*)((nint)SoleTrade + 4), pPostalContact, pSoleTrade, false, false,
                              5, nMaxAddressLength);
-                        bhg(pLog, (ATL.ai*)((nint)SoleTrade + 8), pPostalContact, pSoleTrade, nMaxPostcodeLength);
+                        AssignPostcode(pLog, (ATL.ai*)((nint)SoleTrade + 8), pPostalContact, pSoleTrade, nMaxPostcodeLength);
                     }
 
                     //Add the Business address (if present)
@@ -296,7 +296,7 @@ internal partial class Module1 {
         int nOldSize = *(int*)((nint)target + 8);
         int nNewSize = nOldSize;
 
-        bhr(target, nOldSize + *(int*)((nint)src + 8), -1);
+        SetSize(target, nOldSize + *(int*)((nint)src + 8), -1);
         int* pDest = (int*)(nNewSize * 4 + *(int*)((nint)target + 4));
         int* pSource = (int*)(*(int*)((nint)src + 4));
         int nCount = *(int*)((nint)src + 8);
@@ -322,7 +322,7 @@ internal partial class Module1 {
             ArchiveWriteCount(archive, (uint)(*(int*)((nint)array + 8)));
         } else {
             uint nNewSize = ArchiveReadCount(archive);
-            bhr(array, (int)nNewSize, -1);
+            SetSize(array, (int)nNewSize, -1);
         }
 
         SerializeElements(archive, (int*)*(int*)((nint)array + 4), *(int*)((nint)array + 8));
@@ -334,7 +334,7 @@ internal partial class Module1 {
         }
 
         if(nIndex >= *(int*)((nint)array + 8)) {
-            apn(array, nIndex + 1, -1);
+            SetSize(array, nIndex + 1, -1);
         }
 
         MarvelEntitlement* pDest = (MarvelEntitlement*)(nIndex * 20 + *(int*)((nint)array + 4));
@@ -371,13 +371,13 @@ internal partial class Module1 {
     }
 
     internal static unsafe void SelectBusinessDoDataExchange(CSelectBusinessDlg* dialog, CDataExchange* pDX) {
-        bnc((CtrlEx.CExDialog*)dialog, pDX);
+        ExDialogDoDataExchange((CtrlEx.CExDialog*)dialog, pDX);
         DDX_Control(pDX, 6019, (CWnd*)((nint)dialog + 4248));
         DDX_Control(pDX, 6020, (CWnd*)((nint)dialog + 4376));
         DDX_Control(pDX, 1, (CWnd*)((nint)dialog + 4504));
     }
 
-    internal static unsafe AFX_MSGMAP* SelectBusinessGetMessageMap(CSelectBusinessDlg* dialog) { return bii(); }
+    internal static unsafe AFX_MSGMAP* SelectBusinessGetMessageMap(CSelectBusinessDlg* dialog) { return GetSelectBusinessThisMessageMap(); }
 
     internal static unsafe void SelectBusinessUpdateOkButton(CSelectBusinessDlg* dialog) {
         // LB_GETCURSEL
@@ -388,7 +388,7 @@ internal partial class Module1 {
         } else {
             nItemFocusedTrans = 1;
         }
-        cop((CWnd*)((nint)dialog + 4504), nItemFocusedTrans);
+        WndEnableWindow((CWnd*)((nint)dialog + 4504), nItemFocusedTrans);
     }
 
     internal static unsafe int SelectBusinessGetControlLayout(CSelectBusinessDlg* dialog, int nControlID) {
@@ -412,7 +412,7 @@ internal partial class Module1 {
             HWND__* hControlWnd = (HWND__*)(*(int*)((nint)dialog + 4280));
             // LB_GETITEMDATA
             *(int*)((nint)dialog + 4640) = SendMessageA(hControlWnd, 409u, (uint)nItem, 0);
-            bmr((CBCGPDialog*)dialog);
+            BCGPDialogOnOK((CBCGPDialog*)dialog);
         }
     }
 
@@ -422,7 +422,7 @@ internal partial class Module1 {
             AfxThrowInvalidArgException();
         }
 
-        axv(array, nIndex + 1, -1);
+        SetSize(array, nIndex + 1, -1);
         AssignString((ATL.ai*)(nIndex * 4 + *(int*)((nint)array + 4)), newElement);
         return nIndex;
     }

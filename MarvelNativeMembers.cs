@@ -23,7 +23,7 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool HasRecord(CAccountingPeriodWithUpdates* p)
     {
-        return !bmd((CDataList*)p);
+        return !DataListIsEOF((CDataList*)p);
     }
 
     // --------------------------------------------------------------------
@@ -51,7 +51,7 @@ internal unsafe partial class Module1
     {
         uint i;
         if (_Bytes + 35u <= _Bytes)
-            ala();
+            ThrowBadAlloc();
 
         i = (uint)@new(_Bytes + 35u);
         if (i != 0u)
@@ -101,7 +101,7 @@ internal unsafe partial class Module1
 
     internal static void AccountsDataUpdatesDoDataExchange(CAccountsDataUpdatesDlg* p, CDataExchange* pDX)
     {
-        bnc((CtrlEx.CExDialog*)p, pDX);
+        ExDialogDoDataExchange((CtrlEx.CExDialog*)p, pDX);
         DDX_Control(pDX, 6025, (CWnd*)((byte*)p + 4400));
         DDX_Control(pDX, 6024, (CWnd*)((byte*)p + 4248));
     }
@@ -121,7 +121,7 @@ internal unsafe partial class Module1
 
     internal static AFX_MSGMAP* AccountsDataUpdatesGetMessageMap(CAccountsDataUpdatesDlg* p)
     {
-        return amb();
+        return GetAccountsDataUpdatesThisMessageMap();
     }
 
     // --------------------------------------------------------------------
@@ -260,7 +260,7 @@ internal unsafe partial class Module1
         else
         {
             uint i = ArchiveReadCount(A_0);
-            aph(p, (int)i, -1);
+            SetSize(p, (int)i, -1);
         }
         SerializeElements(A_0, (MarvelSpouse*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
@@ -274,7 +274,7 @@ internal unsafe partial class Module1
         else
         {
             uint i = ArchiveReadCount(A_0);
-            api(p, (int)i, -1);
+            SetSize(p, (int)i, -1);
         }
         SerializeElements(A_0, (TaxYearSpouse*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
@@ -288,7 +288,7 @@ internal unsafe partial class Module1
         else
         {
             uint i = ArchiveReadCount(A_0);
-            apj(p, (int)i, -1);
+            SetSize(p, (int)i, -1);
         }
         SerializeElements(A_0, (MarvelTrustEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
@@ -302,7 +302,7 @@ internal unsafe partial class Module1
         else
         {
             uint i = ArchiveReadCount(A_0);
-            apk(p, (int)i, -1);
+            SetSize(p, (int)i, -1);
         }
         SerializeElements(A_0, (MarvelEstateEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
@@ -316,7 +316,7 @@ internal unsafe partial class Module1
         else
         {
             uint i = ArchiveReadCount(A_0);
-            apl(p, (int)i, -1);
+            SetSize(p, (int)i, -1);
         }
         SerializeElements(A_0, (ClientsPartnerships*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
@@ -330,7 +330,7 @@ internal unsafe partial class Module1
         else
         {
             uint i = ArchiveReadCount(A_0);
-            apm(p, (int)i, -1);
+            SetSize(p, (int)i, -1);
         }
         SerializeElements(A_0, (MarvelSoleTrade*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
@@ -344,7 +344,7 @@ internal unsafe partial class Module1
         else
         {
             uint i = ArchiveReadCount(A_0);
-            apn(p, (int)i, -1);
+            SetSize(p, (int)i, -1);
         }
         SerializeElements(A_0, (MarvelEntitlement*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
@@ -358,7 +358,7 @@ internal unsafe partial class Module1
         else
         {
             uint i = ArchiveReadCount(A_0);
-            apo(p, (int)i, -1);
+            SetSize(p, (int)i, -1);
         }
         SerializeElements(A_0, (MarvelSettlorEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
@@ -372,7 +372,7 @@ internal unsafe partial class Module1
         else
         {
             uint i = ArchiveReadCount(A_0);
-            app(p, (int)i, -1);
+            SetSize(p, (int)i, -1);
         }
         SerializeElements(A_0, (MarvelTrusteeEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
@@ -386,7 +386,7 @@ internal unsafe partial class Module1
         else
         {
             uint i = ArchiveReadCount(A_0);
-            apq(p, (int)i, -1);
+            SetSize(p, (int)i, -1);
         }
         SerializeElements(A_0, (MarvelPersonEntity*)*(int*)((byte*)p + 4), *(int*)((byte*)p + 8));
     }
@@ -896,14 +896,14 @@ internal unsafe partial class Module1
 
     internal static void EntityExclusionDoDataExchange(CEntityExclusionDlg* p, CDataExchange* pDX)
     {
-        bnc((CtrlEx.CExDialog*)p, pDX);
+        ExDialogDoDataExchange((CtrlEx.CExDialog*)p, pDX);
         DDX_Control(pDX, 6022, (CWnd*)((byte*)p + 4248));
-        bwc((CtrlEx.CDialogMixin*)((byte*)p + 4200), pDX, 6023, (int*)((byte*)p + 4380));
+        DialogMixinDDXCheck((CtrlEx.CDialogMixin*)((byte*)p + 4200), pDX, 6023, (int*)((byte*)p + 4380));
     }
 
     internal static AFX_MSGMAP* EntityExclusionGetMessageMap(CEntityExclusionDlg* p)
     {
-        return aqy();
+        return GetEntityExclusionThisMessageMap();
     }
 
     internal static int EntityExclusionGetControlLayout(CEntityExclusionDlg* p, int nControlID)

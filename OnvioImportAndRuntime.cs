@@ -1044,7 +1044,7 @@ internal partial class Module1
         else
         {
             uint count = ArchiveReadCount(archive);
-            ip(array, (int)count, -1);
+            SetSize(array, (int)count, -1);
         }
         SerializeIncomeItemElements(archive, (COnvioAccountsImport.COnvioAccountsIncomeItem**)*(int*)((nint)array + 4), *(int*)((nint)array + 8));
     }
@@ -1058,7 +1058,7 @@ internal partial class Module1
         else
         {
             uint count = ArchiveReadCount(archive);
-            iq(array, (int)count, -1);
+            SetSize(array, (int)count, -1);
         }
         SerializePeriodItemElements(archive, (COnvioAccountsImportPeriodItem**)*(int*)((nint)array + 4), *(int*)((nint)array + 8));
     }
@@ -1329,7 +1329,7 @@ internal partial class Module1
         else
         {
             uint count = ArchiveReadCount(archive);
-            jx(array, (int)count, -1);
+            SetSize(array, (int)count, -1);
         }
         SerializeArnItemElements(archive, (COnvioARNItem**)*(int*)((nint)array + 4), *(int*)((nint)array + 8));
     }

@@ -41,7 +41,7 @@ internal partial class Module1
 
     // The address lines joined by "\r\n": lines past maxLines and text past maxLength are left
     // out and logged. p4 and p5 are false at every call.
-    internal unsafe static void bhf(ImportExceptionLog log, ATL.ai* dest, IPostalContact contact, object owner, bool p4, bool p5, int maxLines, int maxLength)
+    internal unsafe static void AssignAddress(ImportExceptionLog log, ATL.ai* dest, IPostalContact contact, object owner, bool p4, bool p5, int maxLines, int maxLength)
     {
         List<string> lines = new List<string>();
         foreach (string line in contact.AddressLines ?? new string[0])
@@ -65,7 +65,7 @@ internal partial class Module1
         AssignString(dest, address);
     }
 
-    internal unsafe static void bhg(ImportExceptionLog log, ATL.ai* dest, IPostalContact contact, object owner, int maxLength)
+    internal unsafe static void AssignPostcode(ImportExceptionLog log, ATL.ai* dest, IPostalContact contact, object owner, int maxLength)
     {
         string postcode = (contact.PostCode ?? "").Trim();
         if (postcode.Length > maxLength)

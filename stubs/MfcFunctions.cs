@@ -60,7 +60,7 @@ internal partial class Module1
     internal unsafe static extern void* memmove(void* destination, void* source, uint count);
 
     // std::_Xbad_alloc
-    internal static void ala()
+    internal static void ThrowBadAlloc()
     {
         throw new OutOfMemoryException("bad allocation");
     }
@@ -145,7 +145,7 @@ internal partial class Module1
     // ---- MFC ----
 
     // CGdiObject::Attach
-    internal unsafe static int bwi(CGdiObject* p, void* hObject)
+    internal unsafe static int GdiObjectAttach(CGdiObject* p, void* hObject)
     {
         if (hObject == null)
         {
@@ -156,7 +156,7 @@ internal partial class Module1
     }
 
     // CMenu::Attach
-    internal unsafe static int cae(CMenu* p, HMENU__* hMenu)
+    internal unsafe static int MenuAttach(CMenu* p, HMENU__* hMenu)
     {
         if (hMenu == null)
         {
@@ -167,18 +167,18 @@ internal partial class Module1
     }
 
     // CWnd::Default
-    internal unsafe static int bwv(CWnd* p)
+    internal unsafe static int WndDefault(CWnd* p)
     {
         return 0;
     }
 
     // CWnd::ModifyStyleEx-like show of the button window
-    internal unsafe static void bwu(CWnd* p, int nCmdShow)
+    internal unsafe static void WndShowWindow(CWnd* p, int nCmdShow)
     {
     }
 
     // CWnd::SetWindowText
-    internal unsafe static void bvw(CWnd* p, sbyte* lpszString)
+    internal unsafe static void WndSetWindowText(CWnd* p, sbyte* lpszString)
     {
         StandInWindow window = StandInWindows.Get(*(int*)((byte*)p + 32));
         if (window != null)
@@ -188,19 +188,19 @@ internal partial class Module1
     }
 
     // CWnd::EnableWindow
-    internal unsafe static int cop(CWnd* p, int bEnable)
+    internal unsafe static int WndEnableWindow(CWnd* p, int bEnable)
     {
         return EnableWindow(*(int*)((byte*)p + 32), bEnable);
     }
 
     // CDialog::OnInitDialog
-    internal unsafe static int cag(CDialog* p)
+    internal unsafe static int DialogOnInitDialog(CDialog* p)
     {
         return 1;
     }
 
     // CDialog::Create: the dialog gets a stand-in window
-    internal unsafe static int bag(CDialog* p, ushort nIDTemplate, CWnd* pParentWnd)
+    internal unsafe static int DialogCreate(CDialog* p, ushort nIDTemplate, CWnd* pParentWnd)
     {
         *(int*)((byte*)p + 32) = StandInWindows.Create();
         return 1;
@@ -209,7 +209,7 @@ internal partial class Module1
     private static int runtimeClass;
 
     // CObject::GetThisClass
-    internal unsafe static CRuntimeClass* caj()
+    internal unsafe static CRuntimeClass* ObjectGetThisClass()
     {
         if (runtimeClass == 0)
         {
@@ -220,7 +220,7 @@ internal partial class Module1
 
     internal unsafe static CRuntimeClass* bnk()
     {
-        return caj();
+        return ObjectGetThisClass();
     }
 
     // DDX_Control: the control gets a stand-in window when the dialog's data is exchanged
@@ -237,17 +237,17 @@ internal partial class Module1
     }
 
     // CtrlEx CExDialog::DoDataExchange
-    internal unsafe static void bnc(CExDialog* p, CDataExchange* pDX)
+    internal unsafe static void ExDialogDoDataExchange(CExDialog* p, CDataExchange* pDX)
     {
     }
 
     // CtrlEx CDialogMixin DDX of a check box
-    internal unsafe static void bwc(CDialogMixin* p, CDataExchange* pDX, int nIDC, int* value)
+    internal unsafe static void DialogMixinDDXCheck(CDialogMixin* p, CDataExchange* pDX, int nIDC, int* value)
     {
     }
 
     // BCG CBCGPDialog::OnOK
-    internal unsafe static void bmr(CBCGPDialog* p)
+    internal unsafe static void BCGPDialogOnOK(CBCGPDialog* p)
     {
         StandInWindows.Destroy(*(int*)((byte*)p + 32));
     }

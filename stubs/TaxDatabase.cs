@@ -39,23 +39,23 @@ internal static class TaxDatabase
 internal partial class Module1
 {
     // DSERV CDataList::IsEOF
-    internal unsafe static bool bmd(CDataList* p) => TaxDatabase.Get(p, "EOF") is bool eof && eof;
+    internal unsafe static bool DataListIsEOF(CDataList* p) => TaxDatabase.Get(p, "EOF") is bool eof && eof;
 
     // DSERV CDataList::IsNew
-    internal unsafe static bool cak(CDataList* p) => !(TaxDatabase.Get(p, "Stored") is bool stored && stored);
+    internal unsafe static bool DataListIsNew(CDataList* p) => !(TaxDatabase.Get(p, "Stored") is bool stored && stored);
 
     // DSERV CDataList::Update: the record is stored
-    internal unsafe static void but(CDataList* p)
+    internal unsafe static void DataListUpdate(CDataList* p)
     {
         TaxDatabase.Set(p, "Stored", true);
         TaxDatabase.Set(p, "Updates", (TaxDatabase.Get(p, "Updates") as int? ?? 0) + 1);
     }
 
     // TPro CPartnership
-    internal unsafe static void cgq(CPartnership* p, int* link) => TaxDatabase.Set(p, "Link", *link);
+    internal unsafe static void PartnershipSetLink(CPartnership* p, int* link) => TaxDatabase.Set(p, "Link", *link);
     internal unsafe static void bcv(CPartnership* p, ClientsPartnerships* partnership) => TaxDatabase.Set(p, "Partnership", (int)(nint)partnership);
-    internal unsafe static void buk(CPartnership* p, ai* value) => TaxDatabase.SetText(p, "CorpRef", value);
-    internal unsafe static void btx(CPartnership* p, ai* value) => TaxDatabase.SetText(p, "ClientRef", value);
+    internal unsafe static void PartnershipSetCorpRef(CPartnership* p, ai* value) => TaxDatabase.SetText(p, "CorpRef", value);
+    internal unsafe static void PartnershipSetClientRef(CPartnership* p, ai* value) => TaxDatabase.SetText(p, "ClientRef", value);
     internal unsafe static void bbb(CPartnership* p) => TaxDatabase.Set(p, "Linked", true);
 
     // TPro CTrustee
@@ -97,30 +97,30 @@ internal partial class Module1
 
     // TPro CPracticeAddress
     internal unsafe static void cby(CPracticeAddress* p, int value) => TaxDatabase.Set(p, "Integrated", value);
-    internal unsafe static void cbx(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "LogoFileSpec", value);
-    internal unsafe static void cbw(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferenceProfile", value);
-    internal unsafe static void cbv(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferenceGroup", value);
-    internal unsafe static void cbu(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferenceMember", value);
-    internal unsafe static void cbt(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferenceVAT", value);
-    internal unsafe static void cbs(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferencePAYE", value);
-    internal unsafe static void cbr(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferenceEMP", value);
-    internal unsafe static void cbq(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "ReferenceProfile", value);
-    internal unsafe static void cbp(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "ReferenceCompany", value);
+    internal unsafe static void PracticeAddressSetLogoFileSpec(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "LogoFileSpec", value);
+    internal unsafe static void PracticeAddressSetCloudReferenceProfile(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferenceProfile", value);
+    internal unsafe static void PracticeAddressSetCloudReferenceGroup(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferenceGroup", value);
+    internal unsafe static void PracticeAddressSetCloudReferenceMember(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferenceMember", value);
+    internal unsafe static void PracticeAddressSetCloudReferenceVAT(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferenceVAT", value);
+    internal unsafe static void PracticeAddressSetCloudReferencePAYE(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferencePAYE", value);
+    internal unsafe static void PracticeAddressSetCloudReferenceEMP(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "CloudReferenceEMP", value);
+    internal unsafe static void PracticeAddressSetReferenceProfile(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "ReferenceProfile", value);
+    internal unsafe static void PracticeAddressSetReferenceCompany(CPracticeAddress* p, ai* value) => TaxDatabase.SetText(p, "ReferenceCompany", value);
 
     // TPro CPracticeAddress correspondents: how many the practice address has, and adding one
     internal unsafe static int GetCorrespondantCount(CPracticeAddress* p) => TaxDatabase.Get(p, "Correspondants") as int? ?? 0;
     internal unsafe static void AddCorrespondant(CPracticeAddress* p) => TaxDatabase.Set(p, "Correspondants", GetCorrespondantCount(p) + 1);
 
     // TPro CIntegrationEntitlement index
-    internal unsafe static int cgh(CIntegrationEntitlement* p) => TaxDatabase.Get(p, "Index") as int? ?? 0;
-    internal unsafe static void cgg(CIntegrationEntitlement* p, int index) => TaxDatabase.Set(p, "Index", index);
+    internal unsafe static int IntegrationEntitlementGetIndex(CIntegrationEntitlement* p) => TaxDatabase.Get(p, "Index") as int? ?? 0;
+    internal unsafe static void IntegrationEntitlementSetIndex(CIntegrationEntitlement* p, int index) => TaxDatabase.Set(p, "Index", index);
 
     private static int hostSettings;
 
     // The host application and its settings block (integration enabled: BOOL at 8)
-    internal unsafe static void* bzk() => AfxGetModuleState();
+    internal unsafe static void* GetHostApplication() => AfxGetModuleState();
 
-    internal unsafe static byte* bzl(void* app)
+    internal unsafe static byte* GetHostSettings(void* SetSize)
     {
         if (hostSettings == 0)
         {

@@ -73,28 +73,28 @@ internal partial class Module1
         header[3] = newMax;
     }
 
-    internal unsafe static void aph(dr* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 216, e => DestroySpouse((MarvelSpouse*)e));
-    internal unsafe static void api(ds* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 12, e => DestroyStrings((nint)e + 4, 1));
-    internal unsafe static void apj(du* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 336, e => anj((MarvelTrustEntity*)e));
-    internal unsafe static void apk(dv* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 308, e => ank((MarvelEstateEntity*)e));
-    internal unsafe static void apl(dw* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 148, e => DestroyPartnership((ClientsPartnerships*)e));
-    internal unsafe static void apm(dx* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 52, e => DestroySoleTrade((MarvelSoleTrade*)e));
-    internal unsafe static void apn(dy* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 20, e => DestroyEntitlement((MarvelEntitlement*)e));
-    internal unsafe static void apo(dz* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 96, e => DestroySettlor((MarvelSettlorEntity*)e));
-    internal unsafe static void app(ea* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 128, e => DestroyTrustee((MarvelTrusteeEntity*)e));
-    internal unsafe static void apq(eb* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 380, e => ani((MarvelPersonEntity*)e));
-    internal unsafe static void axv(fe* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, e => DestroyStrings((nint)e, 1));
-    internal unsafe static void axy(er* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, e => DestroyStrings((nint)e, 1));
-    internal unsafe static void bhr(ff* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
-    internal unsafe static void bej(go* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
-    internal unsafe static void bgf(dq* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
-    internal unsafe static void bgv(eo* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 8, e => DestroyStrings((nint)e, 2));
-    internal unsafe static void ip(aw* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
-    internal unsafe static void iq(ax* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
-    internal unsafe static void jx(bm* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
+    internal unsafe static void SetSize(dr* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 216, e => DestroySpouse((MarvelSpouse*)e));
+    internal unsafe static void SetSize(ds* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 12, e => DestroyStrings((nint)e + 4, 1));
+    internal unsafe static void SetSize(du* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 336, e => DestroyTrustEntity((MarvelTrustEntity*)e));
+    internal unsafe static void SetSize(dv* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 308, e => DestroyEstateEntity((MarvelEstateEntity*)e));
+    internal unsafe static void SetSize(dw* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 148, e => DestroyPartnership((ClientsPartnerships*)e));
+    internal unsafe static void SetSize(dx* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 52, e => DestroySoleTrade((MarvelSoleTrade*)e));
+    internal unsafe static void SetSize(dy* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 20, e => DestroyEntitlement((MarvelEntitlement*)e));
+    internal unsafe static void SetSize(dz* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 96, e => DestroySettlor((MarvelSettlorEntity*)e));
+    internal unsafe static void SetSize(ea* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 128, e => DestroyTrustee((MarvelTrusteeEntity*)e));
+    internal unsafe static void SetSize(eb* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 380, e => DestroyPersonEntity((MarvelPersonEntity*)e));
+    internal unsafe static void SetSize(fe* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, e => DestroyStrings((nint)e, 1));
+    internal unsafe static void SetSize(er* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, e => DestroyStrings((nint)e, 1));
+    internal unsafe static void SetSize(ff* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
+    internal unsafe static void SetSize(go* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
+    internal unsafe static void SetSize(dq* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
+    internal unsafe static void SetSize(eo* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 8, e => DestroyStrings((nint)e, 2));
+    internal unsafe static void SetSize(aw* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
+    internal unsafe static void SetSize(ax* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
+    internal unsafe static void SetSize(bm* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
 
     // SerializeElements<CString>: each string as its length and its ANSI text
-    internal unsafe static void bxc(CArchive* ar, int pElements, int nCount)
+    internal unsafe static void SerializeStringElements(CArchive* ar, int pElements, int nCount)
     {
         ai* element = (ai*)(nint)pElements;
         for (int i = 0; i < nCount; i++, element++)
@@ -122,14 +122,14 @@ internal partial class Module1
     }
 
     // vector<CAccountingPeriodWithUpdates>::emplace_back with room left
-    internal unsafe static void awy(std.ci* p, CAccountingPeriodWithUpdates* period)
+    internal unsafe static void EmplaceAccountingPeriod(std.ci* p, CAccountingPeriodWithUpdates* period)
     {
         Buffer.MemoryCopy(period, (void*)(nint)p->_Mylast, 292, 292);
         p->_Mylast += 292;
     }
 
     // vector<CAccountingPeriodWithUpdates>::_Emplace_reallocate at the end
-    internal unsafe static void axn(std.ci* p, uint where, CAccountingPeriodWithUpdates* period)
+    internal unsafe static void ReallocateAccountingPeriods(std.ci* p, uint where, CAccountingPeriodWithUpdates* period)
     {
         uint size = (uint)((p->_Mylast - p->_Myfirst) / 292);
         uint capacity = CalculateGrowth(p, size + 1);
@@ -146,7 +146,7 @@ internal partial class Module1
     }
 
     // vector<CAccountingPeriodWithUpdates>::_Tidy
-    internal unsafe static void axa(std.ci* p)
+    internal unsafe static void TidyAccountingPeriods(std.ci* p)
     {
         Deallocate(p->_Myfirst, (uint)(p->_Myend - p->_Myfirst));
         p->_Myfirst = 0;
@@ -155,7 +155,7 @@ internal partial class Module1
     }
 
     // vector<MarvelEntitlement*>::_Tidy
-    internal unsafe static void bcf(std.gb* p)
+    internal unsafe static void TidyEntitlementPointers(std.gb* p)
     {
         Deallocate(p->first, (uint)(p->end - p->first));
         p->first = 0;
@@ -163,7 +163,7 @@ internal partial class Module1
         p->end = 0;
     }
 
-    // _Deallocate: blocks of 4096 bytes or more came from the 32-byte aligned allocator (akn), as
+    // _Deallocate: blocks of 4096 bytes or more came from the 32-byte aligned allocator (AllocateAligned), as
     // _Allocate gives them to vectors and strings
     private unsafe static void Deallocate(int block, uint bytes)
     {
@@ -182,7 +182,7 @@ internal partial class Module1
     }
 
     // basic_string<char>::append(count, ch)
-    internal unsafe static void bgq(std.aj* text, uint count, sbyte ch)
+    internal unsafe static void StringAppend(std.aj* text, uint count, sbyte ch)
     {
         uint size = (uint)text->_Mysize;
         uint capacity = (uint)text->_Myres;
@@ -209,7 +209,7 @@ internal partial class Module1
     }
 
     // boost::detail::sp_counted_base::release: use count at 4, weak count at 8
-    internal unsafe static void atf(uint pn)
+    internal unsafe static void ReleaseSharedCount(uint pn)
     {
         int* counts = (int*)(nint)pn;
         if (--counts[1] == 0 && --counts[2] == 0)

@@ -81,12 +81,12 @@ namespace Marvel.Tests
         [InlineData(0, 1, false, true, 1, 0)]
         public void TheModuleHostOrFrameworkMaySwitchItOff(int moduleFlag, int hostSetting, bool noIntegration, bool noSynchronization, int integration, int synchronization)
         {
-            int* setting = (int*)(Module1.bzl(Module1.bzk()) + 8);
+            int* setting = (int*)(Module1.GetHostSettings(Module1.GetHostApplication()) + 8);
             using (TestIntegration framework = new TestIntegration())
             {
                 framework.Configuration.General.DisableIntegration = noIntegration;
                 framework.Configuration.Synchronization.Behaviour.DisableSynchronization = noSynchronization;
-                Module1.xd = moduleFlag;
+                Module1.integrationSwitchedOff = moduleFlag;
                 *setting = hostSetting;
                 try
                 {
@@ -95,7 +95,7 @@ namespace Marvel.Tests
                 }
                 finally
                 {
-                    Module1.xd = 0;
+                    Module1.integrationSwitchedOff = 0;
                     *setting = 1;
                 }
             }

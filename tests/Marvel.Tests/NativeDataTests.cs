@@ -102,11 +102,11 @@ namespace Marvel.Tests
             if (size == 232) Module1.AssignPartnershipEntity((MarvelPartnershipEntity*)copy, (MarvelPartnershipEntity*)source);
             if (size == 76) Module1.CopyPracticeEntity((MarvelPracticeEntity*)copy, (MarvelPracticeEntity*)source);
             List<int> strings = Native.Compare(copy, source, size);
-            if (size == 380) Module1.ani((MarvelPersonEntity*)copy);
-            if (size == 336) Module1.anj((MarvelTrustEntity*)copy);
-            if (size == 308) Module1.ank((MarvelEstateEntity*)copy);
-            if (size == 232) Module1.anl((MarvelPartnershipEntity*)copy);
-            if (size == 76) Module1.atj((MarvelPracticeEntity*)copy);
+            if (size == 380) Module1.DestroyPersonEntity((MarvelPersonEntity*)copy);
+            if (size == 336) Module1.DestroyTrustEntity((MarvelTrustEntity*)copy);
+            if (size == 308) Module1.DestroyEstateEntity((MarvelEstateEntity*)copy);
+            if (size == 232) Module1.DestroyPartnershipEntity((MarvelPartnershipEntity*)copy);
+            if (size == 76) Module1.DestroyPracticeEntity((MarvelPracticeEntity*)copy);
             Assert.All(strings, s => Assert.False(Native.Live(s)));
         }
 

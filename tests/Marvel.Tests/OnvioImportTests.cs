@@ -78,11 +78,11 @@ namespace Marvel.Tests
         public unsafe void StoredItemArraysLoadBackWithTheirCountsAndElements()
         {
             var income = (aw*)Module1.@new(20);
-            Module1.ip(income, 2, -1);
+            Module1.SetSize(income, 2, -1);
             var periods = (ax*)Module1.@new(20);
-            Module1.iq(periods, 1, -1);
+            Module1.SetSize(periods, 1, -1);
             var arns = (bm*)Module1.@new(20);
-            Module1.jx(arns, 2, -1);
+            Module1.SetSize(arns, 2, -1);
             Marshal.Copy(new[] { (int)(nint)NewIncomeItem(1, 10.0, 0.0), (int)(nint)NewIncomeItem(2, 20.0, 0.0) }, 0, (IntPtr)income->m_pData, 2);
             Marshal.Copy(new[] { (int)(nint)NewPeriodItem(45000.0, 45365.0) }, 0, (IntPtr)periods->m_pData, 1);
             Marshal.Copy(new[] { (int)(nint)NewArnItem("ARN0"), (int)(nint)NewArnItem("ARN1") }, 0, (IntPtr)arns->m_pData, 2);
