@@ -844,7 +844,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe PropertyBusinessImportHandler GetPropertyHandler(ai* root)
+    internal static unsafe PropertyBusinessImportHandler GetPropertyHandler(PropertyHandlerRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -853,7 +853,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe PropertyBusinessImportHandler AccessPropertyHandler(ai* root)
+    internal static unsafe PropertyBusinessImportHandler AccessPropertyHandler(PropertyHandlerRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -863,7 +863,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreePropertyHandler(ai* root)
+    internal static unsafe void FreePropertyHandler(PropertyHandlerRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -873,7 +873,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe DPTOnvioPropertyListCallbackHandler GetPropertyListCallback(aj* root)
+    internal static unsafe DPTOnvioPropertyListCallbackHandler GetPropertyListCallback(PropertyListCallbackRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -883,7 +883,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreePropertyListCallback(aj* root)
+    internal static unsafe void FreePropertyListCallback(PropertyListCallbackRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -893,7 +893,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe SoleTradeIncomeStatementImportHandler GetSoleTradeHandler(ak* root)
+    internal static unsafe SoleTradeIncomeStatementImportHandler GetSoleTradeHandler(SoleTradeHandlerRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -902,7 +902,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe SoleTradeIncomeStatementImportHandler AccessSoleTradeHandler(ak* root)
+    internal static unsafe SoleTradeIncomeStatementImportHandler AccessSoleTradeHandler(SoleTradeHandlerRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -912,7 +912,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeSoleTradeHandler(ak* root)
+    internal static unsafe void FreeSoleTradeHandler(SoleTradeHandlerRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -922,7 +922,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe SoleTradeIncomeStatementRequest GetSoleTradeRequest(al* root)
+    internal static unsafe SoleTradeIncomeStatementRequest GetSoleTradeRequest(SoleTradeRequestRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -932,7 +932,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeSoleTradeRequest(al* root)
+    internal static unsafe void FreeSoleTradeRequest(SoleTradeRequestRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -942,7 +942,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe SoleTradeIncomeStatementRequestReferenceCode GetSoleTradeReferenceCode(am* root)
+    internal static unsafe SoleTradeIncomeStatementRequestReferenceCode GetSoleTradeReferenceCode(SoleTradeReferenceCodeRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -951,7 +951,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe SoleTradeIncomeStatementRequestReferenceCode AccessSoleTradeReferenceCode(am* root)
+    internal static unsafe SoleTradeIncomeStatementRequestReferenceCode AccessSoleTradeReferenceCode(SoleTradeReferenceCodeRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -961,7 +961,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeSoleTradeReferenceCode(am* root)
+    internal static unsafe void FreeSoleTradeReferenceCode(SoleTradeReferenceCodeRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -971,7 +971,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe OnvioAccountsImportProcessor GetImportProcessor(an* root)
+    internal static unsafe OnvioAccountsImportProcessor GetImportProcessor(ImportProcessorRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -981,7 +981,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeImportProcessor(an* root)
+    internal static unsafe void FreeImportProcessor(ImportProcessorRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -991,7 +991,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe AccountingPeriodsImportHandler GetAccountingPeriodsHandler(ao* root)
+    internal static unsafe AccountingPeriodsImportHandler GetAccountingPeriodsHandler(AccountingPeriodsHandlerRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -1001,7 +1001,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeAccountingPeriodsHandler(ao* root)
+    internal static unsafe void FreeAccountingPeriodsHandler(AccountingPeriodsHandlerRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -1011,7 +1011,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe DPTOnvioAccountsCallbackHandler GetAccountsCallback(ap* root)
+    internal static unsafe DPTOnvioAccountsCallbackHandler GetAccountsCallback(AccountsCallbackRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -1021,7 +1021,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeAccountsCallback(ap* root)
+    internal static unsafe void FreeAccountsCallback(AccountsCallbackRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -1030,12 +1030,12 @@ internal partial class Module1
         *(int*)root = 0;
     }
 
-    internal static unsafe void FreeCharBuffer(msclr.interop.details.ag* buffer)
+    internal static unsafe void FreeCharBuffer(msclr.interop.details.char_buffer* buffer)
     {
         DeleteArray((void*)*(int*)buffer);
     }
 
-    internal static unsafe void SerializeIncomeItemArray(aw* array, CArchive* archive)
+    internal static unsafe void SerializeIncomeItemArray(IncomeItemArray* array, CArchive* archive)
     {
         if ((*(int*)((nint)archive + 24) & 1) == 0)
         {
@@ -1049,7 +1049,7 @@ internal partial class Module1
         SerializeIncomeItemElements(archive, (COnvioAccountsImport.COnvioAccountsIncomeItem**)*(int*)((nint)array + 4), *(int*)((nint)array + 8));
     }
 
-    internal static unsafe void SerializePeriodItemArray(ax* array, CArchive* archive)
+    internal static unsafe void SerializePeriodItemArray(PeriodItemArray* array, CArchive* archive)
     {
         if ((*(int*)((nint)archive + 24) & 1) == 0)
         {
@@ -1285,7 +1285,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe OnvioMTDBridgeProcessor GetMtdProcessor(bl* root)
+    internal static unsafe OnvioMTDBridgeProcessor GetMtdProcessor(MtdProcessorRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -1294,7 +1294,7 @@ internal partial class Module1
     }
 
     [SecuritySafeCritical]
-    internal static unsafe OnvioMTDBridgeProcessor AccessMtdProcessor(bl* root)
+    internal static unsafe OnvioMTDBridgeProcessor AccessMtdProcessor(MtdProcessorRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -1304,7 +1304,7 @@ internal partial class Module1
 
     [SecurityCritical]
     [DebuggerStepThrough]
-    internal static unsafe void FreeMtdProcessor(bl* root)
+    internal static unsafe void FreeMtdProcessor(MtdProcessorRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -1313,14 +1313,14 @@ internal partial class Module1
         *(int*)root = 0;
     }
 
-    internal static unsafe bl* CreateMtdProcessorHandle(bl* root, OnvioMTDBridgeProcessor processor)
+    internal static unsafe MtdProcessorRoot* CreateMtdProcessorHandle(MtdProcessorRoot* root, OnvioMTDBridgeProcessor processor)
     {
         var pointer = (IntPtr)GCHandle.Alloc(processor);
         *(int*)root = (int)pointer.ToPointer();
         return root;
     }
 
-    internal static unsafe void SerializeArnItemArray(bm* array, CArchive* archive)
+    internal static unsafe void SerializeArnItemArray(ArnItemArray* array, CArchive* archive)
     {
         if ((*(int*)((nint)archive + 24) & 1) == 0)
         {
@@ -1380,7 +1380,7 @@ internal partial class Module1
 
     internal static unsafe void RegisterExitCallback()
     {
-        _atexit_m(&kb);
+        _atexit_m(&DestroyNativeStatic);
     }
 
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
@@ -1446,8 +1446,8 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool NeedsNativeInitialization()
     {
-        return km() && !fc
-               || kn() && !fj && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_uninitialized;
+        return DefaultDomainHasPerProcess() && !defaultDomainInitializedPerProcess
+               || DefaultDomainHasNative() && !defaultDomainInitializedNative && __scrt_current_native_startup_state == __scrt_native_startup_state.__scrt_uninitialized;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1494,15 +1494,15 @@ internal partial class Module1
     [SecuritySafeCritical]
     internal static unsafe void InitializeDefaultDomain(LanguageSupport* support)
     {
-        SetMessageText((bo*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-        kq();
+        SetMessageText((MessageRoot*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+        DefaultDomainInitialize();
     }
 
     [SecurityCritical]
     [DebuggerStepThrough]
     internal static unsafe void InitializeUninitializer(LanguageSupport* support)
     {
-        SetMessageText((bo*)support, "The C++ module failed to load during registration for the unload events.\n");
+        SetMessageText((MessageRoot*)support, "The C++ module failed to load during registration for the unload events.\n");
         RegisterModuleUninitializer(DomainUnload);
     }
 
@@ -1516,16 +1516,16 @@ internal partial class Module1
     internal static unsafe int NativeExitCallback(void* cookie)
     {
         _exit_callback();
-        fc = false;
+        defaultDomainInitializedPerProcess = false;
 
-        if (fg)
+        if (nativeInitializedFromCctor)
         {
             _cexit();
             __scrt_current_native_startup_state = __scrt_native_startup_state.__scrt_uninitialized;
-            fg = false;
+            nativeInitializedFromCctor = false;
         }
 
-        fj = false;
+        defaultDomainInitializedNative = false;
         return 0;
     }
 
@@ -1536,12 +1536,12 @@ internal partial class Module1
     {
         if (domainInitialized != 0 && Interlocked.Exchange(ref domainUnloadStarted, 1) == 0)
         {
-            bool lastDomain = Interlocked.Decrement(ref fd) == 0;
+            bool lastDomain = Interlocked.Decrement(ref allDomainsCount) == 0;
             InvokeAppExitCallback();
 
             if (lastDomain)
             {
-                lh();
+                DefaultDomainUninitialize();
             }
         }
     }
@@ -1553,12 +1553,12 @@ internal partial class Module1
     {
         try
         {
-            bool lastDomain = Interlocked.Decrement(ref fd) == 0;
+            bool lastDomain = Interlocked.Decrement(ref allDomainsCount) == 0;
             InvokeAppExitCallback();
 
             if (lastDomain)
             {
-                lh();
+                DefaultDomainUninitialize();
             }
         }
         catch (Exception nestedException)
@@ -1574,14 +1574,14 @@ internal partial class Module1
     [SecurityCritical]
     internal static unsafe LanguageSupport* ConstructLanguageSupport(LanguageSupport* support)
     {
-        AllocMessageHandle((bo*)support);
+        AllocMessageHandle((MessageRoot*)support);
         return support;
     }
 
     [SecurityCritical]
     internal static unsafe void DestroyLanguageSupport(LanguageSupport* support)
     {
-        FreeMessageHandle((bo*)support);
+        FreeMessageHandle((MessageRoot*)support);
     }
 
     [SecurityCritical]
@@ -1594,7 +1594,7 @@ internal partial class Module1
 
         try
         {
-            SetMessageText((bo*)support, "The C++ module failed to load.\n");
+            SetMessageText((MessageRoot*)support, "The C++ module failed to load.\n");
             RuntimeHelpers.PrepareConstrainedRegions();
 
             try
@@ -1602,11 +1602,11 @@ internal partial class Module1
             }
             finally
             {
-                Interlocked.Increment(ref fd);
+                Interlocked.Increment(ref allDomainsCount);
                 registered = true;
             }
 
-            le(support);
+            InitializeLanguageSupport(support);
         }
         catch (Exception exception)
         {
@@ -1615,7 +1615,7 @@ internal partial class Module1
                 Cleanup(support, exception);
             }
             
-            ThrowModuleLoadException(GetMessageText((bo*)support), exception);
+            ThrowModuleLoadException(GetMessageText((MessageRoot*)support), exception);
         }
         catch
         {
@@ -1624,12 +1624,12 @@ internal partial class Module1
                 Cleanup(support, null);
             }
             
-            ThrowModuleLoadException(GetMessageText((bo*)support), null);
+            ThrowModuleLoadException(GetMessageText((MessageRoot*)support), null);
         }
     }
 
     [SecuritySafeCritical]
-    internal static unsafe string GetMessageText(bo* root)
+    internal static unsafe string GetMessageText(MessageRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -1639,7 +1639,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe bo* SetMessageText(bo* root, string message)
+    internal static unsafe MessageRoot* SetMessageText(MessageRoot* root, string message)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -1650,7 +1650,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecurityCritical]
-    internal static unsafe void FreeMessageHandle(bo* root)
+    internal static unsafe void FreeMessageHandle(MessageRoot* root)
     {
         var pointer = new IntPtr(*(int*)root);
         var handle = (GCHandle)pointer;
@@ -1661,7 +1661,7 @@ internal partial class Module1
 
     [DebuggerStepThrough]
     [SecuritySafeCritical]
-    internal static unsafe bo* AllocMessageHandle(bo* root)
+    internal static unsafe MessageRoot* AllocMessageHandle(MessageRoot* root)
     {
         var pointer = (IntPtr)GCHandle.Alloc(null);
         *(int*)root = (int)pointer.ToPointer();
@@ -1686,7 +1686,7 @@ internal partial class Module1
     internal static unsafe void SetLock(object value)
     {
         lockHandle = null;
-        lt(value);
+        SetLockObject(value);
     }
 
     [DebuggerStepThrough]
@@ -1694,7 +1694,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsLockCreated()
     {
-        return lu() != null;
+        return GetLockObject() != null;
     }
 
     [DebuggerStepThrough]
@@ -1718,7 +1718,7 @@ internal partial class Module1
 
         if (lockReferenceCount == 0)
         {
-            lv();
+            DestroyLockObject();
         }
     }
 
@@ -1726,14 +1726,14 @@ internal partial class Module1
     [SecurityCritical]
     internal static void EnterLock()
     {
-        Monitor.Enter(lu());
+        Monitor.Enter(GetLockObject());
     }
 
     [DebuggerStepThrough]
     [SecurityCritical]
     internal static void ExitLock()
     {
-        Monitor.Exit(lu());
+        Monitor.Exit(GetLockObject());
     }
 
     [DebuggerStepThrough]
@@ -1885,9 +1885,9 @@ internal partial class Module1
         if (InitializeLock())
         {
             IntPtr block = Marshal.AllocHGlobal(128);
-            ft = (void**)EncodePointer(block.ToPointer());
-            fx = ft;
-            fu = 32;
+            __onexitbegin_m = (void**)EncodePointer(block.ToPointer());
+            __onexitend_m = __onexitbegin_m;
+            __exit_list_size = 32;
             result = 1;
         }
 

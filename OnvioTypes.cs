@@ -31,21 +31,21 @@ internal struct COnvioMTDCallbackIntr
 
 // CArrays of item pointers: { vfptr, m_pData, m_nSize, m_nMaxSize, m_nGrowBy }
 [StructLayout(LayoutKind.Explicit, Size = 20)]
-internal struct aw
+internal struct IncomeItemArray
 {
     [FieldOffset(4)] internal int m_pData;
     [FieldOffset(8)] internal int m_nSize;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 20)]
-internal struct ax
+internal struct PeriodItemArray
 {
     [FieldOffset(4)] internal int m_pData;
     [FieldOffset(8)] internal int m_nSize;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 20)]
-internal struct bm
+internal struct ArnItemArray
 {
     [FieldOffset(4)] internal int m_pData;
     [FieldOffset(8)] internal int m_nSize;
@@ -53,55 +53,61 @@ internal struct bm
 
 // gcroot<T> holders: a 4-byte GCHandle slot
 [StructLayout(LayoutKind.Explicit, Size = 4)]
-internal struct aj
+internal struct PropertyHandlerRoot
 {
     [FieldOffset(0)] internal int handle;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 4)]
-internal struct ak
+internal struct PropertyListCallbackRoot
 {
     [FieldOffset(0)] internal int handle;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 4)]
-internal struct al
+internal struct SoleTradeHandlerRoot
 {
     [FieldOffset(0)] internal int handle;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 4)]
-internal struct am
+internal struct SoleTradeRequestRoot
 {
     [FieldOffset(0)] internal int handle;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 4)]
-internal struct an
+internal struct SoleTradeReferenceCodeRoot
 {
     [FieldOffset(0)] internal int handle;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 4)]
-internal struct ao
+internal struct ImportProcessorRoot
 {
     [FieldOffset(0)] internal int handle;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 4)]
-internal struct ap
+internal struct AccountingPeriodsHandlerRoot
 {
     [FieldOffset(0)] internal int handle;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 4)]
-internal struct bl
+internal struct AccountsCallbackRoot
 {
     [FieldOffset(0)] internal int handle;
 }
 
 [StructLayout(LayoutKind.Explicit, Size = 4)]
-internal struct bo
+internal struct MtdProcessorRoot
+{
+    [FieldOffset(0)] internal int handle;
+}
+
+[StructLayout(LayoutKind.Explicit, Size = 4)]
+internal struct MessageRoot
 {
     [FieldOffset(0)] internal int handle;
 }

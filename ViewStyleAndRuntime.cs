@@ -11,29 +11,29 @@ using System.Threading;
 
 internal partial class Module1
 {
-    internal unsafe static void ass(LineMarker* a)
+    internal unsafe static void DestroyLineMarker(LineMarker* a)
     {
         XPM* ptr = (XPM*)(nint)(*(int*)((byte*)a + 20));
         if (ptr != null)
         {
-            aks(ptr);
+            DestroyXPM(ptr);
             delete(ptr, 28u);
         }
     }
 
-    internal unsafe static void ast(FontNames* a)
+    internal unsafe static void DestroyFontNames(FontNames* a)
     {
-        asu(a);
+        ClearFontNames(a);
     }
 
-    internal unsafe static void asu(FontNames* a)
+    internal unsafe static void ClearFontNames(FontNames* a)
     {
         int n = 0;
         if (*(int*)((byte*)a + 512) > 0)
         {
             do
             {
-                avi((void*)(nint)(*(int*)((byte*)(void*)a + n * 4)));
+                DeleteArray((void*)(nint)(*(int*)((byte*)(void*)a + n * 4)));
                 n++;
             }
             while (n < *(int*)((byte*)a + 512));
@@ -41,14 +41,14 @@ internal partial class Module1
         *(int*)((byte*)a + 512) = 0;
     }
 
-    internal unsafe static void asz(ViewStyle* a, Palette* pal, [MarshalAs(UnmanagedType.U1)] bool want)
+    internal unsafe static void RefreshViewStyleColourPalette(ViewStyle* a, Palette* pal, [MarshalAs(UnmanagedType.U1)] bool want)
     {
         ViewStyle* ptr = (ViewStyle*)((byte*)a + 524);
         uint num = 128u;
         do
         {
-            alg(pal, (ColourPair*)((byte*)ptr - 8), want);
-            alg(pal, (ColourPair*)ptr, want);
+            PaletteWantFind(pal, (ColourPair*)((byte*)ptr - 8), want);
+            PaletteWantFind(pal, (ColourPair*)ptr, want);
             ptr = (ViewStyle*)((byte*)ptr + 84);
             num--;
         }
@@ -57,7 +57,7 @@ internal partial class Module1
         num = 8u;
         do
         {
-            alg(pal, (ColourPair*)ptr2, want);
+            PaletteWantFind(pal, (ColourPair*)ptr2, want);
             ptr2 = (ViewStyle*)((byte*)ptr2 + 12);
             num--;
         }
@@ -66,26 +66,26 @@ internal partial class Module1
         num = 32u;
         do
         {
-            akv((LineMarker*)ptr3, pal, want);
+            RefreshLineMarkerColourPalette((LineMarker*)ptr3, pal, want);
             ptr3 = (ViewStyle*)((byte*)ptr3 + 24);
             num--;
         }
         while (num != 0);
-        alg(pal, (ColourPair*)((byte*)a + 12156), want);
-        alg(pal, (ColourPair*)((byte*)a + 12168), want);
-        alg(pal, (ColourPair*)((byte*)a + 12176), want);
-        alg(pal, (ColourPair*)((byte*)a + 12188), want);
-        alg(pal, (ColourPair*)((byte*)a + 12200), want);
-        alg(pal, (ColourPair*)((byte*)a + 12208), want);
-        alg(pal, (ColourPair*)((byte*)a + 12216), want);
-        alg(pal, (ColourPair*)((byte*)a + 12308), want);
-        alg(pal, (ColourPair*)((byte*)a + 12320), want);
-        alg(pal, (ColourPair*)((byte*)a + 12328), want);
+        PaletteWantFind(pal, (ColourPair*)((byte*)a + 12156), want);
+        PaletteWantFind(pal, (ColourPair*)((byte*)a + 12168), want);
+        PaletteWantFind(pal, (ColourPair*)((byte*)a + 12176), want);
+        PaletteWantFind(pal, (ColourPair*)((byte*)a + 12188), want);
+        PaletteWantFind(pal, (ColourPair*)((byte*)a + 12200), want);
+        PaletteWantFind(pal, (ColourPair*)((byte*)a + 12208), want);
+        PaletteWantFind(pal, (ColourPair*)((byte*)a + 12216), want);
+        PaletteWantFind(pal, (ColourPair*)((byte*)a + 12308), want);
+        PaletteWantFind(pal, (ColourPair*)((byte*)a + 12320), want);
+        PaletteWantFind(pal, (ColourPair*)((byte*)a + 12328), want);
     }
 
-    internal unsafe static void atd(ViewStyle* a, int styleIndex, sbyte* name)
+    internal unsafe static void SetStyleFontName(ViewStyle* a, int styleIndex, sbyte* name)
     {
-        *(int*)((byte*)a + (long)styleIndex * 84L + 540) = asv((FontNames*)(void*)a, name);
+        *(int*)((byte*)a + (long)styleIndex * 84L + 540) = SaveFontName((FontNames*)(void*)a, name);
     }
 
     [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]

@@ -90,7 +90,7 @@ namespace d
 namespace msclr.interop.details
 {
     [StructLayout(LayoutKind.Explicit, Size = 4)]
-    internal struct ag
+    internal struct char_buffer
     {
         [FieldOffset(0)] internal int buffer;
     }
@@ -99,13 +99,13 @@ namespace msclr.interop.details
 internal partial class Module1
 {
     internal static bool fa;
-    internal static bool fc;
-    internal static int fd;
-    internal static bool fg;
-    internal static bool fj;
-    internal unsafe static void** ft;
-    internal static uint fu;
-    internal unsafe static void** fx;
+    internal static bool defaultDomainInitializedPerProcess;
+    internal static int allDomainsCount;
+    internal static bool nativeInitializedFromCctor;
+    internal static bool defaultDomainInitializedNative;
+    internal unsafe static void** __onexitbegin_m;
+    internal static uint __exit_list_size;
+    internal unsafe static void** __onexitend_m;
     internal static __scrt_native_startup_state __scrt_current_native_startup_state;
     internal static uint __scrt_native_dllmain_reason = 0xFFFFFFFFu;
 
@@ -134,12 +134,12 @@ internal partial class Module1
     }
 
     // LanguageSupport::_Initialize
-    internal unsafe static void le(LanguageSupport* support)
+    internal unsafe static void InitializeLanguageSupport(LanguageSupport* support)
     {
         initializedVtables = Progress._Started;
         initializedVtables = Progress._Complete;
         fa = true;
-        if (km())
+        if (DefaultDomainHasPerProcess())
         {
             InitializeDefaultDomain(support);
         }
@@ -151,19 +151,19 @@ internal partial class Module1
     }
 
     // DefaultDomain::HasPerProcess: the module is in the process's default domain.
-    internal static bool km()
+    internal static bool DefaultDomainHasPerProcess()
     {
         return AppDomain.CurrentDomain.IsDefaultAppDomain();
     }
 
     // DefaultDomain::HasNative: the module has native code to start.
-    internal static bool kn()
+    internal static bool DefaultDomainHasNative()
     {
         return true;
     }
 
     // DefaultDomain::Initialize: native start and the per-process atexit list, once a process.
-    internal static void kq()
+    internal static void DefaultDomainInitialize()
     {
         if (NeedsNativeInitialization())
         {
@@ -172,34 +172,34 @@ internal partial class Module1
             SetThrower(nativeThrower);
             __scrt_current_native_startup_state = __scrt_native_startup_state.initialized;
             __scrt_native_dllmain_reason = 1;
-            fj = true;
-            fg = true;
+            defaultDomainInitializedNative = true;
+            nativeInitializedFromCctor = true;
             initializedNative = Progress._Complete;
             initializedPerProcess = Progress._Started;
             _initatexit_m();
-            fc = true;
+            defaultDomainInitializedPerProcess = true;
             initializedPerProcess = Progress._Complete;
             defaultDomainInitialized = true;
         }
     }
 
     // DefaultDomain::Uninitialize
-    internal unsafe static void lh()
+    internal unsafe static void DefaultDomainUninitialize()
     {
         NativeExitCallback(null);
     }
 
-    internal unsafe static void lt(object value)
+    internal unsafe static void SetLockObject(object value)
     {
         lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
     }
 
-    internal unsafe static object lu()
+    internal unsafe static object GetLockObject()
     {
         return lockHandle == null ? null : GCHandle.FromIntPtr(new IntPtr(lockHandle)).Target;
     }
 
-    internal unsafe static void lv()
+    internal unsafe static void DestroyLockObject()
     {
         if (lockHandle != null)
         {
@@ -210,9 +210,9 @@ internal partial class Module1
 
     internal unsafe static int _atexit_m(delegate*<void> func)
     {
-        fixed (uint* size = &fu)
-        fixed (void*** end = &fx)
-        fixed (void*** begin = &ft)
+        fixed (uint* size = &__exit_list_size)
+        fixed (void*** end = &__onexitend_m)
+        fixed (void*** begin = &__onexitbegin_m)
         {
             return _atexit_helper(func, size, end, begin);
         }
@@ -256,7 +256,7 @@ internal partial class Module1
 
     internal unsafe static void _exit_callback()
     {
-        RunExitList(ref ft, ref fx, ref fu);
+        RunExitList(ref __onexitbegin_m, ref __onexitend_m, ref __exit_list_size);
     }
 
     internal unsafe static void _app_exit_callback()
@@ -265,7 +265,7 @@ internal partial class Module1
     }
 
     // The atexit destructor thunk of a native static (its object is not in these files).
-    internal static void kb()
+    internal static void DestroyNativeStatic()
     {
     }
 
@@ -281,29 +281,29 @@ internal partial class Module1
     }
 
     // 001's names for the same runtime state and functions.
-    internal static bool atm() => km();
-    internal static bool atn() => kn();
-    internal static void atq() => kq();
-    internal unsafe static void aue(LanguageSupport* a) => le(a);
-    internal static void auh() => lh();
-    internal static void aut(object value) => lt(value);
-    internal static object auu() => lu();
-    internal static void auv() => lv();
+    internal static bool atm() => DefaultDomainHasPerProcess();
+    internal static bool atn() => DefaultDomainHasNative();
+    internal static void atq() => DefaultDomainInitialize();
+    internal unsafe static void aue(LanguageSupport* a) => InitializeLanguageSupport(a);
+    internal static void auh() => DefaultDomainUninitialize();
+    internal static void aut(object value) => SetLockObject(value);
+    internal static object auu() => GetLockObject();
+    internal static void auv() => DestroyLockObject();
     internal static ref bool qk => ref fa;
-    internal static ref bool qm => ref fc;
-    internal static ref int qn => ref fd;
+    internal static ref bool qm => ref defaultDomainInitializedPerProcess;
+    internal static ref int qn => ref allDomainsCount;
     internal static ref int qo => ref domainInitialized;
     internal static ref int qi => ref domainUnloadStarted;
-    internal static ref bool qq => ref fg;
+    internal static ref bool qq => ref nativeInitializedFromCctor;
     internal static ref bool qr => ref defaultDomainInitialized;
-    internal static ref bool qt => ref fj;
+    internal static ref bool qt => ref defaultDomainInitializedNative;
     internal static ref Progress qs => ref initializedPerAppDomain;
     internal static ref Progress qp => ref initializedPerProcess;
     internal static ref Progress qg => ref initializedVtables;
     internal static ref Progress qj => ref initializedNative;
     internal unsafe static ref void* rg => ref lockHandle;
     internal static ref int rh => ref lockReferenceCount;
-    internal unsafe static ref void** re => ref ft;
-    internal unsafe static ref void** ri => ref fx;
-    internal static ref uint rf => ref fu;
+    internal unsafe static ref void** re => ref __onexitbegin_m;
+    internal unsafe static ref void** ri => ref __onexitend_m;
+    internal static ref uint rf => ref __exit_list_size;
 }

@@ -51,7 +51,7 @@ internal partial class Module1
     // Palette::WantFind: the palette records each colour it is asked for
     internal static readonly System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> PaletteRequests = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>>();
 
-    internal unsafe static void alg(Scintilla.Palette* pal, Scintilla.ColourPair* cp, bool want)
+    internal unsafe static void PaletteWantFind(Scintilla.Palette* pal, Scintilla.ColourPair* cp, bool want)
     {
         System.Collections.Generic.List<int> colours;
         if (!PaletteRequests.TryGetValue((int)(nint)pal, out colours))
@@ -66,21 +66,21 @@ internal partial class Module1
     }
 
     // LineMarker::RefreshColourPalette
-    internal unsafe static void akv(Scintilla.LineMarker* marker, Scintilla.Palette* pal, bool want)
+    internal unsafe static void RefreshLineMarkerColourPalette(Scintilla.LineMarker* marker, Scintilla.Palette* pal, bool want)
     {
-        alg(pal, &marker->fore, want);
-        alg(pal, &marker->back, want);
+        PaletteWantFind(pal, &marker->fore, want);
+        PaletteWantFind(pal, &marker->back, want);
     }
 
     // XPM::~XPM
-    internal unsafe static void aks(Scintilla.XPM* xpm)
+    internal unsafe static void DestroyXPM(Scintilla.XPM* xpm)
     {
         DeleteArray((void*)(nint)xpm->data);
         xpm->data = 0;
     }
 
     // FontNames::Save: keeps one copy of each name and returns its address
-    internal unsafe static int asv(Scintilla.FontNames* names, sbyte* name)
+    internal unsafe static int SaveFontName(Scintilla.FontNames* names, sbyte* name)
     {
         if (name == null)
         {
@@ -103,11 +103,5 @@ internal partial class Module1
         }
         slots[names->max++] = (int)(nint)copy;
         return (int)(nint)copy;
-    }
-
-    // delete[]
-    internal unsafe static void avi(void* p)
-    {
-        DeleteArray(p);
     }
 }

@@ -89,9 +89,9 @@ internal partial class Module1
     internal unsafe static void SetSize(go* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
     internal unsafe static void SetSize(dq* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
     internal unsafe static void SetSize(eo* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 8, e => DestroyStrings((nint)e, 2));
-    internal unsafe static void SetSize(aw* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
-    internal unsafe static void SetSize(ax* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
-    internal unsafe static void SetSize(bm* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
+    internal unsafe static void SetSize(IncomeItemArray* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
+    internal unsafe static void SetSize(PeriodItemArray* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
+    internal unsafe static void SetSize(ArnItemArray* p, int nNewSize, int nGrowBy) => ArraySetSize(p, nNewSize, nGrowBy, 4, null);
 
     // SerializeElements<CString>: each string as its length and its ANSI text
     internal unsafe static void SerializeStringElements(CArchive* ar, int pElements, int nCount)

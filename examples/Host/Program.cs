@@ -13,7 +13,7 @@ internal static class Program
         Console.WriteLine("  native start:           {0}", Module1.initializedNative);
         Console.WriteLine("  per-process start:      {0}", Module1.initializedPerProcess);
         Console.WriteLine("  per-appdomain start:    {0}", Module1.initializedPerAppDomain);
-        Console.WriteLine("  process exit list size: {0}", Module1.fu);
+        Console.WriteLine("  process exit list size: {0}", Module1.__exit_list_size);
         Console.WriteLine("  domain exit list size:  {0}", Module1.__exit_list_size_app_domain);
         Console.WriteLine("  runtime lock created:   {0}", Module1.IsLockCreated());
 

@@ -77,11 +77,11 @@ namespace Marvel.Tests
         [Fact]
         public unsafe void StoredItemArraysLoadBackWithTheirCountsAndElements()
         {
-            var income = (aw*)Module1.@new(20);
+            var income = (IncomeItemArray*)Module1.@new(20);
             Module1.SetSize(income, 2, -1);
-            var periods = (ax*)Module1.@new(20);
+            var periods = (PeriodItemArray*)Module1.@new(20);
             Module1.SetSize(periods, 1, -1);
-            var arns = (bm*)Module1.@new(20);
+            var arns = (ArnItemArray*)Module1.@new(20);
             Module1.SetSize(arns, 2, -1);
             Marshal.Copy(new[] { (int)(nint)NewIncomeItem(1, 10.0, 0.0), (int)(nint)NewIncomeItem(2, 20.0, 0.0) }, 0, (IntPtr)income->m_pData, 2);
             Marshal.Copy(new[] { (int)(nint)NewPeriodItem(45000.0, 45365.0) }, 0, (IntPtr)periods->m_pData, 1);
@@ -91,9 +91,9 @@ namespace Marvel.Tests
             Module1.SerializePeriodItemArray(periods, archive);
             Module1.SerializeArnItemArray(arns, archive);
             ArchiveLoad(archive);
-            var loadedIncome = (aw*)Module1.@new(20);
-            var loadedPeriods = (ax*)Module1.@new(20);
-            var loadedArns = (bm*)Module1.@new(20);
+            var loadedIncome = (IncomeItemArray*)Module1.@new(20);
+            var loadedPeriods = (PeriodItemArray*)Module1.@new(20);
+            var loadedArns = (ArnItemArray*)Module1.@new(20);
             Module1.SerializeIncomeItemArray(loadedIncome, archive);
             Module1.SerializePeriodItemArray(loadedPeriods, archive);
             Module1.SerializeArnItemArray(loadedArns, archive);
@@ -110,7 +110,7 @@ namespace Marvel.Tests
             var archive = ArchiveCreate(0);
             Module1.ArchiveWriteCount(archive, 3);
             ArchiveLoad(archive);
-            var periods = (ax*)Module1.@new(20);
+            var periods = (PeriodItemArray*)Module1.@new(20);
             var exception = Assert.Throws<CArchiveException>(() => Module1.SerializePeriodItemArray(periods, archive));
             ArchiveDestroy(archive);
             Assert.Equal(3, exception.Cause);
@@ -119,7 +119,7 @@ namespace Marvel.Tests
         [Fact]
         public unsafe void StoringACountWithNoElementsRaisesAnInvalidArgument()
         {
-            var arns = (bm*)Module1.@new(20);
+            var arns = (ArnItemArray*)Module1.@new(20);
             arns->m_nSize = 1;
             var archive = ArchiveCreate(0);
             Assert.Throws<CInvalidArgException>(() => Module1.SerializeArnItemArray(arns, archive));
@@ -169,7 +169,7 @@ namespace Marvel.Tests
         public unsafe void MtdProcessorHandleGivesTheProcessorUntilFreed()
         {
             var processor = new OnvioMTDBridgeProcessor();
-            var root = (bl*)Module1.@new(4);
+            var root = (MtdProcessorRoot*)Module1.@new(4);
             Assert.True(Module1.CreateMtdProcessorHandle(root, processor) == root);
             Assert.Same(processor, Module1.GetMtdProcessor(root));
             Assert.Same(processor, Module1.AccessMtdProcessor(root));
@@ -194,32 +194,32 @@ namespace Marvel.Tests
             {
                 slots[i] = (int)GCHandle.ToIntPtr(GCHandle.Alloc(targets[i]));
             }
-            Assert.Same(targets[0], Module1.GetPropertyHandler((ai*)&slots[0]));
-            Assert.Same(targets[0], Module1.AccessPropertyHandler((ai*)&slots[0]));
-            Assert.Same(targets[1], Module1.GetPropertyListCallback((aj*)&slots[1]));
-            Assert.Same(targets[2], Module1.GetSoleTradeHandler((ak*)&slots[2]));
-            Assert.Same(targets[2], Module1.AccessSoleTradeHandler((ak*)&slots[2]));
-            Assert.Same(targets[3], Module1.GetSoleTradeRequest((al*)&slots[3]));
-            Assert.Same(targets[4], Module1.GetSoleTradeReferenceCode((am*)&slots[4]));
-            Assert.Same(targets[4], Module1.AccessSoleTradeReferenceCode((am*)&slots[4]));
-            Assert.Same(targets[5], Module1.GetImportProcessor((an*)&slots[5]));
-            Assert.Same(targets[6], Module1.GetAccountingPeriodsHandler((ao*)&slots[6]));
-            Assert.Same(targets[7], Module1.GetAccountsCallback((ap*)&slots[7]));
-            Module1.FreePropertyHandler((ai*)&slots[0]);
-            Module1.FreePropertyListCallback((aj*)&slots[1]);
-            Module1.FreeSoleTradeHandler((ak*)&slots[2]);
-            Module1.FreeSoleTradeRequest((al*)&slots[3]);
-            Module1.FreeSoleTradeReferenceCode((am*)&slots[4]);
-            Module1.FreeImportProcessor((an*)&slots[5]);
-            Module1.FreeAccountingPeriodsHandler((ao*)&slots[6]);
-            Module1.FreeAccountsCallback((ap*)&slots[7]);
+            Assert.Same(targets[0], Module1.GetPropertyHandler((PropertyHandlerRoot*)&slots[0]));
+            Assert.Same(targets[0], Module1.AccessPropertyHandler((PropertyHandlerRoot*)&slots[0]));
+            Assert.Same(targets[1], Module1.GetPropertyListCallback((PropertyListCallbackRoot*)&slots[1]));
+            Assert.Same(targets[2], Module1.GetSoleTradeHandler((SoleTradeHandlerRoot*)&slots[2]));
+            Assert.Same(targets[2], Module1.AccessSoleTradeHandler((SoleTradeHandlerRoot*)&slots[2]));
+            Assert.Same(targets[3], Module1.GetSoleTradeRequest((SoleTradeRequestRoot*)&slots[3]));
+            Assert.Same(targets[4], Module1.GetSoleTradeReferenceCode((SoleTradeReferenceCodeRoot*)&slots[4]));
+            Assert.Same(targets[4], Module1.AccessSoleTradeReferenceCode((SoleTradeReferenceCodeRoot*)&slots[4]));
+            Assert.Same(targets[5], Module1.GetImportProcessor((ImportProcessorRoot*)&slots[5]));
+            Assert.Same(targets[6], Module1.GetAccountingPeriodsHandler((AccountingPeriodsHandlerRoot*)&slots[6]));
+            Assert.Same(targets[7], Module1.GetAccountsCallback((AccountsCallbackRoot*)&slots[7]));
+            Module1.FreePropertyHandler((PropertyHandlerRoot*)&slots[0]);
+            Module1.FreePropertyListCallback((PropertyListCallbackRoot*)&slots[1]);
+            Module1.FreeSoleTradeHandler((SoleTradeHandlerRoot*)&slots[2]);
+            Module1.FreeSoleTradeRequest((SoleTradeRequestRoot*)&slots[3]);
+            Module1.FreeSoleTradeReferenceCode((SoleTradeReferenceCodeRoot*)&slots[4]);
+            Module1.FreeImportProcessor((ImportProcessorRoot*)&slots[5]);
+            Module1.FreeAccountingPeriodsHandler((AccountingPeriodsHandlerRoot*)&slots[6]);
+            Module1.FreeAccountsCallback((AccountsCallbackRoot*)&slots[7]);
             Assert.Equal(new int[8], Elements((int)(nint)slots, 8));
         }
 
         [Fact]
         public unsafe void FreeCharBufferGivesTheBufferBackToTheHeap()
         {
-            var buffer = (msclr.interop.details.ag*)Module1.@new(4);
+            var buffer = (msclr.interop.details.char_buffer*)Module1.@new(4);
             var text = Module1.NewArray(40);
             buffer->buffer = (int)(nint)text;
             Module1.FreeCharBuffer(buffer);

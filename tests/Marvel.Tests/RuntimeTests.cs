@@ -42,7 +42,7 @@ namespace Marvel.Tests
                 Module1._atexit_m_appdomain(&First);
                 Module1._atexit_m_appdomain(&Second);
                 Module1._atexit_m(&Process);
-                Module1.fd = domains;
+                Module1.allDomainsCount = domains;
                 int cexit = CExitCalls();
                 var support = (LanguageSupport*)Module1.@new(8);
                 for (int i = 0; i < 2; i++)
@@ -61,7 +61,7 @@ namespace Marvel.Tests
                 bool last = domains == 1;
                 Assert.Equal(last ? new[] { "second", "first", "process" } : new[] { "second", "first" }, calls);
                 Assert.Equal(cexit + (last ? 1 : 0), CExitCalls());
-                Assert.Equal(!last, Module1.fg);
+                Assert.Equal(!last, Module1.nativeInitializedFromCctor);
                 Assert.Equal(last ? __scrt_native_startup_state.uninitialized : __scrt_native_startup_state.initialized, Module1.__scrt_current_native_startup_state);
                 Assert.Equal(saved.locks + (last ? 0 : 1), Module1.lockReferenceCount);
                 if (!last)
@@ -104,7 +104,7 @@ namespace Marvel.Tests
                 calls.Clear();
                 Module1._initatexit_m();
                 Module1.RegisterExitCallback();
-                Assert.True(*(void**)Module1.DecodePointer(Module1.ft) == (void*)(delegate*<void>)&Module1.kb);
+                Assert.True(*(void**)Module1.DecodePointer(Module1.__onexitbegin_m) == (void*)(delegate*<void>)&Module1.DestroyNativeStatic);
                 Assert.Equal(0, Module1._atexit_m(&First));
                 for (int i = 0; i < 38; i++)
                 {
@@ -113,7 +113,7 @@ namespace Marvel.Tests
                 Assert.Equal(0, Module1._atexit_m(&Second));
                 Assert.Equal(-1, Module1._atexit_m(null));
                 // the size counts 4-byte units (64 for 41 entries on 32-bit, 128 on 64-bit)
-                Assert.Equal((uint)(sizeof(void*) * 16), Module1.fu);
+                Assert.Equal((uint)(sizeof(void*) * 16), Module1.__exit_list_size);
                 Module1.NativeExitCallback(null);
                 Assert.Equal(40, calls.Count);
                 Assert.Equal("second", calls[0]);
@@ -182,7 +182,7 @@ namespace Marvel.Tests
         [Fact]
         public unsafe void TheMessageHandleHoldsTheTextUnderBothNames()
         {
-            var slot = (bo*)Module1.@new(8);
+            var slot = (MessageRoot*)Module1.@new(8);
             Module1.AllocMessageHandle(slot);
             Module1.SetMessageText(slot, "load");
             Assert.Equal("load", Module1.aun((dx*)slot));
@@ -206,9 +206,9 @@ namespace Marvel.Tests
             Assert.Equal(expected, Module1.ati(guid));
 
             Assert.Equal(typeof(Module1).Module.ModuleHandle, Module1.avf());
-            var token = (delegate*<void*>)(nint)typeof(Module1).GetMethod("lu", BindingFlags.Static | BindingFlags.NonPublic).MetadataToken;
-            Assert.Same(Module1.lu(), ((delegate*<object>)Module1.ResolveMethodPointer(token))());
-            Assert.Same(Module1.lu(), ((delegate*<object>)Module1.avg(token))());
+            var token = (delegate*<void*>)(nint)typeof(Module1).GetMethod(nameof(Module1.GetLockObject), BindingFlags.Static | BindingFlags.NonPublic).MetadataToken;
+            Assert.Same(Module1.GetLockObject(), ((delegate*<object>)Module1.ResolveMethodPointer(token))());
+            Assert.Same(Module1.GetLockObject(), ((delegate*<object>)Module1.avg(token))());
         }
 
         [Theory]
@@ -221,8 +221,8 @@ namespace Marvel.Tests
             var saved = new RuntimeState();
             try
             {
-                Module1.fc = perProcess;
-                Module1.fj = native;
+                Module1.defaultDomainInitializedPerProcess = perProcess;
+                Module1.defaultDomainInitializedNative = native;
                 Module1.__scrt_current_native_startup_state = (__scrt_native_startup_state)state;
                 Assert.Equal(expected, Module1.NeedsNativeInitialization());
                 Assert.Equal(expected, Module1.ato());
@@ -270,7 +270,7 @@ namespace Marvel.Tests
             for (int i = 0; i < 8; i++) { expected.Add(12040 + i * 12); }
             for (int i = 0; i < 32; i++) { expected.Add(11272 + i * 24); expected.Add(11280 + i * 24); }
             expected.AddRange(new[] { 12156, 12168, 12176, 12188, 12200, 12208, 12216, 12308, 12320, 12328 });
-            Module1.asz(style, palette, false);
+            Module1.RefreshViewStyleColourPalette(style, palette, false);
             Assert.Equal(expected, Module1.PaletteRequests[(int)(nint)palette]);
             Module1.PaletteRequests.Remove((int)(nint)palette);
         }
@@ -281,15 +281,15 @@ namespace Marvel.Tests
             var style = (ViewStyle*)Module1.@new(12336);
             var names = (sbyte*)Module1.@new(16);
             Marshal.Copy(new byte[] { (byte)'A', (byte)'b', 0, (byte)'C', (byte)'d' }, 0, (IntPtr)names, 5);
-            Module1.atd(style, 5, names);
-            Module1.atd(style, 7, names);
-            Module1.atd(style, 9, names + 3);
+            Module1.SetStyleFontName(style, 5, names);
+            Module1.SetStyleFontName(style, 7, names);
+            Module1.SetStyleFontName(style, 9, names + 3);
             int saved = *(int*)((byte*)style + 540 + 5 * 84);
             Assert.Equal(saved, *(int*)((byte*)style + 540 + 7 * 84));
             Assert.Equal("Ab", new string((sbyte*)(nint)saved));
             Assert.Equal("Cd", new string((sbyte*)(nint)(*(int*)((byte*)style + 540 + 9 * 84))));
             Assert.Equal(2, style->fontNames.max);
-            Module1.ast(&style->fontNames);
+            Module1.DestroyFontNames(&style->fontNames);
             Assert.Equal(0, style->fontNames.max);
             Assert.False(IsLive((void*)(nint)saved));
 
@@ -300,7 +300,7 @@ namespace Marvel.Tests
             xpm->data = (int)(nint)data;
             marker->pxpm = (int)(nint)xpm;
             marker[1].markType = 1;
-            Module1.ass(marker);
+            Module1.DestroyLineMarker(marker);
             Assert.False(IsLive(xpm) || IsLive(data));
         }
     }
@@ -308,21 +308,21 @@ namespace Marvel.Tests
     // The runtime's start state, saved before a test changes it and put back after.
     internal unsafe class RuntimeState
     {
-        private readonly void** ft = Module1.ft, fx = Module1.fx, appBegin = Module1.__onexitbegin_app_domain, appEnd = Module1.__onexitend_app_domain;
-        private readonly uint fu = Module1.fu, appSize = Module1.__exit_list_size_app_domain;
-        private readonly int domainInitialized = Module1.domainInitialized, unloadStarted = Module1.domainUnloadStarted, fd = Module1.fd;
+        private readonly void** __onexitbegin_m = Module1.__onexitbegin_m, __onexitend_m = Module1.__onexitend_m, appBegin = Module1.__onexitbegin_app_domain, appEnd = Module1.__onexitend_app_domain;
+        private readonly uint __exit_list_size = Module1.__exit_list_size, appSize = Module1.__exit_list_size_app_domain;
+        private readonly int domainInitialized = Module1.domainInitialized, unloadStarted = Module1.domainUnloadStarted, allDomainsCount = Module1.allDomainsCount;
         internal readonly int locks = Module1.lockReferenceCount;
-        private readonly bool fc = Module1.fc, fg = Module1.fg, fj = Module1.fj, defaultDomain = Module1.defaultDomainInitialized;
+        private readonly bool defaultDomainInitializedPerProcess = Module1.defaultDomainInitializedPerProcess, nativeInitializedFromCctor = Module1.nativeInitializedFromCctor, defaultDomainInitializedNative = Module1.defaultDomainInitializedNative, defaultDomain = Module1.defaultDomainInitialized;
         private readonly __scrt_native_startup_state state = Module1.__scrt_current_native_startup_state;
         private readonly Progress perAppDomain = Module1.initializedPerAppDomain, perProcess = Module1.initializedPerProcess, vtables = Module1.initializedVtables, native = Module1.initializedNative;
         private readonly void* lockHandle = Module1.lockHandle;
 
         internal void Restore()
         {
-            Module1.ft = ft; Module1.fx = fx; Module1.fu = fu;
+            Module1.__onexitbegin_m = __onexitbegin_m; Module1.__onexitend_m = __onexitend_m; Module1.__exit_list_size = __exit_list_size;
             Module1.__onexitbegin_app_domain = appBegin; Module1.__onexitend_app_domain = appEnd; Module1.__exit_list_size_app_domain = appSize;
-            Module1.domainInitialized = domainInitialized; Module1.domainUnloadStarted = unloadStarted; Module1.fd = fd; Module1.lockReferenceCount = locks;
-            Module1.fc = fc; Module1.fg = fg; Module1.fj = fj; Module1.defaultDomainInitialized = defaultDomain;
+            Module1.domainInitialized = domainInitialized; Module1.domainUnloadStarted = unloadStarted; Module1.allDomainsCount = allDomainsCount; Module1.lockReferenceCount = locks;
+            Module1.defaultDomainInitializedPerProcess = defaultDomainInitializedPerProcess; Module1.nativeInitializedFromCctor = nativeInitializedFromCctor; Module1.defaultDomainInitializedNative = defaultDomainInitializedNative; Module1.defaultDomainInitialized = defaultDomain;
             Module1.__scrt_current_native_startup_state = state;
             Module1.initializedPerAppDomain = perAppDomain; Module1.initializedPerProcess = perProcess; Module1.initializedVtables = vtables; Module1.initializedNative = native;
             Module1.lockHandle = lockHandle;

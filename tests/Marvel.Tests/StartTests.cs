@@ -12,7 +12,7 @@ namespace Marvel.Tests
             Assert.Equal(CrtImplementationDetails.Progress._Complete, Module1.initializedNative);
             Assert.Equal(CrtImplementationDetails.Progress._Complete, Module1.initializedPerAppDomain);
             Assert.Equal(32u, Module1.__exit_list_size_app_domain);
-            Assert.True(Module1.fu >= 32u);
+            Assert.True(Module1.__exit_list_size >= 32u);
             Assert.True(Module1.IsLockCreated());
         }
 
