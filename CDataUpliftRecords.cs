@@ -74,7 +74,7 @@ internal unsafe partial class CDataUplift
         foreach (ClientAddress address in record.Addresses)
         {
             ATL.ai* addressType = Module1.NewString(address.Type);
-            sbyte* pcszAddressType = Module1.GetAnsiBuffer((ATL.cg*)addressType);
+            sbyte* pcszAddressType = Module1.GetAnsiBuffer((ATL.CSimpleString*)addressType);
             if (entity is IPerson)
             {
                 this.AddContactAddress((IPerson)entity, pcszAddressType, address.Address, address.Postcode, address.TaxSpecific ? 1 : 0);

@@ -75,7 +75,7 @@ internal partial class Module1
     }
     internal static unsafe int LaunchWithParent(CIntegrationManager* p, HWND__* hWndParent, sbyte* pcszInitialControl)
     {
-        AnsiStringIsEmpty((ATL.cg*)((nint)p + 164));
+        AnsiStringIsEmpty((ATL.CSimpleString*)((nint)p + 164));
         int clientId = *(int*)((nint)p + 160);
         MarvelClientType clientType = (MarvelClientType)(*(int*)((nint)p + 156));
         return LaunchIntegration(p, clientType, clientId, hWndParent, pcszInitialControl);

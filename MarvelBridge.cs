@@ -262,11 +262,11 @@ partial class Module1
         cda(dbTrustee, &trustee->nc);
         bur(dbTrustee, &trustee->ml);
         buq(dbTrustee, 0);
-        if (!AnsiStringIsEmpty((ATL.cg*)&trustee->my))
+        if (!AnsiStringIsEmpty((ATL.CSimpleString*)&trustee->my))
         {
             ccz(dbTrustee, &trustee->my);
         }
-        if (!AnsiStringIsEmpty((ATL.cg*)&trustee->nd))
+        if (!AnsiStringIsEmpty((ATL.CSimpleString*)&trustee->nd))
         {
             ccy(dbTrustee, &trustee->nd);
         }

@@ -276,7 +276,7 @@ internal partial class Module1 {
     internal static unsafe int CompareEntitlements(MarvelEntitlement* ent1, MarvelEntitlement* ent2) {
         int nResult = 0;
 
-        if(aqm((ATL.COleDateTime*)ent1, (ATL.COleDateTime*)ent2) && CompareString((ATL.ai*)((nint)ent1 + 12), GetAnsiBuffer((ATL.cg*)((nint)ent2 + 12))) < 0) {
+        if(aqm((ATL.COleDateTime*)ent1, (ATL.COleDateTime*)ent2) && CompareString((ATL.ai*)((nint)ent1 + 12), GetAnsiBuffer((ATL.CSimpleString*)((nint)ent2 + 12))) < 0) {
             nResult = 1;
         }
         else if(IsDateBefore((ATL.COleDateTime*)ent1, (ATL.COleDateTime*)ent2)) {

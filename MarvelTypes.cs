@@ -177,7 +177,7 @@ internal unsafe struct dw
     internal ClientsPartnerships* xg => (ClientsPartnerships*)(nint)_xg;
 }
 
-// CArray<MarvelSoleTrade>; 001 keeps a GCHandle in its first slot
+// CArray<MarvelSoleTrade>; the runtime's second copy (ViewStyleAndRuntime.cs) keeps a GCHandle in its first slot
 [StructLayout(LayoutKind.Explicit, Size = 20)]
 internal unsafe struct dx
 {

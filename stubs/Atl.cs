@@ -1,7 +1,7 @@
 // Stand-in for ATL/MFC string and date types (CStringT, CSimpleStringT, COleDateTime) as the
 // 32-bit module laid them out: a CString is a 4-byte slot holding an arena pointer to ANSI text.
 global using af = ATL.ai;
-global using av = ATL.cg;
+global using av = ATL.CSimpleString;
 using System.Runtime.InteropServices;
 
 namespace ATL
@@ -13,7 +13,7 @@ namespace ATL
     }
 
     [StructLayout(LayoutKind.Explicit, Size = 4)]
-    internal struct cg
+    internal struct CSimpleString
     {
         [FieldOffset(0)] internal int m_pszData;
     }

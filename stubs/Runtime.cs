@@ -280,7 +280,7 @@ internal partial class Module1
         }
     }
 
-    // 001's names for the same runtime state and functions.
+    // The names the runtime's second copy (ViewStyleAndRuntime.cs) gives the same state and functions.
     internal static bool atm() => DefaultDomainHasPerProcess();
     internal static bool atn() => DefaultDomainHasNative();
     internal static void atq() => DefaultDomainInitialize();
@@ -303,7 +303,4 @@ internal partial class Module1
     internal static ref Progress qj => ref initializedNative;
     internal unsafe static ref void* rg => ref lockHandle;
     internal static ref int rh => ref lockReferenceCount;
-    internal unsafe static ref void** re => ref __onexitbegin_m;
-    internal unsafe static ref void** ri => ref __onexitend_m;
-    internal static ref uint rf => ref __exit_list_size;
 }

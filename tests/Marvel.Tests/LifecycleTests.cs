@@ -47,7 +47,7 @@ namespace Marvel.Tests
 
         private static EntityServiceManager Entities => Integration.Instance.EntityServiceManager;
 
-        private static string String(ATL.ai* text) => new string(Module1.GetAnsiBuffer((ATL.cg*)text));
+        private static string String(ATL.ai* text) => new string(Module1.GetAnsiBuffer((ATL.CSimpleString*)text));
 
         [Fact]
         public void TheIntegrationStartsChangesUserAndStops()

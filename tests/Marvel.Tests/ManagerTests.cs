@@ -47,7 +47,7 @@ namespace Marvel.Tests
                 }
                 Assert.Equal(42, manager->m_LoadID.m_lID);
                 Assert.Equal(1, Module1.IsLoadType2(manager));
-                Assert.Equal("Summary", new string(Module1.GetAnsiBuffer((ATL.cg*)&manager->m_strInitialControl)));
+                Assert.Equal("Summary", new string(Module1.GetAnsiBuffer((ATL.CSimpleString*)&manager->m_strInitialControl)));
 
                 integration.Configuration.General.DisableIntegration = true;
                 manager->m_ClientID.m_lID = 7;

@@ -34,7 +34,7 @@ namespace Marvel.Tests
         {
             fixed (byte* ansi = Encoding.ASCII.GetBytes(text + "\0")) Module1.AssignString((ai*)slot, (sbyte*)ansi);
         }
-        internal static string Text(void* slot) => new string(Module1.GetAnsiBuffer((cg*)slot));
+        internal static string Text(void* slot) => new string(Module1.GetAnsiBuffer((CSimpleString*)slot));
         internal static bool Live(int block) => *(uint*)(block - 4) == 0xA11CA7ED;
         internal static byte* Data(void* array) => (byte*)*((int*)array + 1);
         internal static int Size(void* array) => *((int*)array + 2);
@@ -169,15 +169,15 @@ namespace Marvel.Tests
 
         static readonly Dictionary<string, Serializer> Serializers = new Dictionary<string, Serializer>
         {
-            ["ant"] = (a, ar) => Module1.SerializeArray((dr*)a, ar), ["anv"] = (a, ar) => Module1.SerializeArray((ds*)a, ar),
-            ["anx"] = (a, ar) => Module1.SerializeArray((du*)a, ar), ["anz"] = (a, ar) => Module1.SerializeArray((dv*)a, ar),
-            ["aob"] = (a, ar) => Module1.SerializeArray((dw*)a, ar), ["aod"] = (a, ar) => Module1.SerializeArray((dx*)a, ar),
-            ["aof"] = (a, ar) => Module1.SerializeArray((dy*)a, ar), ["aoh"] = (a, ar) => Module1.SerializeArray((dz*)a, ar),
-            ["aoj"] = (a, ar) => Module1.SerializeArray((ea*)a, ar), ["aol"] = (a, ar) => Module1.SerializeArray((eb*)a, ar),
+            ["spouses"] = (a, ar) => Module1.SerializeArray((dr*)a, ar), ["taxYearSpouses"] = (a, ar) => Module1.SerializeArray((ds*)a, ar),
+            ["trusts"] = (a, ar) => Module1.SerializeArray((du*)a, ar), ["estates"] = (a, ar) => Module1.SerializeArray((dv*)a, ar),
+            ["partnerships"] = (a, ar) => Module1.SerializeArray((dw*)a, ar), ["soleTrades"] = (a, ar) => Module1.SerializeArray((dx*)a, ar),
+            ["entitlements"] = (a, ar) => Module1.SerializeArray((dy*)a, ar), ["settlors"] = (a, ar) => Module1.SerializeArray((dz*)a, ar),
+            ["trustees"] = (a, ar) => Module1.SerializeArray((ea*)a, ar), ["persons"] = (a, ar) => Module1.SerializeArray((eb*)a, ar),
             ["go"] = (a, ar) => Module1.SerializeArray((go*)a, ar), ["dq"] = (a, ar) => Module1.SerializeArray((dq*)a, ar),
             ["ff"] = (a, ar) => Module1.SerializeArray((ff*)a, ar), ["eo"] = (a, ar) => Module1.SerializeExcludedEntities((eo*)a, ar),
             ["fe"] = (a, ar) => Module1.SerializeValueArray((fe*)a, ar), ["er"] = (a, ar) => Module1.SerializeStringArray((er*)a, ar),
-            ["aqf"] = (e, ar) => Module1.SerializeElements(ar, (short*)e, 2), ["bool"] = (e, ar) => Module1.SerializeBoolElements(ar, (bool*)e, 2),
+            ["short"] = (e, ar) => Module1.SerializeElements(ar, (short*)e, 2), ["bool"] = (e, ar) => Module1.SerializeBoolElements(ar, (bool*)e, 2),
             ["int"] = (e, ar) => Module1.SerializeIntElements(ar, (int*)e, 2),
             ["id"] = (e, ar) => Module1.SerializeElements(ar, (CMarvelTaxyID*)e, 2),
             ["type"] = (e, ar) => Module1.SerializeElements(ar, (MarvelClientType*)e, 2),
@@ -185,10 +185,10 @@ namespace Marvel.Tests
 
         // an array (element size) or 2 bare elements (-element size); CString arrays compare by text
         [Theory]
-        [InlineData("ant", 216)] [InlineData("anv", 12)] [InlineData("anx", 336)] [InlineData("anz", 308)]
-        [InlineData("aob", 148)] [InlineData("aod", 52)] [InlineData("aof", 20)] [InlineData("aoh", 96)]
-        [InlineData("aoj", 128)] [InlineData("aol", 380)] [InlineData("go", 4)] [InlineData("dq", 4)]
-        [InlineData("ff", 4)] [InlineData("eo", 8)] [InlineData("fe", 4)] [InlineData("er", 4)] [InlineData("aqf", -2)]
+        [InlineData("spouses", 216)] [InlineData("taxYearSpouses", 12)] [InlineData("trusts", 336)] [InlineData("estates", 308)]
+        [InlineData("partnerships", 148)] [InlineData("soleTrades", 52)] [InlineData("entitlements", 20)] [InlineData("settlors", 96)]
+        [InlineData("trustees", 128)] [InlineData("persons", 380)] [InlineData("go", 4)] [InlineData("dq", 4)]
+        [InlineData("ff", 4)] [InlineData("eo", 8)] [InlineData("fe", 4)] [InlineData("er", 4)] [InlineData("short", -2)]
         [InlineData("bool", -1)] [InlineData("int", -4)] [InlineData("id", -8)] [InlineData("type", -4)]
         public void StoredThenLoadedIsTheSameAndAShortReadThrows(string name, int size)
         {

@@ -263,7 +263,7 @@ namespace Marvel.Tests
             var texts = new string[4];
             for (int i = 0; i < 4; i++)
             {
-                texts[i] = new string(Module1.GetAnsiBuffer((cg*)((ai*)item + i)));
+                texts[i] = new string(Module1.GetAnsiBuffer((CSimpleString*)((ai*)item + i)));
             }
             return texts;
         }
