@@ -219,7 +219,7 @@ internal partial class Module1
 
         return Integration.Instance.ConfigurationServiceManager.GetConfigurationProvider().GetSystemConfiguration().Synchronization.Behaviour.DisableSynchronization ? 0 : 1;
     }
-    internal static unsafe void ReleaseHeld(boost.ez* p)
+    internal static unsafe void ReleaseHeld(boost.shared_ptr* p)
     {
         uint handle = (uint)(*(int*)((nint)p + 4));
         if (handle != 0)

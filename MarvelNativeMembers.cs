@@ -92,7 +92,7 @@ internal unsafe partial class Module1
 
     internal static CRuntimeClass* GetObjectRuntimeClass()
     {
-        return bnk();
+        return ObjectGetThisClass();
     }
 
     // --------------------------------------------------------------------
@@ -882,7 +882,7 @@ internal unsafe partial class Module1
 
     internal static CRuntimeClass* aqq()
     {
-        return bnk();
+        return ObjectGetThisClass();
     }
 
     internal static int EntityExclusionIsExcluded(CEntityExclusionDlg* p)

@@ -202,7 +202,7 @@ namespace boost
 {
     // shared_ptr: the object at 0, its shared count at 4
     [StructLayout(LayoutKind.Explicit, Size = 8)]
-    internal struct ez
+    internal struct shared_ptr
     {
         [FieldOffset(0)] internal int px;
         [FieldOffset(4)] internal int pn;

@@ -218,11 +218,6 @@ internal partial class Module1
         return (CRuntimeClass*)(nint)runtimeClass;
     }
 
-    internal unsafe static CRuntimeClass* bnk()
-    {
-        return ObjectGetThisClass();
-    }
-
     // DDX_Control: the control gets a stand-in window when the dialog's data is exchanged
     internal unsafe static void DDX_Control(CDataExchange* pDX, int nIDC, CWnd* rControl)
     {
