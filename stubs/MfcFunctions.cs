@@ -172,7 +172,7 @@ internal partial class Module1
         return 0;
     }
 
-    // CWnd::ModifyStyleEx-like show of the button window
+    // CWnd::ShowWindow of the button window
     internal unsafe static void WndShowWindow(CWnd* p, int nCmdShow)
     {
     }
