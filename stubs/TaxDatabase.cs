@@ -120,7 +120,7 @@ internal partial class Module1
     // The host application and its settings block (integration enabled: BOOL at 8)
     internal unsafe static void* GetHostApplication() => AfxGetModuleState();
 
-    internal unsafe static byte* GetHostSettings(void* SetSize)
+    internal unsafe static byte* GetHostSettings(void* app)
     {
         if (hostSettings == 0)
         {
